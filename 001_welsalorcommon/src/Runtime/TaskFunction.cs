@@ -1,0 +1,11 @@
+using System;
+
+namespace welsalor.common.Runtime
+{
+    /// <summary>
+    /// Completion callback that receives the task and any error.
+    /// </summary>
+    public delegate void TaskComplete(Task task, Exception error);
+
+    public delegate void TaskFunction();
+}

@@ -1,0 +1,25 @@
+namespace welsalor.common.Scripting.Attributes
+{
+	/// <summary>
+	/// The kind of value a script parameter refers to.
+	/// </summary>
+	public enum ParameterType
+    {
+		None,
+		Room,
+		ObjectId,
+		TriggerId,
+		Music,
+		WorldVariables,
+		Sound,
+		Items,
+		StringKey,
+		Enemies,
+        TweenCurve,
+        AnimationKey,
+		VerticalDoorType,
+        AtlasKey,
+        Conversations,
+        Shaders,
+	}
+}

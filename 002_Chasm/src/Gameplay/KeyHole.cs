@@ -1,0 +1,14 @@
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Chasm.Graphics;
+using Chasm.Gameplay.Components;
+
+namespace Chasm.Gameplay
+{
+    /// <summary>
+    /// Carries no behaviour of its own beyond GenericProp.
+    /// </summary>
+    public class KeyHole : GenericProp
+    {
+    }
+}

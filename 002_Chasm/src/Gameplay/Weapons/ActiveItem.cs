@@ -1,0 +1,12 @@
+using Chasm.Gameplay.Entities;
+using Microsoft.Xna.Framework;
+
+namespace Chasm.Gameplay.Weapons
+{
+    /// <summary>
+    /// Weapon subtype for items the player triggers.
+    /// </summary>
+    public class ActiveItem : Weapon
+    {
+    }
+}

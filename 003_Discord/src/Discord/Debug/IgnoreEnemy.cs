@@ -1,0 +1,8 @@
+using System;
+
+namespace Discord.Debug
+{
+    public class IgnoreEnemy : Attribute
+    {
+    }
+}
