@@ -5,11 +5,11 @@ namespace welsalor.common.Debug
     /// <summary>
     /// Attribute carrying a debug category name.
     /// </summary>
-    public class Category : Attribute
+    public class CategoryAttribute : Attribute
     {
         public string Catagory;
 
-        public Category(string catagory)
+        public CategoryAttribute(string catagory)
         {
             this.Catagory = catagory;
         }

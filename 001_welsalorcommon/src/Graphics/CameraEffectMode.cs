@@ -11,5 +11,9 @@ namespace welsalor.common.Graphics
         TweenToTracking,
         MoveToPosition,
         Shake,
+        /// <summary>
+        /// The shake mode under the name the game checks before rumbling the pad.
+        /// </summary>
+        Rumble = Shake,
     }
 }

@@ -1,5 +1,4 @@
 using System.IO;
-using welsalor.common.Serializer;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -7,6 +7,10 @@ namespace welsalor.common.Scripting.Attributes
 	{
 		None,
 		Property,
-		Method
+		Method,
+		/// <summary>
+		/// Compares a property with a value: the same as Property.
+		/// </summary>
+		Comparison = Property
 	}
 }

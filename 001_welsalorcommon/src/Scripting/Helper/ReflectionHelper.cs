@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Reflection;
-using welsalor.common.Linq;
+using System.Linq;
 using welsalor.common.Scripting.Attributes;
 
 namespace welsalor.common.Scripting.Helper
