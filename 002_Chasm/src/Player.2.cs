@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using welsalor.common;
-using Chasm.Editor;
 using Chasm.Gameplay;
 using Chasm.Gameplay.Weapons;
 using Chasm.Graphics;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
-using welsalor.common.PlatformingEngine;
 using Chasm.Gameplay;
 using Chasm.Gameplay.Weapons;
 using Chasm.Graphics;
@@ -519,7 +518,7 @@ namespace Chasm
                     if (Movement != MovementState.Dead && Movement != MovementState.Sliding &&
                         wasActionAvailable && !GlobalShare.Menus.PausingWorld &&
                         !GlobalShare.IgnoreInput &&
-                        GlobalShare.World.CurrentTransition == TransitionType.None)
+                        GlobalShare.World.CurrentTransition == TransitionAction.None)
                         InteractDisplayRemaining = InteractDisplayMax;
                     else if (InteractDisplayRemaining > 0)
                     {

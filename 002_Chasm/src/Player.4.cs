@@ -732,7 +732,7 @@ namespace Chasm
             showGoldTime = showGoldTimeMax;
         }
 
-        internal int AddHP(int hp, bool playEffects, bool ignoreEffectOnFullHealth = false)
+        internal int AddHP(int hp, bool playEffects = false, bool ignoreEffectOnFullHealth = false)
         {
             // No healing amount is reported when health was already full, even if hp is positive.
             bool wasFullHP = HPCurrent == HPMax;
@@ -770,7 +770,7 @@ namespace Chasm
                 MPCurrent = MPMax;
         }
 
-        internal void AddMP(int mp, bool playEffects)
+        internal void AddMP(int mp, bool playEffects = false)
         {
             StatBarManaFlashTime = .08f;
             MPCurrent += mp;

@@ -2,15 +2,10 @@ using System.Collections.Generic;
 using System.Linq;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
-using welsalor.common.Sprites;
 using Chasm.Gameplay;
-using Chasm.Gameplay.Input;
 using Chasm.Gameplay.Props;
 using Chasm.Gameplay.Weapons;
-using Chasm.Properties;
-using FNA;
 using Microsoft.Xna.Framework;
-using Chasm.Gameplay.Spells;
 
 namespace Chasm
 {
@@ -224,7 +219,7 @@ namespace Chasm
 		/// Takes count units from the last inventory stack with this ID only. A stack holding count
 		/// or fewer is dropped whole, so a surplus request is not carried over to other stacks.
 		/// </summary>
-		public void RemoveItem(string itemId, int count)
+		public void RemoveItem(string itemId, int count = 1)
 		{
 			int i;
 			for (i = ItemsInventory.Count - 1; i > -1; --i)
@@ -402,7 +397,7 @@ namespace Chasm
 				&& !IsInOil
 				&& !IsInBlood
 				&& Stats.HasSlide
-				&& ActionMachine == ActionState.Idle
+				&& ActionMachine == ActionState.None
 				&& Input.IsJumping
 				&& !LastInput.IsJumping
 				&& Input.IsAttemptingMoveDown)
@@ -425,7 +420,7 @@ namespace Chasm
 				return false;
 			}
 			
-			if (ActionMachine != ActionState.Idle)
+			if (ActionMachine != ActionState.None)
 			{
 				return false;
 			}
@@ -592,7 +587,7 @@ namespace Chasm
 			if (CanDash
 				&& Stats.HasParachute
 				&& CanParachute
-				&& ActionMachine == ActionState.Idle)
+				&& ActionMachine == ActionState.None)
 			{
 				Point result0;
 				Point result1;

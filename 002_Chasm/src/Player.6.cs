@@ -7,14 +7,10 @@ using Microsoft.Xna.Framework;
 using Chasm.Gameplay;
 using Chasm.Graphics;
 using Chasm;
-using Chasm.Data;
-using welsalor.common.Save;
-using welsalor.common.Storage;
 using Enum = System.Enum;
 
 namespace Chasm
 {
-    [ScriptEntity(true)]
     public partial class Player : Body
     {
         /// <summary>
@@ -832,7 +828,7 @@ namespace Chasm
                     // Free movement choices apply only when no action is running or the action can
                     // be cut short. Jump and back dash use a 0.15 s input buffer, so early presses
                     // still count.
-                    if(ActionMachine == ActionState.Ready || CanShortcircuit) {
+                    if(ActionMachine == ActionState.None || CanShortcircuit) {
                         if(AttemptSlide()) {
                             return MovementState.Sliding;
                         } else if(InputBufferContains(InputAction.Jump, 0.15f)) {
@@ -950,7 +946,7 @@ namespace Chasm
                     Velocity = LastVelocity;
                     
                     // Without the snorkel the body floats up at -1.5. At the surface, when the
-                    // tile 6 px above has Top_Normal shape, upward motion is cut to zero, and a
+                    // tile 6 px above has no shape (open air), upward motion is cut to zero, and a
                     // fresh jump press leaves the water.
                     if(!Stats.HasSnorkel) {
                         Velocity = LastVelocity;
@@ -959,7 +955,7 @@ namespace Chasm
 
                         TileShape shape = GlobalShare.World.GetTileShape(new Vector2(Position.X, Position.Y - 6));
                         bool aboveWater = false;
-                        if(shape == TileShape.Top_Normal) {
+                        if(shape == TileShape.None) {
                             if(attemptedVelocity.Y < 0) {
                                 attemptedVelocity.Y = 0;
                             }
@@ -990,7 +986,7 @@ namespace Chasm
                     } else {
                         // With the snorkel the player swims freely. Reaching the surface, checked
                         // 5 px up, jumps out at once.
-                        if(GlobalShare.World.GetTileShape(new Vector2(Position.X, Position.Y - 5)) == TileShape.Top_Normal) {
+                        if(GlobalShare.World.GetTileShape(new Vector2(Position.X, Position.Y - 5)) == TileShape.None) {
                             return MovementState.Jumping;
                         } else {
                             // A fresh jump press makes a stroke of speed 4.4, which halves any

@@ -6,7 +6,6 @@ using Chasm.Gameplay;
 using welsalor.common;
 using Chasm.Graphics;
 using welsalor.common.Scripting.Attributes;
-using Chasm.Gameplay.Spells;
 
 namespace Chasm
 {

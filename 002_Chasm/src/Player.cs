@@ -277,7 +277,7 @@ namespace Chasm
             {
                 // True only on the frame the dash input goes from released to pressed, so holding
                 // the button does not repeat dashes. Dashing is blocked while an item is in use.
-                return !LastInput.IsDashing && Input.IsDashing && ActionMachine != Gameplay.ActionState.UsingItem;
+                return !LastInput.IsDashing && Input.IsDashing && ActionMachine != ActionState.UsingItem;
             }
         }
         public bool IsInvincible
@@ -364,7 +364,7 @@ namespace Chasm
             {
                 // Edge-triggered like CanDash: only a fresh press starts a jump, and never while
                 // an item is in use.
-                return !LastInput.IsJumping && Input.IsJumping && ActionMachine != Gameplay.ActionState.UsingItem;
+                return !LastInput.IsJumping && Input.IsJumping && ActionMachine != ActionState.UsingItem;
             }
         }
 
@@ -614,7 +614,7 @@ namespace Chasm
             // LockMoveState. Every other state is reset to standing.
             if (!LockMoveState && Movement != MovementState.CanaryTransport && Movement != MovementState.Warping)
             {
-                ChangeState(Gameplay.MovementState.Standing);
+                ChangeState(MovementState.Standing);
             }
 
             LastSpawnPosition = position;

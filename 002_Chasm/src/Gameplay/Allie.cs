@@ -2,7 +2,6 @@
 
 using System;
 using System.Collections.Generic;
-using Chasm.Storage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
@@ -316,7 +315,7 @@ namespace Chasm.Gameplay
                 {
                     // Hitbox types ordered before Attack are body hitboxes. Attack-type boxes are
                     // only tested when asked for.
-                    if (includeAttackHitboxes || animation.Info.Hitboxes[animation.CurrentFrame][i].Type < Graphics.HitboxType.Attack)
+                    if (includeAttackHitboxes || animation.Info.Hitboxes[animation.CurrentFrame][i].Type < Graphics.HitboxType.Attack1)
                     {
                         Graphics.Hitbox hitbox = animation.Info.Hitboxes[animation.CurrentFrame][i];
                         Rectangle translated = hitbox.GetTranslated(postion, Facing == Direction.Right, ignoreRotation ? 0f : Rotation, 0, scale);
@@ -463,7 +462,7 @@ namespace Chasm.Gameplay
 
                 // && binds tighter than ||. So the path fails when the cell below is empty, or
                 // when it is neither Normal nor Ladder.
-                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[tempTarget.X, tempTarget.Y + 1].CollisionShape == TileShape.Empty ||
+                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[tempTarget.X, tempTarget.Y + 1].CollisionShape == TileShape.None ||
                     GlobalShare.World.CurrentRoom.Template.CollisionTileMap[tempTarget.X, tempTarget.Y + 1].CollisionType != TileType.Normal &&
                     GlobalShare.World.CurrentRoom.Template.CollisionTileMap[tempTarget.X, tempTarget.Y + 1].CollisionType != TileType.Ladder)
                 {
@@ -911,7 +910,7 @@ namespace Chasm.Gameplay
             // below always stays in range. It also stops at maxY, and maxY is included.
             for (int y = startY; y < room.Template.CollisionMapHeight - 2 && y <= maxY; y++)
             {
-                if (room.Template.CollisionTileMap[x, y].CollisionShape == TileShape.Empty &&
+                if (room.Template.CollisionTileMap[x, y].CollisionShape == TileShape.None &&
                     room.Template.CollisionTileMap[x, y].CollisionType == TileType.Normal && (
                     (room.Template.CollisionTileMap[x, y + 1].CollisionShape == TileShape.Solid ||
                     room.Template.CollisionTileMap[x, y + 1].CollisionShape == TileShape.Oneway) &&
@@ -1253,7 +1252,7 @@ namespace Chasm.Gameplay
 
             // A falloff means the cell under the leading edge is empty, or is a tile type that
             // cannot be stood on.
-            return GlobalShare.World.CurrentRoom.Template.CollisionTileMap[cellX, cellY].CollisionShape == TileShape.Empty ||
+            return GlobalShare.World.CurrentRoom.Template.CollisionTileMap[cellX, cellY].CollisionShape == TileShape.None ||
                 (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[cellX, cellY].CollisionType != TileType.Normal &&
                 GlobalShare.World.CurrentRoom.Template.CollisionTileMap[cellX, cellY].CollisionType != TileType.Ladder);
         }

@@ -260,7 +260,7 @@ namespace Chasm.Gameplay
 
 			var proj = GlobalShare.World.ProjectileManager.GetProjectile(ProjectileCategory.Player,
 				Database.GetAnimationPooled("undeadarcher_arrow"), dir, pos,
-				(int)( Scaling * HitInfo[HitboxType.Projectile].MAT), 60, 3,
+				(int)( Scaling * HitInfo[HitboxType.Attack1].MAT), 60, 3,
 				false,null, Rotation,true);
 
 			// The arrow gets its own pooled animation, and the projectile disposes it.

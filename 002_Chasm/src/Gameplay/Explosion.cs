@@ -3,7 +3,6 @@ namespace Chasm.Gameplay
     #region Using Statements
     using System;
     using Chasm.Graphics;
-    using global::welsalor.common.EasyAStar.MathLib;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
 

@@ -1,5 +1,4 @@
 using welsalor.common;
-using Chasm.Audio.Sound;
 using Chasm.Graphics;
 using System;
 using System.IO;

@@ -3,7 +3,6 @@ using System.Linq;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Graphics.Particles;
 using Chasm;
 using welsalor.common;
 

@@ -1,6 +1,5 @@
 using welsalor.common;
 using welsalor.common.Graphics;
-using Chasm.Audio.Sound;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

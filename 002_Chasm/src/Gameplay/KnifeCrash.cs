@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Chasm.Graphics;
-using Chasm.Xna;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;

@@ -7,7 +7,6 @@ using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
-using Chasm.Utilities;
 
 namespace Chasm.Gameplay
 {
@@ -247,7 +246,7 @@ namespace Chasm.Gameplay
             {
                 case PickupType.Mana:
                     this.sourceRect = new Rectangle(
-                        texture.SrcRect.X + 294, texture.SrcRect.Y + 3 * Tile.Size + 2, // x,y
+                        texture.SrcRect.X + 294, texture.SrcRect.Y + 3 * World.TileSize + 2, // x,y
                         5, 12);
 
                     this.bounds = new Rectangle(
@@ -260,7 +259,7 @@ namespace Chasm.Gameplay
 
                 case PickupType.HealthSmall:
                     this.sourceRect = new Rectangle(
-                        texture.SrcRect.X + 261, texture.SrcRect.Y + 3 * Tile.Size + 3, // x,y
+                        texture.SrcRect.X + 261, texture.SrcRect.Y + 3 * World.TileSize + 3, // x,y
                         7, 11);
 
                     this.bounds = new Rectangle(
@@ -273,7 +272,7 @@ namespace Chasm.Gameplay
 
                 case PickupType.HealthLarge:
                     this.sourceRect = new Rectangle(
-                        texture.SrcRect.X + 260, texture.SrcRect.Y + 3 * Tile.Size + 2, // x,y
+                        texture.SrcRect.X + 260, texture.SrcRect.Y + 3 * World.TileSize + 2, // x,y
                         5, 12);
 
                     this.bounds = new Rectangle(
@@ -408,7 +407,7 @@ namespace Chasm.Gameplay
 
                     if (raycastResult.Hit)
                     {
-                        if (raycastResult.Type == TileType.Pit ||
+                        if (raycastResult.Type == TileType.Spikes ||
                             raycastResult.Type == TileType.BoilingBlood ||
                             raycastResult.Type == TileType.Sludge ||
                             raycastResult.Type == TileType.ElectricRail ||
@@ -469,7 +468,7 @@ namespace Chasm.Gameplay
                     // axes.
                     if (Grounded.Hit && Math.Abs(Velocity.X) < .02f && Math.Abs(Velocity.Y) < .02f)
                     {
-                        if (Grounded.Type == TileType.Pit ||
+                        if (Grounded.Type == TileType.Spikes ||
                             Grounded.Type == TileType.BoilingBlood ||
                             Grounded.Type == TileType.Sludge ||
                             Grounded.Type == TileType.ElectricRail ||
@@ -700,7 +699,7 @@ namespace Chasm.Gameplay
                         // The ground shadow sits one tile below GroundPosition and fades and
                         // shrinks with height; e.g. 20 units up gives opacity 0.4-0.172 and scale
                         // 1-0.24.
-                        Vector2 GroundPos = this.GroundPosition.Add(0, Tile.Size);
+                        Vector2 GroundPos = this.GroundPosition.Add(0, World.TileSize);
                         
                         float dif = GroundPos.Y - shadowPosition.Y;
                         shadowOpacity -= (dif * 0.0086f);

@@ -4,7 +4,6 @@ using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Scripting.Interfaces;
 using Chasm.Graphics;
-using Chasm.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;

@@ -145,7 +145,7 @@ namespace Chasm.Gameplay
 				{
 					// Player and enemy sprites face opposite ways in their art, so the flip rule
 					// is inverted between the two categories.
-					if (Parent.Facing == Facing.Left)
+					if (Parent.Facing == Direction.Left)
 						xoffset = startOffset.X;
 					else
 					{
@@ -155,7 +155,7 @@ namespace Chasm.Gameplay
 				}
 				else
 				{
-					if (Parent.Facing == Facing.Left)
+					if (Parent.Facing == Direction.Left)
 					{
 						xoffset = startOffset.X;
 						FlipAnimation = true;
@@ -194,7 +194,7 @@ namespace Chasm.Gameplay
 				CanHit = true;
 				// Parent is dereferenced here without a check; boomerang-style throws need a
 				// parent to pick a side.
-				if (Parent.Facing == Facing.Left)
+				if (Parent.Facing == Direction.Left)
 					TargetPosition = Position + new Vector2(150f, -35f - _returnoffset.Y);
 				else
 					TargetPosition = Position - new Vector2(150f, 35f + _returnoffset.Y);

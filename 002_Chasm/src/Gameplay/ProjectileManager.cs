@@ -1,7 +1,5 @@
 using welsalor.common.Lists;
 using Chasm.Graphics;
-using Chasm.Graphics.DamageNumbers;
-using Chasm.Storage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using System;
@@ -119,9 +117,9 @@ namespace Chasm.Gameplay
                 var projectile = Projectiles.Actives[index];
                 if (projectile.IsAlive)
                 {
-                    // Shots in the Good category are skipped by default, so player shots do not
+                    // Shots in the Player category are skipped by default, so player shots do not
                     // strike whatever is being tested unless the caller passes false.
-                    if(ignorePlayerProjectiles && projectile.Category == ProjectileCategory.Good)
+                    if(ignorePlayerProjectiles && projectile.Category == ProjectileCategory.Player)
                         continue;
                     if (projectile.HitTest(r, ignoreCanHit))
                     {

@@ -1,5 +1,4 @@
 using welsalor.common;
-using Chasm.Audio.Sound;
 using System;
 
 namespace Chasm.Gameplay

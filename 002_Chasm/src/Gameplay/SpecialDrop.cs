@@ -2,8 +2,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common.Graphics;
 using welsalor.common.Scripting.Attributes;
-using Chasm.Gameplay.Components;
-using Chasm.Saving;
 
 namespace Chasm.Gameplay
 {

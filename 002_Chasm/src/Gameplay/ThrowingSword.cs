@@ -1,7 +1,5 @@
 using welsalor.common;
 using welsalor.common.Graphics;
-using Chasm.Entities;
-using Chasm.Entities.Players;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Chasm.Gameplay.Weapons;

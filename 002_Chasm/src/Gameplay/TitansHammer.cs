@@ -1,5 +1,3 @@
-using Chasm.Entities;
-using Chasm.Entities.Enemies.Bosses.TrellAbilities;
 using Chasm.Gameplay.Weapons;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;

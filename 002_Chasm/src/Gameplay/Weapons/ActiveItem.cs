@@ -1,4 +1,3 @@
-using Chasm.Gameplay.Entities;
 using Microsoft.Xna.Framework;
 
 namespace Chasm.Gameplay.Weapons

@@ -54,7 +54,7 @@ namespace Chasm.Gameplay.Weapons
             bool mpCheck = MPHas(MP_Cost);
             if (mpCheck && ID == "pole_trident")
             {
-                if (this.Facing == WeaponFacing.Right)
+                if (this.Facing == Direction.Right)
                     ComboAttack = Player.InputBufferContainsCombo(tr_combo_right, 0.25f);
                 else
                     ComboAttack = Player.InputBufferContainsCombo(tr_combo_left, 0.25f);

@@ -48,7 +48,7 @@ namespace Chasm.Gameplay.Weapons
             // the trident no mana is checked or spent.
             if (ID == "rod_crystal")
             {
-                if (this.Facing == WeaponFacing.Right)
+                if (this.Facing == Direction.Right)
                     ComboAttack = Player.InputBufferContainsCombo(cr_combo_left, 0.25f);
                 else
                     ComboAttack = Player.InputBufferContainsCombo(cr_combo_right, 0.25f);

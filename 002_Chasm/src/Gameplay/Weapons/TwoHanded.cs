@@ -1,5 +1,4 @@
 using System;
-using Chasm.Entities.Players;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 

@@ -349,7 +349,7 @@ public class Weapon : Item
 
     protected virtual void EnemyHit(Enemy e)
     {
-        if (this.ID == "knife_ritual" && e.BloodType == EnemyBlood.Red)
+        if (this.ID == "knife_ritual" && e.BloodType == BloodType.Blood)
         {
             // restore some health when the enemy has blood.
             if (Player.HPCurrent < Player.HPMax)

@@ -1,6 +1,5 @@
 using System;
 using welsalor.common;
-using welsalor.iso.inventory;
 using Microsoft.Xna.Framework;
 
 namespace Chasm.Gameplay.Weapons
