@@ -13,7 +13,7 @@ namespace Chasm.Gameplay
 	/// and send shockwaves both ways along the floor. Only one of the flags drives each frame, in
 	/// the order checked in UpdatePattern.
 	/// </summary>
-	public class WendigoRockPoundPattern : BossPattern
+	public class WendigoRockPoundPattern : BossPattern, IAttacking
 	{
 		private readonly Animation2D LatchAnimation;
 		private readonly Animation2D LeapAnimation;
