@@ -7,7 +7,7 @@ using Color = Microsoft.Xna.Framework.Color;
 
 namespace Chasm.Gameplay
 {
-	[Debug.Category("Catacombs")]
+	[welsalor.common.Debug.Category("Catacombs")]
 	public class BigFlyPod : Spawner
 	{
 		Animation2D IdleAnimation;

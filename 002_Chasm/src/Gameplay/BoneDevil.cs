@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Chasm.Gameplay {
-	[Debug.Category("Catacombs")]
+	[welsalor.common.Debug.Category("Catacombs")]
 	public class BoneDevil : FloatyEnemy {
 		const float MovementDelay = 1.5f;
 		const int animationCount = 5;

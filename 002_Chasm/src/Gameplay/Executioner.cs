@@ -12,7 +12,7 @@ namespace Chasm.Gameplay
     /// Ranged enemy that steps forward and back to keep its distance. It throws a spinning chained
     /// axe, lets it drop to the ground, then drags it back.
     /// </summary>
-    [Debug.Category("Keep")]
+    [welsalor.common.Debug.Category("Keep")]
     public class Executioner : Enemy
     {
         private const int ChainLengthIdle = 8;

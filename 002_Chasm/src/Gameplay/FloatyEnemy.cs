@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace Chasm.Gameplay {
-	[Debug.Category("ignore")]
+	[welsalor.common.Debug.Category("ignore")]
 	public class FloatyEnemy : Enemy {
 
 		protected float CurrentSpeed;

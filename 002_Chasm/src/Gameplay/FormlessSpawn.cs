@@ -9,7 +9,7 @@ namespace Chasm.Gameplay
 	/// Magma enemy. Melee & projectile attack.
 	/// </summary>
 	
-	[Debug.Category("Magma")]
+	[welsalor.common.Debug.Category("Magma")]
 	public class FormlessSpawn : StrafingEnemy
 	{
 		const float Attack2CooldownMax = 2.5f;

@@ -9,7 +9,7 @@ namespace Chasm.Gameplay
 	/// Magma enemy. Projectile attack.
 	/// </summary>
 	
-	[Debug.Category("Magma")]
+	[welsalor.common.Debug.Category("Magma")]
 	public class Grell: FloatyEnemy
 	{
 		Animation2D _idleAnimation,

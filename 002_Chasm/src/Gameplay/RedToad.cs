@@ -5,7 +5,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Chasm.Gameplay
 {
-    [Debug.Category("Gardens")]
+    [welsalor.common.Debug.Category("Gardens")]
     public class RedToad : Slime
     {
         private float _elapsedAttacktime;

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Chasm.Gameplay
 {
-    [Debug.Category("Gardens")]
+    [welsalor.common.Debug.Category("Gardens")]
     public class RockGolem : Enemy
     {
         /// <summary>

@@ -9,7 +9,7 @@ namespace Chasm.Gameplay
 	/// Magma enemy. Melee & projectile attack.
 	/// </summary>
 	
-	[Debug.Category("Magma")]
+	[welsalor.common.Debug.Category("Magma")]
 	public class Shambler : Enemy
 	{
 		const float MovementDelay = 0.5f,

@@ -5,7 +5,7 @@ using Chasm.Engine;
 
 namespace Chasm.Gameplay
 {
-    [Debug.Category("Mines")]
+    [welsalor.common.Debug.Category("Mines")]
     public class Slime : Enemy
     {
         /// <summary>

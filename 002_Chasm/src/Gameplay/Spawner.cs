@@ -9,7 +9,7 @@ using Microsoft.Xna.Framework.Input;
 
 namespace Chasm.Gameplay
 {
-	[Debug.Category("ignore")]
+	[welsalor.common.Debug.Category("ignore")]
 	public class Spawner : Enemy, IEnemyParent
 	{
 		

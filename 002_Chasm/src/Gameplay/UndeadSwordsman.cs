@@ -11,7 +11,7 @@ namespace  Chasm.Gameplay
     /// Melee enemy that patrols around its spawn point, then chases the player, backs away, blocks
     /// at random and lunges with a sliding sword attack.
     /// </summary>
-    [Debug.Category("Keep")]
+    [welsalor.common.Debug.Category("Keep")]
     public class UndeadSwordsman : Enemy
     {
         protected Animation2D idleAnimation;

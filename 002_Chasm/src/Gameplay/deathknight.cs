@@ -18,7 +18,7 @@ namespace Chasm.Gameplay
     /// (Attack2) and a ghost summon (Attack3). On death it explodes for two seconds, then saves the
     /// kill and opens the room's door.
     /// </summary>
-    [Debug.Category("Keep")]
+    [welsalor.common.Debug.Category("Keep")]
     public class DeathKnight : Enemy
     {
         /// <summary>
