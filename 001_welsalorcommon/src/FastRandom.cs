@@ -13,7 +13,7 @@ namespace welsalor.common
         /// <summary>
         /// Hands out seeds to generators created without one, so two made at once still differ.
         /// </summary>
-        private static readonly Random SeedSource = new Random();
+        private static readonly System.Random SeedSource = new System.Random();
 
         private uint _x, _y, _z, _w;
 

@@ -177,7 +177,7 @@ namespace welsalor.common
             return true;
         }
 
-        public static bool RectangleIntersect(Microsoft.Xna.Framework.Rectangle value1, Microsoft.Xna.Framework.Rectangle value2, out Microsoft.Xna.Framework.Rectangle overlap)
+        public static bool RectangleIntersect(this Microsoft.Xna.Framework.Rectangle value1, Microsoft.Xna.Framework.Rectangle value2, out Microsoft.Xna.Framework.Rectangle overlap)
         {
             if (value1.Intersects(value2))
             {
@@ -197,7 +197,7 @@ namespace welsalor.common
         /// True only when the centres are closer than the summed radii; circles that just touch
         /// return false. The variable holds the sum of the radii, not its square.
         /// </summary>
-        public static bool CircleIntersect(Vector2 aPos, float aRadius, Vector2 bPos, float bRadius)
+        public static bool CircleIntersect(this Vector2 aPos, float aRadius, Vector2 bPos, float bRadius)
         {
             float sumRadiusSqr = aRadius + bRadius;
             float distance = Vector2.Distance(aPos, bPos);
@@ -205,7 +205,7 @@ namespace welsalor.common
             return result;
         }
 
-        public static bool PointInRectangle(Vector2 p, Rectangle r)
+        public static bool PointInRectangle(this Vector2 p, Rectangle r)
         {
             // exclude the right and bottom edges, this improves tile collision resolution
             // by preferring the tile in the direction of motion when potentially overlapping 2 tiles
@@ -342,7 +342,7 @@ namespace welsalor.common
             return vector;
         }
 
-        public static float Vector2ToRadians(Vector2 vector)
+        public static float Vector2ToRadians(this Vector2 vector)
         {
             double theta = Math.Atan2(vector.Y, vector.X);
             return MathHelper.WrapAngle((float)theta);
@@ -374,7 +374,7 @@ namespace welsalor.common
             return p;
         }
 
-        public static float AngleBetweenVectors(Vector2 startPosition, Vector2 endPosition)
+        public static float AngleBetweenVectors(this Vector2 startPosition, Vector2 endPosition)
         {
             return MathHelper.WrapAngle((float)Math.Atan2(endPosition.Y - startPosition.Y, endPosition.X - startPosition.X));
         }
@@ -397,7 +397,7 @@ namespace welsalor.common
             RandSequential.Reinitialise(seed);
         }
 
-        public static float RandomBetween(float min, float max)
+        public static float RandomBetween(this float min, float max)
         {
             return min + (float)RandUnsequential.NextDouble() * (max - min);
         }
@@ -420,14 +420,14 @@ namespace welsalor.common
             return RandomBetween(0, 2) == 0;
         }
 
-        public static int RandomBetween(int min, int max)
+        public static int RandomBetween(this int min, int max)
         {
             // Next has an exclusive upper bound, so max is never returned; an empty or reversed
             // range returns min.
             return max > min ? RandUnsequential.Next(min, max) : min;
         }
 
-        public static int RandomBetweenSeq(int min, int max)
+        public static int RandomBetweenSeq(this int min, int max)
         {
             return max > min ? RandSequential.Next(min, max) : min;
         }
@@ -437,7 +437,7 @@ namespace welsalor.common
         /// </summary>
         /// <returns>The deep clone.</returns>
         /// <param name="obj">The object.</param>
-        public static T DeepClone<T>(T obj) where T : IBinarySaveLoad
+        public static T DeepClone<T>(this T obj) where T : IBinarySaveLoad
         {
             // Uses the runtime type rather than T, so a subclass is cloned as itself. That type
             // needs a public parameterless constructor.
@@ -519,7 +519,7 @@ namespace welsalor.common
         /// only, so a new font or width with the same text returns the old result unless cache is
         /// false.
         /// </summary>
-        public static string WrapText(string text, SpriteFont font, int length, bool cache = true)
+        public static string WrapText(this string text, SpriteFont font, int length, bool cache = true)
         {
             if (text == null)
             {
@@ -624,7 +624,7 @@ namespace welsalor.common
             return outVal;
         }
 
-        public static Vector2 HeadToPosition(Vector2 original, Vector2 target, float speed)
+        public static Vector2 HeadToPosition(this Vector2 original, Vector2 target, float speed)
         {
             float distance = Vector2.Distance(original, target);
 
@@ -655,7 +655,7 @@ namespace welsalor.common
             return MathHelper.WrapAngle(currentAngle + angleDif);
         }
 
-        public static float HeadToFloat(float original, float target, float speed)
+        public static float HeadToFloat(this float original, float target, float speed)
         {
             var ret = original;
             if (original < target)
@@ -709,7 +709,7 @@ namespace welsalor.common
         /// Each axis moves by a fixed step and can overshoot, so a point may wobble around the
         /// target.
         /// </summary>
-        public static Vector2 HeadToPosition(Vector2 original, Vector2 target, Vector2 speed)
+        public static Vector2 HeadToPosition(this Vector2 original, Vector2 target, Vector2 speed)
         {
             if (original.X < target.X)
             {

@@ -328,7 +328,7 @@ namespace welsalor.common.Graphics
         }
 
         [ScriptMethod]
-        public void CameraShake(float duration, float speed, int intensity)
+        public void CameraShake(float duration, float speed, int intensity = 1)
         {
             if (_infiniteShake) return;
             // Rumble is used only for shakes shorter than one second.
