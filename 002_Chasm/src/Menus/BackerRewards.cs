@@ -1,5 +1,3 @@
-using Gameplay;
-using Gameplay.GameControllers.Environment;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Chasm.Gameplay;

@@ -1,5 +1,6 @@
 using welsalor.common;
 using welsalor.common.Graphics;
+using CSVProcessor = welsalor.common.CSVProcessor;
 using Chasm.Gameplay;
 using Chasm.Graphics;
 using Chasm.Menus.UI;

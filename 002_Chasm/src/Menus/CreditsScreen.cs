@@ -1,13 +1,9 @@
 using Chasm.Menus.UI;
-using Chasm.Net.Web;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using IAPButtonList = Chasm.Menus.UI.ButtonList;
 using Chasm.Util;
-using Chasm.Net;
 using welsalor.common;
 using welsalor.common.Graphics;
-using Chasm.Net.Common;
 
 namespace Chasm.Menus
 {

@@ -1,6 +1,5 @@
 using welsalor.common;
 using welsalor.common.Graphics;
-using welsalor.common.Input;
 using welsalor.common.Tween;
 using Chasm.Gameplay;
 using Chasm.Graphics;

@@ -1,10 +1,7 @@
 namespace Chasm.Menus
 {
-    using Chasm.Audio;
     using Chasm.Gameplay;
     using Chasm.Graphics;
-    using Chasm.Gameplay.Logic;
-    using Chasm.Platform.XGE.Platforms;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
     using System;
@@ -23,10 +20,10 @@ namespace Chasm.Menus
         private RoomInstance surface;
         private RoomInstance outpost;
         private RoomInstance current;
-        private Chasm.Gameplay.Logic.NPC Basden;
-        private Chasm.Gameplay.Logic.NPC Cmdr;
+        private NPC Basden;
+        private NPC Cmdr;
         private NPCBody MM;
-        private Chasm.Gameplay.Logic.EndingNPC grant;
+        private EndingNPC grant;
         private OutpostBalloon balloon;
         private bool useBalloon;
         private CommanderState cmdState;
@@ -103,7 +100,7 @@ namespace Chasm.Menus
             // Basden. Phase7 does nothing itself and waits for Basden_OnSpecial2.
             this.MM.FinishedPath += new Action(this.mm_FinishedPath);
             this.MM.OnSpecial1 += new Action(this.MM_OnSpecial1);
-            this.Basden = this.current.GetPropById<Chasm.Gameplay.Logic.NPC>(105277);
+            this.Basden = this.current.GetPropById<NPC>(105277);
             this.Basden.OnSpecial1 += new Action(this.Basden_OnSpecial1);
             this.Basden.OnSpecial2 += new Action(this.Basden_OnSpecial2);
             GlobalShare.IgnoreInput = true;
@@ -152,7 +149,7 @@ namespace Chasm.Menus
             GlobalShare.Menus.CloseNPCMenu();
             GlobalShare.Menus.RemoveAll();
             GlobalShare.MusicPlayer.PlaySong("epilogue");
-            this.Cmdr = this.current.GetPropById<Chasm.Gameplay.Logic.NPC>(105273);
+            this.Cmdr = this.current.GetPropById<NPC>(105273);
             this.cmdIdle = Database.GetAnimationPooled("npc_outpost_commander_swordidle", false);
             this.cmdDrawSword = Database.GetAnimationPooled("npc_outpost_commander_drawsword", false);
             this.cmdHoldSword = Database.GetAnimationPooled("npc_outpost_commander_holdsword", false);
@@ -167,7 +164,7 @@ namespace Chasm.Menus
             // With the platinum flag set, the balloon replaces the grant NPC. Exactly one of the
             // two is alive.
             this.useBalloon = GlobalShare.WorldSaveState.GetBoolValue("grant_platinum");
-            this.grant = this.current.GetPropById<Chasm.Gameplay.Logic.EndingNPC>(106907);
+            this.grant = this.current.GetPropById<EndingNPC>(106907);
             this.grant.IsAlive = !this.useBalloon;
             this.balloon = this.current.GetPropById<OutpostBalloon>(106910);
             this.balloon.IsAlive = this.useBalloon;
@@ -597,7 +594,7 @@ namespace Chasm.Menus
                                     // the room's generic props.
                                     for (int i = 0; i < this.current.GenericProps.Count; i++)
                                     {
-                                        Chasm.Gameplay.Logic.EndingNPC ending = this.current.GenericProps[i] as Chasm.Gameplay.Logic.EndingNPC;
+                                        EndingNPC ending = this.current.GenericProps[i] as EndingNPC;
                                         if (ending != null)
                                         {
                                             ending.Cheer();

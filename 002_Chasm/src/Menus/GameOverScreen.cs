@@ -2,7 +2,6 @@ using System;
 using Chasm.Gameplay;
 using Chasm.Graphics;
 using Chasm.Menus.UI;
-using Chasm.Storage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -225,7 +225,7 @@ public class GearMenuItem : PlayerMenuItem
 	{
 		if (_gearSpellUpgradeUi.Active)
 		{
-			_gearSpellUpgradeUi.Update(elapsedTime, isActive: true);
+			_gearSpellUpgradeUi.Update(elapsedTime, focused: true);
 			return;
 		}
 		// Must run before input handling so itemIndex is checked against the current slot's list.

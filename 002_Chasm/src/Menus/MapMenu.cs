@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -1419,7 +1420,7 @@ namespace Chasm.Menus
                     if (!GlobalShare.WorldSaveState.ScreensExplored.Contains(cord))
                         continue;
 
-                    mapPos = this.RoomToMapPosition(roomInstance, location, prop.Position, cellWidth, centerOffset);
+                    mapPos = RoomToMapPosition(roomInstance, location, prop.Position, cellWidth, centerOffset);
                     walls.DrawMap(sb, mapPos);
                 }
             }
@@ -1589,7 +1590,7 @@ namespace Chasm.Menus
                         {
                             SpawnPoint point = instance.ItemSpawnPoints[count];
 
-                            if (point.SpawnType == SpawnType.Treasure)
+                            if (point.SpawnType == SpawnType.Item)
                             {
                                 string key = point.SaveKey;
 

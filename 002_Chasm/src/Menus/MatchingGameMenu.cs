@@ -8,7 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
 using Chasm.Menus.UI;
 using Chasm.Gameplay;
-using Chasm.Gameplay.GameObjectModels;
 
 using welsalor.common;
 using welsalor.common.Linq;

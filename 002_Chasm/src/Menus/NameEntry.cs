@@ -10,6 +10,7 @@ using Chasm.Util;
 using Microsoft.Xna.Framework.Input;
 using Chasm.Gameplay;
 using welsalor.common;
+using MessageBox = Chasm.Menus.UI.MessageBox;
 
 namespace Chasm.Menus
 {
@@ -452,7 +453,7 @@ namespace Chasm.Menus
 				}
 
 				// Draw Made up of big boxes
-				MessageBox.DrawModelLarge(spriteBatch, new Point(77, 62), new Point(233, 106), false, opacity, filled: true);
+				MessageBox.DrawModelLarge(spriteBatch, new Point(77, 62), new Point(233, 106), false, opacity, true);
 
 				// Draw keys
 				Vector2 charPos = new Vector2(93, 70);

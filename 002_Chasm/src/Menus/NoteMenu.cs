@@ -80,7 +80,7 @@ namespace Chasm.Menus
             Vector2 vector = new Vector2(82f, 52f);
             PlayerMenuScreen.DrawBackground(sb, opacity);
             MenuManager.DrawMenuTitle(sb, this.title, 1f);
-            if (this.note.Style == NoteStyle.Page1)
+            if (this.note.Style == NoteStyle.Note)
             {
                 sb.Draw(Database.TextureAtlas["UI/ui_document_note"].Wrap.Texture, new Vector2(vector.X - 17f, vector.Y - 13f), new Rectangle?(Database.TextureAtlas["UI/ui_document_note"].SrcRect), Color.White);
             }
@@ -256,11 +256,11 @@ namespace Chasm.Menus
             {
                 this.pageText.Remove(0, this.pageText.Length);
             }
-            this.pageText.AppendWithoutGarbage<int>(this.CurrentPage + 1);
+            this.pageText.AppendWithoutGarbage(this.CurrentPage + 1);
             this.pageText.Append(" ");
             this.pageText.Append("/");
             this.pageText.Append(" ");
-            this.pageText.AppendWithoutGarbage<int>(this.Pages.Count);
+            this.pageText.AppendWithoutGarbage(this.Pages.Count);
             this.item = this.Pages[this.CurrentPage];
             this.padding = new Point(4, 8);
             string iD = this.item.ID;

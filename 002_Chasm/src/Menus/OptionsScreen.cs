@@ -12,6 +12,7 @@ using Chasm.Menus.UI;
 using System.Collections.Generic;
 using Chasm.Gameplay;
 using welsalor.common;
+using MessageBox = Chasm.Menus.UI.MessageBox;
 
 namespace Chasm.Menus {
 	/// <summary>
@@ -159,7 +160,7 @@ namespace Chasm.Menus {
 			// samples can be heard.
 			Ghettoblaster.SetUserVolume(MusicSlider.Value, !inPlayerMenu);
 			SoundHelper.Play(SoundHelper.SoundEffectType.Menu_Move);
-			Chasm.VisualStyle val = Chasm.VisualStyle.VCRTV;
+			Chasm.VisualStyle val = Chasm.VisualStyle.Pixel;
 			if (VisualStyle.Value == true) {
 				val = Chasm.VisualStyle.CRT;
 			}
@@ -416,7 +417,7 @@ namespace Chasm.Menus {
 			// down below one step stops playback.
 			if (oldMusicVal < MusicSlider.Increment && MusicSlider.Value > MusicSlider.Increment) {
 				Ghettoblaster.SetUserVolume(MusicSlider.Value);
-				GlobalShare.MusicPlayer.QueueSong(GlobalShare.MusicPlayer.SavedSong);
+				GlobalShare.MusicPlayer.QueueSong(GlobalShare.MusicPlayer.SavedSong, 0f);
 			}
 			else { 
 				Ghettoblaster.SetUserVolume(MusicSlider.Value);
@@ -746,8 +747,8 @@ namespace Chasm.Menus {
 			Scale.Value = ConfigReader.ReadInt("Scaling");
 
 			Fullscreen.Value = GlobalShare.Fullscreen;
-			var mode = GlobalShare.DesktopResolution;
-			Scale.Max = (int)Math.Floor((double)mode.X / (double)GlobalShare.NativeResolution.X);
+			var desktop = GlobalShare.DesktopResolution;
+			Scale.Max = (int)Math.Floor((double)desktop.X / (double)GlobalShare.NativeResolution.X);
 			if (Scale.Value > Scale.Max) {
 				Scale.Value = Scale.Max;
 			}
@@ -756,7 +757,7 @@ namespace Chasm.Menus {
 			for (int i = 0; i < _resolutionPicker.Items.Count;i++) {
 				var modeStr = _resolutionPicker.Items[i];
 				var settingMode = _displayModes[modeStr];
-				if (settingMode.Width == mode.X && settingMode.Height == mode.Y) {
+				if (settingMode.Width == desktop.X && settingMode.Height == desktop.Y) {
 					_resolutionPicker.SelectedIndex = i;
 					break;
 				}

@@ -8,10 +8,10 @@ using Microsoft.Xna.Framework.Input;
 using Chasm.Menus.UI;
 using Chasm.Gameplay;
 using Chasm.Graphics;
-using Chasm.Menus.UI.Objects;
 using welsalor.common;
 using welsalor.common.Graphics;
 using welsalor.common.Tween;
+using MessageBox = Chasm.Menus.UI.MessageBox;
 
 namespace Chasm.Menus
 {

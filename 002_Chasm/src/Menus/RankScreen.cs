@@ -1,8 +1,5 @@
 using System;
 using Chasm.Menus.UI;
-using Chasm.Net.Common;
-using Chasm.Net.Services;
-using Chasm.Net.Services.ServiceInterfaces;
 using Chasm.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -10,7 +10,6 @@ using SDL2;
 
 using Chasm.Gameplay;
 using Chasm.Menus.UI;
-using Chasm.Gameplay.GameObjectModels;
 
 namespace Chasm.Menus
 {

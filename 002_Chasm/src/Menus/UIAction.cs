@@ -1,4 +1,3 @@
-using Gameplay;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 

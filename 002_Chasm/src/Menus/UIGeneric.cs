@@ -1,5 +1,4 @@
 using System;
-using Gameplay;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

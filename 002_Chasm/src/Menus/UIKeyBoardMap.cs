@@ -1,9 +1,8 @@
-using Gameplay;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
+using System.Linq;
 using Chasm.Gameplay;
-using Chasm.Gameplay.Players;
 using welsalor.common.Debug;
 using welsalor.common.Linq;
 using welsalor.common;

@@ -1,7 +1,5 @@
-using Gameplay;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using Chasm.Gameplay.xTile;
 using System.Text;
 
 namespace Chasm.Menus

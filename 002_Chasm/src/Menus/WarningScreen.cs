@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using welsalor.common;
 using welsalor.common.Graphics;
 using Chasm.Gameplay;

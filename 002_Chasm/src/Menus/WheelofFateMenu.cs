@@ -350,7 +350,7 @@ namespace Chasm.Menus {
                 var icon = Database.GetIcon("Items/ui_icons", new Point(i, 22));
 
                 Vector2 pos = locationWheel + Utility.RadiansToVector2(n) * 70;
-                sb.Draw(icon.Wrap.Texture, pos.Round(), icon.SrcRect, Color.White, 0, new Vector2(8, 8), 1f, SpriteEffects.None, 0);
+                sb.Draw(icon.Wrap.Texture, Vector2.Round(pos), icon.SrcRect, Color.White, 0, new Vector2(8, 8), 1f, SpriteEffects.None, 0);
                 n -= 0.523599f;
             }
 

@@ -221,7 +221,7 @@ namespace Chasm.Menus.UI
 
         //draws the small old school dialog box
         public static void DrawModel(SpriteBatch spriteBatch, Point menuPos, Point menuSize, 
-            bool isImportant, float currentOpacity, bool drawLeftSide = true, bool usetransparent = false)
+            bool isImportant = false, float currentOpacity = 1f, bool drawLeftSide = true, bool usetransparent = false)
         {
             // Nine-slice from an atlas cell: 4x5 corners at offsets 0 and 7 on X and 0 and 8 on Y,
             // with 1-pixel edge and centre strips at 5 and 6. menuSize should be at least 8x10, or
@@ -299,7 +299,7 @@ namespace Chasm.Menus.UI
 
         //draws the large, new looking dialog box
         public static void DrawModelLarge(SpriteBatch spriteBatch, Point menuPos, Point menuSize,
-            bool isImportant, float currentOpacity, bool usetransparent = false)
+            bool isImportant, float currentOpacity = 1f, bool usetransparent = false)
         {
             // Like DrawModel but with 5-pixel corners and a 6-pixel bottom row. For example, a
             // 100x50 box gets a 90x39 centre fill at (5, 5).

@@ -11,8 +11,8 @@ namespace Chasm.Menus.UI
 
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
-    using Steamworks;
     using System.Collections.Generic;
+    using System.Linq;
     #endregion
     #endregion
 
@@ -110,7 +110,7 @@ namespace Chasm.Menus.UI
                 _translationIndex = 0;
                 _nextTranslation = 0.3f;
                 _ladoriLines = new List<string>();
-                welsalor.common.Random rnd = new welsalor.common.Random(_message.GetHashCode());
+                welsalor.common.FastRandom rnd = new welsalor.common.FastRandom(_message.GetHashCode());
                 for (int j = 0; j < _message.StringLines.Count; j++)
                 {
                     string line = string.Empty;
@@ -302,7 +302,7 @@ namespace Chasm.Menus.UI
 
             SpriteFont font = _message.CustomInfo.Font != null ? GlobalShare.Font_Regular : _message.CustomInfo.Font;
 
-            Vector2 position = RelativePosition.Round();
+            Vector2 position = Vector2.Round(RelativePosition);
             Vector2 fudge = Vector2.Zero;
 
 

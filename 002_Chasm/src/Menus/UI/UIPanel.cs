@@ -4,7 +4,6 @@ using Chasm.Menus.UI;
 using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using welsalor.common.Utility;
 using welsalor.common;
 
 
