@@ -431,7 +431,7 @@ namespace Chasm {
             if (GlobalShare.WorldSaveState.IsMortal) {
                 GlobalShare.WorldSaveState.Died = true;
                 GlobalShare.UserInfo.DeadGames.Add(GlobalShare.WorldSaveState.UniqueId);
-                GlobalShare.WorldSaveState.SaveThread();
+                GlobalShare.WorldSaveState.SaveThread(null);
             }
 
             // Controls are released so the death screen can take input even if a script had locked

@@ -275,7 +275,7 @@ namespace Chasm
 			Point p1 = new Point((int)Position.X - HalfWidth, (int)Position.Y - HalfHeight - 1);
 			Point p2 = new Point((int)Position.X + HalfWidth, p1.Y);
 			Point result = new Point();
-			return GlobalShare.World.Raycast(p1, p2, out result, (int)Position.X, false);
+			return GlobalShare.World.Raycast(p1, p2, ref result, (int)Position.X, false, true, true, false);
 		}
 		
 		/// <summary>
@@ -350,10 +350,10 @@ namespace Chasm
 				}
 			}
 			
-			Point result;
+			Point result = new Point();
 			if (Input.IsAttemptingMoveLeft)
 			{
-				Point rayResult;
+				Point rayResult = new Point();
 				// The probe starts 5 pixels above centre, one pixel outside the body, and runs
 				// down to the centre row.
 				Vector2 initial = new Vector2(Position.X - HalfWidth - 1, Position.Y - 5);
@@ -361,7 +361,7 @@ namespace Chasm
 				TileType tt = GlobalShare.World.GetTileType(new Point((int)initial.X / Globals.TileSize, (int)initial.Y / Globals.TileSize));
 				// A normal 45-degree ceiling tile counts as a wall even when the ray misses it.
 				bool tileCase = (ts == TileShape.Ceiling45Left || ts == TileShape.Ceiling45Right) && tt == TileType.Normal;
-				RaycastResult raycast = GlobalShare.World.RaycastResults(new Point((int)initial.X, (int)initial.Y), new Point((int)Position.X - HalfWidth - 1, (int)Position.Y), out rayResult, out result, (int)Position.X - HalfWidth - 1);
+				RaycastResult raycast = GlobalShare.World.RaycastResults(new Point((int)initial.X, (int)initial.Y), new Point((int)Position.X - HalfWidth - 1, (int)Position.Y), ref rayResult, ref result, (int)Position.X - HalfWidth - 1, true, true, true, false);
 				// A pushable prop is not a wall to slide on.
 				if (tileCase || (raycast.Hit && !(raycast.IsProp && raycast.Prop is PushableProp)))
 				{
@@ -372,12 +372,12 @@ namespace Chasm
 			}
 			else if (Input.IsAttemptingMoveRight)
 			{
-				Point rayResult;
+				Point rayResult = new Point();
 				Vector2 initial = new Vector2(Position.X + HalfWidth + 1, Position.Y - 5);
 				TileShape ts = GlobalShare.World.GetTileShape(new Point((int)initial.X / Globals.TileSize, (int)initial.Y / Globals.TileSize));
 				TileType tt = GlobalShare.World.GetTileType(new Point((int)initial.X / Globals.TileSize, (int)initial.Y / Globals.TileSize));
 				bool tileCase = (ts == TileShape.Ceiling45Left || ts == TileShape.Ceiling45Right) && tt == TileType.Normal;
-				RaycastResult raycast = GlobalShare.World.RaycastResults(new Point((int)initial.X, (int)initial.Y), new Point((int)Position.X + HalfWidth + 1, (int)Position.Y), out rayResult, out result, (int)Position.X + HalfWidth + 1);
+				RaycastResult raycast = GlobalShare.World.RaycastResults(new Point((int)initial.X, (int)initial.Y), new Point((int)Position.X + HalfWidth + 1, (int)Position.Y), ref rayResult, ref result, (int)Position.X + HalfWidth + 1, true, true, true, false);
 				if (tileCase || (raycast.Hit && !(raycast.IsProp && raycast.Prop is PushableProp)))
 				{
 					Facing = Direction.Left;
@@ -589,10 +589,10 @@ namespace Chasm
 				&& CanParachute
 				&& ActionMachine == ActionState.None)
 			{
-				Point result0;
-				Point result1;
+				Point result0 = new Point();
+				Point result1 = new Point();
 				// A parachute opens only with no ground within 6 pixels below the feet.
-				bool collision = GlobalShare.World.RaycastResults(new Point((int)Position.X, (int)Position.Y + HalfHeight), new Point((int)Position.X, (int)Position.Y + HalfHeight + 6), out result0, out result1, (int)Position.X).Hit;
+				bool collision = GlobalShare.World.RaycastResults(new Point((int)Position.X, (int)Position.Y + HalfHeight), new Point((int)Position.X, (int)Position.Y + HalfHeight + 6), ref result0, ref result1, (int)Position.X, false, true, false, false).Hit;
 				if (!collision)
 				{
 					return true;

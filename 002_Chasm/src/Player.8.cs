@@ -98,7 +98,7 @@ namespace Chasm
 							// before the colorize effect is set. The effect then covers only the
 							// bar.
 							sb.End();
-							GlobalShare.World.SetupColorizeShader(color,0.5f,0,blue);
+							GlobalShare.World.SetupColorizeShader(color,0.5f,0,blue,false);
 							sb.Begin(SpriteSortMode.Deferred,BlendState.AlphaBlend,SamplerState.PointClamp,null,null,GlobalShare.ColorizeEffect);
 						}
 						hudHealth.Draw(sb,new Vector2(healthStartX+1,healthStartY+1),false,0,hudColor);
@@ -116,7 +116,7 @@ namespace Chasm
 						if(StatBarManaFlashTime>0)
 						{
 							sb.End();
-							GlobalShare.World.SetupColorizeShader(hudColor,0.5f,0,1);
+							GlobalShare.World.SetupColorizeShader(hudColor,0.5f,0,1,false);
 							sb.Begin(SpriteSortMode.Deferred,BlendState.AlphaBlend,SamplerState.PointClamp,null,null,GlobalShare.ColorizeEffect);
 						}
 						hudMagic.Draw(sb,new Vector2(healthStartX+1,healthStartY+14),false,0,hudColor);

@@ -98,7 +98,7 @@ namespace Chasm.Gameplay
 
 				for (y = minY; y <= maxY; y++)
 					if (!GlobalShare.World.Raycast(new Point((int) (PositionF.X) - HalfWidth, y), new Point((int) (PositionF.X) + HalfWidth, y),
-					            out currentHitPoint, (int) (PositionF.X), false, true, true, false, TileType.Normal))
+					            ref currentHitPoint, (int) (PositionF.X), false, true, true, false, TileType.Normal))
 						break;
 
 				if (minY != y)
@@ -112,7 +112,7 @@ namespace Chasm.Gameplay
 
 				for (y = minY; y >= maxY; y--)
 					if (!GlobalShare.World.Raycast(new Point((int) (PositionF.X) - HalfWidth, y), new Point((int) (PositionF.X) + HalfWidth, y),
-					            out currentHitPoint, (int) (PositionF.X), false, true, true, false, TileType.Normal))
+					            ref currentHitPoint, (int) (PositionF.X), false, true, true, false, TileType.Normal))
 						break;
 
 				if (minY != y)
@@ -138,13 +138,13 @@ namespace Chasm.Gameplay
 				Point point1 = new Point((int) Position.X + HalfWidth*dir, (int) PositionF.Y - HalfHeight);
 				Point point2 = new Point(point1.X, point1.Y + HalfHeight*2);
 
-				Point hitPoint;
+				Point hitPoint = new Point();
 
 				for (int amountHorizontal = 0; amountHorizontal < Math.Abs(_pixelVelocity.X); amountHorizontal++)
 				{
 					point1.X += dir;
 					point2.X += dir;
-					if (GlobalShare.World.Raycast(point1, point2, out hitPoint, (int) Position.X, ignoreBodies: ignoreBodies))
+					if (GlobalShare.World.Raycast(point1, point2, ref hitPoint, (int) Position.X, true, true, true, ignoreBodies))
 					{
 						TouchingWall = true;
 						// Position is already whole, so this equals amountHorizontal*dir: the body
@@ -163,13 +163,13 @@ namespace Chasm.Gameplay
 				Point point1 = new Point((int) Position.X - HalfWidth, (int) PositionF.Y + HalfHeight*dir);
 				Point point2 = new Point(point1.X + HalfWidth*2, point1.Y);
 
-				Point hitPoint;
+				Point hitPoint = new Point();
 
 				for (int amountHorizontal = 0; amountHorizontal < Math.Abs(_pixelVelocity.Y); amountHorizontal++)
 				{
 					point1.Y += dir;
 					point2.Y += dir;
-					if (GlobalShare.World.Raycast(point1, point2, out hitPoint, (int) Position.X))
+					if (GlobalShare.World.Raycast(point1, point2, ref hitPoint, (int) Position.X, false, true, dir < 0, false))
 					{
 						velocityInc.Y = (int) Position.Y + amountHorizontal*dir - Position.Y;
 						_pixelVelocity.Y = amountHorizontal*dir;
@@ -448,13 +448,13 @@ namespace Chasm.Gameplay
 					Point point1 = new Point((int) Position.X + HalfWidth*dir, (int) PositionF.Y - HalfHeight);
 					Point point2 = new Point(point1.X, point1.Y + HalfHeight*2);
 
-					Point firstHitPoint, secondHitPoint;
+					Point firstHitPoint = new Point(), secondHitPoint = new Point();
 
 					for (int amountHorizontal = 0; amountHorizontal < Math.Abs(_pixelVelocity.X); amountHorizontal++)
 					{
 						point1.X += dir;
 						point2.X += dir;
-						RaycastResult result = GlobalShare.World.RaycastResults(point1, point2, out firstHitPoint, out secondHitPoint,
+						RaycastResult result = GlobalShare.World.RaycastResults(point1, point2, ref firstHitPoint, ref secondHitPoint,
 						                                     (int) Position.X, true, true, true, false, _pushableProp);
 
 						// A hit stops the body unless it is a pushable prop, the body is on the
@@ -633,7 +633,7 @@ namespace Chasm.Gameplay
 			if (tileTypeAbove == TileType.BoilingBlood)
 				ignoreOneWay = true;
 
-			RaycastResult result = GlobalShare.World.PointCheck(position, ignoreSlopes, ignoreOneWay: ignoreOneWay, ignorePlatforms: IgnorePlatforms, ignoreTiles: ignoreTypes);
+			RaycastResult result = GlobalShare.World.PointCheck(position, ignoreSlopes, ignoreOneWay: ignoreOneWay, ignorePlatforms: IgnorePlatforms, includeTypes: ignoreTypes);
 
 			if (result.Hit)
 			{

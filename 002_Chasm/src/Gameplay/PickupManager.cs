@@ -101,7 +101,7 @@ namespace Chasm.Gameplay
         }
 
         [ScriptMethod]
-        public void Drop(string item, Vector2 position, Vector2 velocity, string saveStateKey)
+        public void Drop(string item, Vector2 position, Vector2 velocity, string saveStateKey = "")
         {
             // The index is taken before initializing, so if initialization throws the slot stays
             // listed as active.

@@ -299,7 +299,7 @@ namespace Chasm.Gameplay
 			return h*(float) vel;
 		}
 
-		public bool HitTest(Rectangle r, bool ignoreCanHit)
+		public bool HitTest(Rectangle r, bool ignoreCanHit = false)
 		{
 			if (Animation.Info.Hitboxes.Count > 0 && (ignoreCanHit || CanHit) && r.Intersects(Animation.Info.Hitboxes[Animation.CurrentFrame][0].GetTranslated(Position, false, 0f, 0, 1f)))
 			{
