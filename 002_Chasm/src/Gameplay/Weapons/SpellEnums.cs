@@ -43,14 +43,3 @@ namespace Chasm.Gameplay.Weapons
         Molotov2,
     }
 }
-
-namespace Chasm.Graphics
-{
-    public struct Snowflake
-    {
-        public Color Color;
-        public Vector2 Position;
-        public float RandomVelocity;
-        public Vector2 Velocity;
-    }
-}
