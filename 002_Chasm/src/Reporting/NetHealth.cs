@@ -135,11 +135,13 @@ namespace Chasm.Reporting
         {
             get
             {
-                // With a debugger attached, the URL comes from the config file and may be empty;
-                // callers must check for that.
-                if (Debugger.IsAttached)
+                // The config's ServiceURL, when set, points reports at another host (e.g. this
+                // machine). With a debugger attached it is used even when empty; callers must
+                // check for that.
+                string configured = ConfigReader.ReadString("ServiceURL");
+                if (Debugger.IsAttached || !string.IsNullOrEmpty(configured))
                 {
-                    return ConfigReader.ReadString("ServiceURL");
+                    return configured;
                 }
                 return "http://bugs.gamestudio.example";
             }
@@ -277,8 +279,8 @@ namespace Chasm.Reporting
                     {
                         string col = reader.ReadToEnd();
 										
-						// Clipboard access requires an STA thread, so a dedicated one is started
-						// and joined rather than using the calling thread.
+						// Clipboard access requires an STA thread where the platform has one, so a
+						// dedicated one is started and joined rather than using the calling thread.
 						Thread t = new Thread((object x) => {
 							try
 							{
@@ -289,7 +291,7 @@ namespace Chasm.Reporting
 							}
 						});
 						
-						t.SetApartmentState(ApartmentState.STA);
+						t.TrySetApartmentState(ApartmentState.STA);
 						t.Start();
 						t.Join();
 						

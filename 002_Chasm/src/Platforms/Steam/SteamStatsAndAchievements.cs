@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework.Graphics;
 using Steamworks;
 using System;
-using System.Windows.Forms;
 
 namespace Chasm.Platforms.Steam {
 	/// <summary>
