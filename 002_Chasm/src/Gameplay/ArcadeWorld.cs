@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Graphics.Particles;
 using Chasm;
 
 namespace Chasm.Gameplay
@@ -24,7 +23,7 @@ namespace Chasm.Gameplay
         {
             // Runs only in Normal transition state, so no second room change starts while one is
             // underway.
-            if (CurrentTransition != RoomTransition.Normal)
+            if (CurrentTransition != TransitionAction.None)
                 return;
 
             // Integer division buckets the vertical position into screen-height bands, so the door

@@ -7,11 +7,8 @@ using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
 
 using Chasm.Scripting;
-using Chasm.Gameplay.Dungeons;
-using Chasm.Gameplay.Characters;
 using Microsoft.Xna.Framework;
 using welsalor.common.Scripting.Attributes;
-using Chasm.Serialization;
 using welsalor.common.Scripting.Interfaces;
 
 namespace Chasm.Gameplay

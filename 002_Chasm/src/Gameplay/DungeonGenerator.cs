@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Chasm.Gameplay.Dialog;
-using Chasm.Gameplay.Enemies;
 using Chasm.Gameplay.OverWorld;
-using Chasm.Gameplay.OverWorld.RoomManager;
+using static Chasm.Gameplay.OverWorld.RoomManager;
 using Chasm.Gameplay.Props;
-using ChasmGame;
 using welsalor.common;
 using welsalor.common.Linq;
 using Microsoft.Xna.Framework;

@@ -1,6 +1,5 @@
 using System.IO;
 using Chasm.Graphics;
-using Chasm.Storage;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

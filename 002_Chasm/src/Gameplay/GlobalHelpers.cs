@@ -1,17 +1,10 @@
 using System;
-using Chasm.Graphics.Particles;
-using Chasm.HUD.Controls;
 using Chasm.Platforms;
-using Chasm.Storage;
 using welsalor.common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
-using Chasm.Graphics.Transitions;
-using welsalor.common.Gameplay.Dialog;
-using welsalor.common.Gameplay.Camera;
 using welsalor.common.Scripting.ScriptEditor;
-using welsalor.common.Gameplay.AutoCast;
 
 namespace Chasm.Gameplay
 {

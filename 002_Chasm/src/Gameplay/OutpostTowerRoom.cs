@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using Chasm.Storage;
 using welsalor.common.Scripting.Interfaces;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

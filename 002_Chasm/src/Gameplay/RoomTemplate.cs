@@ -195,11 +195,11 @@ namespace Chasm.Gameplay
                 int midStart = heightPerScreen * s;
                 for (int i = midStart; i < midStart+heightPerScreen; i++)
                 {
-                    if (CollisionTileMap[0, i].CollisionShape == CollisionShapes.Empty && !LeftDoors.Contains(s))
+                    if (CollisionTileMap[0, i].CollisionShape == TileShape.None && !LeftDoors.Contains(s))
                     {
                         LeftDoors.Add(s);
                     }
-                    if (CollisionTileMap[right, i].CollisionShape == CollisionShapes.Empty && !RightDoors.Contains(s))
+                    if (CollisionTileMap[right, i].CollisionShape == TileShape.None && !RightDoors.Contains(s))
                     {
                         RightDoors.Add(s);
                     }

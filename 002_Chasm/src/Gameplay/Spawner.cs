@@ -1,7 +1,6 @@
 using System;
 using welsalor.common;
 using Chasm.Graphics;
-using Chasm.Storage;
 using Microsoft.Xna.Framework;
 using Chasm.Gameplay;
 using Microsoft.Xna.Framework.Graphics;

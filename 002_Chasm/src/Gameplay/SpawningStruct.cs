@@ -2,11 +2,8 @@ using System;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Scripting.Helper;
-using welsalor.common.Serialize;
 using Chasm.Graphics;
 using Chasm.Scripting.Attributes;
-using Chasm.Scripting.Types;
-using Chasm.Serialize;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -5,7 +5,6 @@ using welsalor.common;
 using welsalor.common.Linq;
 
 using welsalor.common.Scripting.Attributes;
-using Chasm.Serialization;
 using welsalor.common.Scripting.Interfaces;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

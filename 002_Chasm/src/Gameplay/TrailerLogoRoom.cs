@@ -1,4 +1,3 @@
-using Chasm.Storage;
 using welsalor.common.Scripting.Interfaces;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Chasm.Scripting;
-using Chasm.Storage;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 

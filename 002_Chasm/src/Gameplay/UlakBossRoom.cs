@@ -1,6 +1,5 @@
 using System.IO;
 using Chasm.Scripting;
-using Chasm.Storage;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using Microsoft.Xna.Framework;

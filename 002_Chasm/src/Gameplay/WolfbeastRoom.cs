@@ -1,5 +1,4 @@
 using System.IO;
-using Chasm.Storage;
 using Chasm.Graphics;
 using welsalor.common.Scripting.Interfaces;
 using Microsoft.Xna.Framework;

@@ -241,19 +241,19 @@ namespace Chasm.Gameplay
 			{
 				if (reward == "sword_gildian")
 				{
-					if (GlobalShare.UserInfo.BackerTeir >= UserData.Teir.Hero)
+					if (GlobalShare.UserInfo.BackerTeir >= Tier.Tier2)
 					{
 						return true;
 					}
 				}
 				else if (reward == "sword_vipera")
 				{
-					if (GlobalShare.UserInfo.BackerTeir >= UserData.Teir.Noble)
+					if (GlobalShare.UserInfo.BackerTeir >= Tier.Tier3)
 					{
 						return true;
 					}
 				}
-				else if ((reward == "sword_elven" || reward == "accessory_elvennecklace" || reward == "bluecanary") && GlobalShare.UserInfo.BackerTeir >= UserData.Teir.Royalty)
+				else if ((reward == "sword_elven" || reward == "accessory_elvennecklace" || reward == "bluecanary") && GlobalShare.UserInfo.BackerTeir >= Tier.Tier4)
 				{
 					return true;
 				}

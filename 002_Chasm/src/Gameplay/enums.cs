@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Input;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Scripting;
 using welsalor.common.Scripting.Interfaces;
-using Chasm.Storage;
 using Chasm.Graphics;
 
 namespace Chasm.Gameplay

@@ -248,7 +248,7 @@ namespace Chasm.Gameplay.OverWorld
             _genConfig = new DungeonGenConfig();
             Areas = new Dictionary<string, Area>();
             _nameToId = new Dictionary<string, int>();
-            DungeonGenerator.Reset();
+            DungeonGenerator.Reset(false);
         }
         //Process A
         public void LoadTemplates(bool IgnoreDisabled = true)
@@ -2417,7 +2417,7 @@ namespace Chasm.Gameplay.OverWorld
 
             foreach (var t in tags)
             {
-                if (t.Condition == TagCondition.Between)
+                if (t.Condition == TagCondition.MinMax)
                 {
                     var value = 0;
 

@@ -41,6 +41,31 @@ namespace Chasm.Gameplay.OverWorld
         Dungeon
     }
 
+    /// <summary>
+    /// Kind of an editor link. Only Normal links are followed when fixed rooms are instanced
+    /// recursively.
+    /// </summary>
+    public enum LinkType
+    {
+        Normal
+    }
+
+    /// <summary>
+    /// Marks on a room instance, combined with |. The map colours a room by them.
+    /// </summary>
+    [System.Flags]
+    public enum RoomFlags
+    {
+        None = 0,
+        Secret = 1,
+        HubConnector = 2,
+        DoorConnections = 4,
+        NormalDoors = 8,
+        Portal = 16,
+        Shrine = 32,
+        CampFire = 64
+    }
+
     public enum RoomLinkType
     {
         RoomToRoom,
