@@ -552,10 +552,7 @@ namespace welsalor.common
                 }
                 _wrapBuilder.Append(words[i]);
                 _wrapBuilder.Append(' ');
-                // Adds the vector length of the measured size, which includes the height, while
-                // the wrap check uses only X. Lines therefore fill up sooner than their real
-                // width.
-                curlineLength += measure.Length() + spacelen;
+                curlineLength += measure.X + spacelen;
             }
             _lastOut = _wrapBuilder.ToString();
             return _lastOut;
