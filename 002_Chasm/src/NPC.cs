@@ -551,9 +551,9 @@ namespace Chasm
 		{
 			bool found = false;
 			var inventory = GetInventory();
-			// Only Normal rarity items stack by matching ID and rarity; any other rarity is always
+			// Only Common rarity items stack by matching ID and rarity; any other rarity is always
 			// added as its own entry.
-			if (item.Rarity == Rarity.Normal)
+			if (item.Rarity == ItemRarity.Common)
 			{
 				for (int i = 0; i < inventory.Count; i++)
 				{

@@ -5,7 +5,7 @@ using welsalor.common;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using welsalor.common.Debug;
-using Chasm.Gameplay.BossPatterns.LazerBlast;
+using EnergyCircle = Chasm.Gameplay.BossPatterns.LazerBlast.EnergyCircle;
 
 namespace Chasm.Gameplay
 {

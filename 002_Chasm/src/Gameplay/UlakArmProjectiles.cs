@@ -50,7 +50,7 @@ namespace Chasm.Gameplay
 				// Must check the same arms that Enter spawned, or it waits forever for an arm that
 				// never rises.
 				case PatternPhase.Phase1: //wait for arms to be out
-					if (ulak.Phase == UlakPhase.FirstPhase)
+					if (ulak.Phase == PatternPhase.Phase1)
 					{
 						if (chosenArm.State == UlakArm.ArmState.Idle)
 						{
@@ -93,7 +93,7 @@ namespace Chasm.Gameplay
 			switch (CurrentPhase)
 			{
 				case PatternPhase.Phase2:
-					if (ulak.Phase == UlakPhase.FirstPhase)
+					if (ulak.Phase == PatternPhase.Phase1)
 					{
 						chosenArm.StartState(UlakArm.ArmState.Projectile1);
 					}
@@ -128,7 +128,7 @@ namespace Chasm.Gameplay
 			}
 
 			//spawn arms
-			if (ulak.Phase == UlakPhase.FirstPhase)
+			if (ulak.Phase == PatternPhase.Phase1)
 			{
 				chosenArm.Spawn();
 			}

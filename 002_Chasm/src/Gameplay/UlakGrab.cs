@@ -82,19 +82,19 @@ namespace Chasm.Gameplay
 					var bubbleTime = 0.85f;
 					switch (ulak.Phase)
 					{
-						case PhaseState.Phase1:
+						case PatternPhase.Phase1:
 							if (this.ElapsedPhaseTime > bubbleTime)
 							{
 								return PatternPhase.Phase2;
 							}
 						break;
-						case PhaseState.Phase2:
+						case PatternPhase.Phase2:
 							if (this.ElapsedPhaseTime > bubbleTime - 0.2f)
 							{
 								return PatternPhase.Phase2;
 							}
 						break;
-						case PhaseState.Phase3:
+						case PatternPhase.Phase3:
 							if (this.ElapsedPhaseTime > bubbleTime - 0.4f)
 							{
 								return PatternPhase.Phase2;

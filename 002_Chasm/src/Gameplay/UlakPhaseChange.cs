@@ -79,7 +79,7 @@ namespace Chasm.Gameplay
 					if (this.ElapsedPhaseTime > 1f)
 					{
 						// Disable defence
-						GenericProp defender = GlobalShare.World.CurrentRoom.GetPropById(ulak.Phase == PhaseState.Phase1 ? 106343 : 106344);
+						GenericProp defender = GlobalShare.World.CurrentRoom.GetPropById(ulak.Phase == PatternPhase.Phase1 ? 106343 : 106344);
 						// Runs once only, because the phase changes on the same update.
 						defender.IsAlive = false;
 
@@ -130,7 +130,7 @@ namespace Chasm.Gameplay
 				case PatternPhase.Phase1:
 					// X is 150 in boss phase 1 and 215 otherwise, so the arm rises next to that
 					// phase's prop.
-					this.armPos = new Vector2(ulak.Phase == PhaseState.Phase1 ? 150 : 215, 1014);
+					this.armPos = new Vector2(ulak.Phase == PatternPhase.Phase1 ? 150 : 215, 1014);
 					break;
 
 				case PatternPhase.Phase2:
