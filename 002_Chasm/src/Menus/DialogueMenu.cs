@@ -119,7 +119,7 @@ public class DialogueMenu : MenuScreen
     {
         GlobalShare.LocalPlayer.ResetInput();
 
-        if (npc != null && _conversation != null && _conversation.PreAction != NPCPropertyAction.None)
+        if (npc != null && _conversation != null && _conversation.PreAction != SpecialAction.None)
         {
             npc.PerformAction(_conversation.PreAction);
         }
@@ -341,7 +341,7 @@ public class DialogueMenu : MenuScreen
                 // Move to the next conversation
                 if (_conversation != null && !Extensions.IsNullOrEmpty(_conversation.ForwardCommand))
                 {
-                    if (npc != null && _conversation.PostAction != NPCPropertyAction.None)
+                    if (npc != null && _conversation.PostAction != SpecialAction.None)
                     {
                         npc.FinishedTalking(_conversation.PostAction);
                     }

@@ -150,7 +150,7 @@ namespace Chasm.Gameplay.Props.Catacombs {
           Bounds = new Rectangle( ( int )Position.X, ( int )Position.Y - 5, ( int )( blocked.X - Position.X ), 10 );
           break;
         case Direction.Left:
-          Rotation = CMath.PI;
+          Rotation = MathHelper.Pi;
           Origin = new Vector2( SourceRect.Width, 0 );
           Position = new Vector2( reverseCol.X, Position.Y );
           var w = ( int )( Position.X - blocked.X );
@@ -314,7 +314,7 @@ namespace Chasm.Gameplay.Props.Catacombs {
           rot = 0;
           break;
         case Direction.Down:
-          rot = CMath.PIOver2;
+          rot = MathHelper.PiOver2;
 
           adj.Y = -1;
           break;
@@ -325,7 +325,7 @@ namespace Chasm.Gameplay.Props.Catacombs {
           adj.Y = -1;
           break;
         case Direction.Up:
-          rot = -CMath.PIOver2;
+          rot = -MathHelper.PiOver2;
           break;
       }
 
