@@ -1,7 +1,6 @@
 using Chasm.Graphics;
 using Chasm.Gameplay;
 using Chasm.Scripting;
-using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;

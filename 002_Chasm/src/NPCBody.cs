@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
 using System.IO;
 using Chasm.Gameplay;
-using System.Windows.Forms.Design;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Debug;

@@ -3,7 +3,6 @@ using System.IO;
 using Chasm.Graphics;
 using Chasm.Gameplay;
 using Chasm.Scripting;
-using FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;

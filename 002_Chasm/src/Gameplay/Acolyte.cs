@@ -1,9 +1,6 @@
 using welsalor;
 using welsalor.common;
 using Chasm.Graphics;
-using Chasm.Graphics.Particles;
-using Chasm.Helpers;
-using Chasm.Interfaces;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

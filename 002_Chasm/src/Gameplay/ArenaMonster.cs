@@ -1,5 +1,4 @@
 using Chasm.Graphics;
-using Chasm.Storage;
 using welsalor.common;
 using welsalor.common.Debug;
 using Microsoft.Xna.Framework;

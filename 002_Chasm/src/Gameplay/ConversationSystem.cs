@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.IO;
 using welsalor.common;
 using welsalor.common.Graphics;
-using welsalor.common.Graphics.Serializer;
 
 namespace Chasm.Gameplay
 {

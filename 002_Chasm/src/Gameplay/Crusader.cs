@@ -1,8 +1,6 @@
 using System;
 using welsalor.common.Debug;
-using Chasm.Gameplay.Collisions;
 using Chasm.Graphics;
-using Chasm.Sounds;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

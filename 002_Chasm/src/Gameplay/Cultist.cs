@@ -3,7 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
 using welsalor.common.Debug;
 using Chasm.Graphics;
-using Chasm.Storage;
 
 namespace Chasm.Gameplay
 {

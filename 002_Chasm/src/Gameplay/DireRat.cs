@@ -2,7 +2,6 @@ using System;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Gameplay.AI;
 using welsalor.common.Debug;
 using welsalor.common;
 

@@ -6,7 +6,6 @@ using Chasm.Graphics;
 using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Storage;
 using Microsoft.Xna.Framework.Audio;
 
 namespace Chasm.Gameplay

@@ -3,12 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using welsalor.common;
 using Microsoft.Xna.Framework;
-using Chasm.Data;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Utils;
 using Chasm.Graphics;
 using welsalor.common.Debug;
-using Steamworks;
 namespace Chasm.Gameplay
 {
     [Category("ignore")]

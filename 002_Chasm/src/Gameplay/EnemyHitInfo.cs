@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Chasm.Gameplay.Enemies;
 using Microsoft.Xna.Framework;
 using Chasm.Graphics;
 

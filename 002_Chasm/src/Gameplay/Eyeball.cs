@@ -1,7 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Chasm.Graphics;
-using Discord;
+using welsalor.common;
 
 namespace Chasm.Gameplay
 {

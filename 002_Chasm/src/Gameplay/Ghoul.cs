@@ -1,9 +1,6 @@
-using Chasm.Audio;
 using Chasm.Graphics;
-using Chasm.Graphics.Particles;
 using welsalor.common;
 using welsalor.common.Debug;
-using welsalor.common.Mathematics;
 using Microsoft.Xna.Framework;
 
 using System;

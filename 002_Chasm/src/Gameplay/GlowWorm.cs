@@ -4,12 +4,9 @@ using System.Linq;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Physics;
 
 using welsalor.common.Debug;
 using welsalor.common;
-using welsalor.common.Pool;
-using Chasm.Gameplay.AI;
 
 
 

@@ -3,7 +3,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
-using Chasm.Storage;
 using welsalor.common;
 
 namespace Chasm.Gameplay

@@ -7,8 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common;
-using welsalor.common.Template;
-using welsalor.common.Triggers;
 
 #endregion
 namespace Chasm.Gameplay

@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
 using welsalor.common.Debug;
 using Chasm.Graphics;
-using Chasm.Storage;
 using Microsoft.Xna.Framework.Audio;
 
 namespace Chasm.Gameplay

@@ -1,6 +1,6 @@
 using System;
 using Chasm.Graphics;
-using Chasm.Utilities;
+using welsalor.common;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

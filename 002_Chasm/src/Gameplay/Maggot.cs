@@ -1,20 +1,12 @@
 using Chasm.Graphics;
 using System;
 using System.Collections.Generic;
-using Chasm.Framework;
 using Chasm.Gameplay;
-using Chasm.Gameplay.Abilities;
-using Chasm.Gameplay.Dynamic;
-using Chasm.Gameplay.Dynamic.Projectiles;
-using Chasm.Graphics.Particle;
-using Chasm.Graphics.Shaders;
-using Chasm.Input.Managers;
 using welsalor.common;
 using welsalor.common.Debug;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Steamworks;
 
 namespace Chasm.Gameplay
 {

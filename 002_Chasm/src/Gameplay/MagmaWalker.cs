@@ -2,9 +2,7 @@ using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
-using Steamworks;
 using welsalor.common.Debug;
-using Chasm.Framework;
 
 namespace Chasm.Gameplay
 {

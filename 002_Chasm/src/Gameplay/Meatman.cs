@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Chasm.Gameplay.CollisionInfo;
 using Chasm.Gameplay.Weapons;
 using Chasm.Graphics;
 using welsalor.common;

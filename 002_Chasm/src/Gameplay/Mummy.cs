@@ -1,7 +1,6 @@
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting;
-using Chasm.Gameplay.Effects;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,10 +1,7 @@
 using Chasm.Gameplay.Weapons;
-using Chasm.Gameplay.CollisionInfo;
 using Chasm.Graphics;
 using welsalor.common;
-using welsalor.common.Content;
 using welsalor.common.Debug;
-using welsalor.common.Graphics.Brushes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

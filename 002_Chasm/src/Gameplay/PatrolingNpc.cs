@@ -8,10 +8,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common;
-using welsalor.common.Template;
-using welsalor.common.Triggers;
-using Chasm.Storage;
-using Chasm.Gameplay.LogicCode;
 
 #endregion
 namespace Chasm.Gameplay

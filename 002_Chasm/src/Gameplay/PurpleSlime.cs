@@ -3,7 +3,6 @@ using System.Linq;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Gameplay.AI;
 using welsalor.common;
 using welsalor.common.Debug;
 

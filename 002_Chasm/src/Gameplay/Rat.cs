@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
-using Discord;
+using welsalor.common;
 
 namespace Chasm.Gameplay
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using welsalor.common;
 using Chasm.Graphics;
-using Chasm.Shared;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

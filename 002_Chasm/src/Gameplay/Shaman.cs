@@ -5,8 +5,6 @@ namespace Chasm.Gameplay
 	using welsalor.common;
 	using welsalor.common.Debug;
 	using welsalor.common.Scripting.Attributes;
-	using welsalor.virtualscript;
-	using Entities;
 	using Graphics;
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Graphics;

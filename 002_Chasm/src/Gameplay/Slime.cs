@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
 using welsalor.common;
 using Chasm.Graphics;
-using Chasm.Engine;
 
 namespace Chasm.Gameplay
 {

@@ -3,9 +3,6 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
 using welsalor.common.Debug;
-using welsalor.common.Pool;
-using Chasm.Utilities;
-using Chasm.Gameplay.AI;
 
 namespace Chasm.Gameplay
 {

@@ -13,8 +13,6 @@ using welsalor.common.Scripting;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Scripting.Helper;
 using welsalor.common.Lists;
-using Chasm.Gameplay.Enemies;
-using Chasm.Scripting.Types;
 
 namespace Chasm.Gameplay {
 	[ScriptEntity(true)]

@@ -1,10 +1,7 @@
 using System;
 using welsalor.common;
 using welsalor.common.Debug;
-using welsalor.common.Maths;
-using Chasm.Gameplay.Collisions;
 using Chasm.Graphics;
-using Chasm.Sounds;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -1,6 +1,4 @@
 using welsalor.common;
-using Chasm.Common;
-using Chasm.Content;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,6 +1,5 @@
 using System;
 using Chasm.Graphics;
-using Chasm.Gameplay.Physics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,7 +1,6 @@
 using System;
 using welsalor.common;
 using welsalor.common.Debug;
-using Chasm.Content;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

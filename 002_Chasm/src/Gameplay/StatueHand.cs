@@ -1,4 +1,3 @@
-using Chasm.Gameplay.Physics;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;

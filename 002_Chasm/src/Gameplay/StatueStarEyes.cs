@@ -4,9 +4,6 @@ using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
-using Chasm.Content;
-using Chasm.Common;
-using Chasm.Content.Graphics2D;
 
 namespace Chasm.Gameplay
 {

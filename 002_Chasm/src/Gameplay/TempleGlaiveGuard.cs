@@ -2,7 +2,7 @@ using System;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Utilities;
+using welsalor.common;
 
 namespace Chasm.Gameplay
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using welsalor.common;
-using Chasm.Gameplay.Responses;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Debug;
 using Chasm.Graphics;

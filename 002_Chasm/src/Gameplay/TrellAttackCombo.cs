@@ -1,6 +1,5 @@
 using System;
 using Microsoft.Xna.Framework;
-using Chasm.Gameplay.Responses;
 using Chasm.Graphics;
 
 namespace Chasm.Gameplay

@@ -1,7 +1,6 @@
 using System;
 using Microsoft.Xna.Framework;
 using welsalor.common;
-using Chasm.Gameplay.Responses;
 using Chasm.Graphics;
 
 namespace Chasm.Gameplay

@@ -1,13 +1,6 @@
 using System;
 using welsalor.common;
-using Chasm.Gameplay.Localization;
 using Chasm.Graphics;
-using Chasm.Input;
-using Chasm.Input.Keyboard;
-using Chasm.Input.Gamepad;
-using Chasm.Properties;
-using Chasm.Storage;
-using Chasm.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

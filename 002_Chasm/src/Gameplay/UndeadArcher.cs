@@ -4,7 +4,6 @@ using System;
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Graphics;
-using welsalor.common.Networking;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -9,12 +9,9 @@ namespace Chasm.Gameplay
     using Microsoft.Xna.Framework.Input;
     using welsalor.common;
     using welsalor.common.Debug;
-    using welsalor.common.GUI;
     using welsalor.common.Scripting;
     using welsalor.common.Scripting.Attributes;
     using Chasm.Graphics;
-    using Chasm.Items;
-    using Chasm.Network;
 
     /// <summary>
     /// Boss in the Mines category; it plays a timed intro, then cycles attack combos, and on death

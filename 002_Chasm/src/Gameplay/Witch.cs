@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Graphics;
-using welsalor.common.Networking;
 using Chasm.Gameplay.BossPatterns;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;

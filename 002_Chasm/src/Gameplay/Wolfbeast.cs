@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
 using welsalor.common;
 using welsalor.common.Debug;
-using Chasm.Gameplay.Shared;
 #endregion
 
 namespace Chasm.Gameplay

@@ -4,9 +4,7 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Chasm.Graphics;
-using Chasm.Graphics.Particles;
 using welsalor.common;
-using Chasm.Gameplay.Shared;
 using welsalor.common.Debug;
 #endregion
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using welsalor.common;
 using welsalor.common.Scripting;
-using Chasm.Gameplay.Effects;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

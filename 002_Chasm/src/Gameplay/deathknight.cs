@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Windows.Forms;
 using welsalor.common;
-using Chasm.Storage;
 using Chasm.Gameplay;
 using Chasm.Graphics;
-using Chasm.Utilities;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -3,10 +3,7 @@
 using System;
 using System.Collections.Generic;
 using welsalor.common;
-using welsalor.common.Cameras;
-using welsalor.common.Input;
 using Chasm.Graphics;
-using Chasm.Logic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

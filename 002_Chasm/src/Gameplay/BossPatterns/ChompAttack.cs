@@ -1,12 +1,8 @@
 #region Using Statements
 
 using welsalor.common;
-using welsalor.common.Cameras;
 using welsalor.common.Graphics;
-using welsalor.common.Input;
-using welsalor.common.Particles;
 using Chasm.Graphics;
-using Chasm.Logic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -1,10 +1,7 @@
 #region Using Statements
 
 using welsalor.common;
-using welsalor.common.Cameras;
-using welsalor.common.Input;
 using Chasm.Graphics;
-using Chasm.Logic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -2,10 +2,7 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
-using welsalor.common.Cameras;
-using welsalor.common.Input;
 using Chasm.Graphics;
-using Chasm.Logic;
 using welsalor.common.Graphics;
 using Chasm;
 #endregion

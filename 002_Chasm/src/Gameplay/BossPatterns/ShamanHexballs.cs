@@ -2,7 +2,6 @@ using System;
 using Chasm.Gameplay;
 using welsalor.common;
 using Chasm.Graphics;
-using Chasm.Sound;
 using JetBrains.Annotations;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
