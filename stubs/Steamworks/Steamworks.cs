@@ -44,7 +44,7 @@ namespace Steamworks
 	{
 		public ulong m_SteamAPICall;
 
-		public SteamAPICall_t(ulong value)
+		internal SteamAPICall_t(ulong value)
 		{
 			m_SteamAPICall = value;
 		}
