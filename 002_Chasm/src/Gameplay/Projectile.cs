@@ -127,7 +127,7 @@ namespace Chasm.Gameplay
 			UpdateRotation();
 		}
 
-		public void Initialize(ProjectileCategory category, Animation2D animation, ProjectileType projectileType, Body parent, Vector2 targetPosion, Vector2 startOffset, int damage, bool canHit, Action<Projectile> killedCallback)
+		public void Initialize(ProjectileCategory category, Animation2D animation, ProjectileType projectileType, Body parent, Vector2 targetPosion, Vector2 startOffset, int damage, bool canHit, Action<Projectile> killedCallback = null)
 		{
 			ResetDefaults();
 			Category = category;
