@@ -1,3 +1,4 @@
+using Chasm.Gameplay;
 using Chasm.Menus.UI;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;

@@ -1563,20 +1563,20 @@ namespace Chasm.Menus
                         }
 
                         TreasureChest chest = prop as TreasureChest;
-                        if (chest != null && chest.State == TreasureChestState.Closed)
+                        if (chest != null && chest.State == TreasureChest.ChestState.Closed)
                         {
                             treasureCount++;
                             GlobalShare.DebugDrawer.ShowValue(pos, string.Format("Chest"));
                         }
                         GemChest gemChest = prop as GemChest;
-                        if (gemChest != null && gemChest.State == TreasureChestState.Closed)
+                        if (gemChest != null && gemChest.State == GemChest.ChestState.Closed)
                         {
                             treasureCount++;
                             GlobalShare.DebugDrawer.ShowValue(pos, string.Format("GemChest"));
                         }
 
                         Journal journal = prop as Journal;
-                        if (journal != null && journal.State == TreasureChestState.Closed)
+                        if (journal != null && journal.State == Journal.JournalState.Closed)
                         {
                             GlobalShare.DebugDrawer.ShowValue(pos, string.Format("Journal"));
                         }

@@ -1,4 +1,5 @@
 using System;
+using Chasm.Gameplay;
 using Chasm.Menus.UI;
 using Chasm.Util;
 using Microsoft.Xna.Framework;

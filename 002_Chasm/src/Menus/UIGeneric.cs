@@ -1,4 +1,5 @@
 using System;
+using Chasm.Gameplay;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;

@@ -1,3 +1,4 @@
+using Chasm.Gameplay;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework;
