@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using welsalor.common;
 using welsalor.common.Linq;
 using Chasm.Gameplay.OverWorld;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Chasm.Gameplay.OverWorld;
 using static Chasm.Gameplay.OverWorld.RoomManager;
 using Chasm.Gameplay.Props;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Chasm.Gameplay.OverWorld;
 using Microsoft.Xna.Framework;
 using welsalor.common;

@@ -84,7 +84,7 @@ namespace Chasm.Gameplay
             PathList = new List<PathList>();  
         }
 
-        public override void Intialize(Scripting.RoomInstance instance)
+        public override void Intialize(RoomInstance instance)
         {
             // Stored before base initialization so Activate can reach the room's layers.
             this.instance = instance;

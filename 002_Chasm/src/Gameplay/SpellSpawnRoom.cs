@@ -63,7 +63,8 @@ namespace Chasm.Gameplay
                 List<Floorswitch> switches = instance.GetProps<Floorswitch>();
     	        // The crates are shuffled, so each switch hides under a random crate and none if
     	        // there are more switches than crates.
-    	        var crates = instance.GetProps<Crate>().Shuffle();
+    	        var crates = instance.GetProps<Crate>();
+    	        crates.Shuffle();
 
                 for (int i = 0; i < switches.Count; i++)
                 {
@@ -110,9 +111,9 @@ namespace Chasm.Gameplay
             else if (this.SpellSpawnType == SpellSpawnType.Platform)
             {
                 List<Platform> platforms = instance.GetProps<Platform>();
-                List<Chasm.Gameplay.Switch> switches = instance.GetProps<Chasm.Gameplay.Switch>();
+                List<Chasm.Switch> switches = instance.GetProps<Chasm.Switch>();
 
-                foreach(Chasm.Gameplay.Switch s in switches)
+                foreach(Chasm.Switch s in switches)
                 {
                     s.Deactivate();
                     // Switches start deactivated, and the platforms only start once every one is
@@ -120,7 +121,7 @@ namespace Chasm.Gameplay
                     s.OnActivate += () =>
                     {
                         bool complete = true;
-                        foreach (Chasm.Gameplay.Switch fs in switches)
+                        foreach (Chasm.Switch fs in switches)
                         {
                             if (!fs.IsActivated)
                             {
@@ -207,9 +208,9 @@ namespace Chasm.Gameplay
                             VerticalDoor tmpDoor = prop as VerticalDoor;
                             tmpDoor.SetOpen();
                         }
-                        else if (prop is Chasm.Gameplay.Switch)
+                        else if (prop is Chasm.Switch)
                         {
-                            Chasm.Gameplay.Switch s = prop as Chasm.Gameplay.Switch;
+                            Chasm.Switch s = prop as Chasm.Switch;
                             s.SetActivated();
                         }
                         else if (prop is Platform)

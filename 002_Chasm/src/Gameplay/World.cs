@@ -17,6 +17,7 @@ namespace Chasm.Gameplay
 	using Microsoft.Xna.Framework.Input;
 	using System;
 	using System.Collections.Generic;
+	using System.Linq;
 	using System.Text;
 
 	[ScriptEntity (true)]
@@ -1186,7 +1187,7 @@ namespace Chasm.Gameplay
 					}
 					var playerPosStatic = GlobalShare.Camera.WorldToScreen (GlobalShare.LocalPlayer.PositionF);
 					GlobalShare.SecretEffect.Parameters ["CircleSize"].SetValue (circleSize);
-					GlobalShare.SecretEffect.Parameters ["CenterPoint"].SetValue (new Vector2 (playerPosStatic.X, playerPosStatic.Y).Round ());
+					GlobalShare.SecretEffect.Parameters ["CenterPoint"].SetValue (Vector2.Round (new Vector2 (playerPosStatic.X, playerPosStatic.Y)));
 					GlobalShare.SecretEffect.Parameters ["FuzzyAmount"].SetValue (0.008f);
 					// The batch is restarted in Immediate mode so the shader pass applies to this
 					// draw only, and then restarted in Deferred mode for the rest of the UI.

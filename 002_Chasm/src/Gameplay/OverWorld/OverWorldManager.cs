@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using welsalor.common;
 using welsalor.common.Scripting;
 using Chasm.Gameplay.Props;
@@ -1022,10 +1023,10 @@ namespace Chasm.Gameplay.OverWorld
                     sw.Position = new Vector2(432, 48);
                     sw.LayerName = "BG";
                     kvp.Value.RandomProps.Add(sw);
-                    var c = new ComboLockHintCup();
-                    c.Position = new Vector2(752, 48);
-                    c.LayerName = "BG";
-                    kvp.Value.RandomProps.Add(c);
+                    var cup = new ComboLockHintCup();
+                    cup.Position = new Vector2(752, 48);
+                    cup.LayerName = "BG";
+                    kvp.Value.RandomProps.Add(cup);
                 }
             }
             // Six bell values in 1–4, upper bound exclusive. idinfo is assembled but not used
