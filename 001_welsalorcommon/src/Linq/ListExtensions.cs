@@ -32,15 +32,15 @@ namespace welsalor.common.Linq
         }
 
         /// <summary>
-        /// The first element that matches, or default(T); a plain loop with no enumerator.
+        /// The first element that matches, or default(T).
         /// </summary>
-        public static T FWhere<T>(this IList<T> list, Predicate<T> match)
+        public static T FWhere<T>(this IEnumerable<T> list, Predicate<T> match)
         {
-            for (int i = 0; i < list.Count; i++)
+            foreach (var item in list)
             {
-                if (match(list[i]))
+                if (match(item))
                 {
-                    return list[i];
+                    return item;
                 }
             }
             return default(T);
