@@ -33,7 +33,7 @@ namespace Chasm
 		internal List<MainMenuItem> CustomMenuItems = new List<MainMenuItem>();
 		private static readonly List<Item> ItemsToRemove = new List<Item>();
 		[JsonIgnore]
-		protected static CSVProcessor.CSVData _data;
+		protected static welsalor.common.CSVProcessor.CSVData _data;
 		internal Animation2D IdleAnimation { get; set; }
 		internal Animation2D FlipAnimation { get; set; }
 		internal Animation2D WalkAnimation { get; set; }

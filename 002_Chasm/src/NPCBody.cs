@@ -251,7 +251,7 @@ namespace Chasm
                 if (this.Position.X < 1)
                     nearWorldBorder = true;
                 else
-                    if (this.Position.X > (GlobalShare.World.CurrentRoom.Template.CollisionMapWidth * Chasm.Tile.TileSize.X) - 3)
+                    if (this.Position.X > (GlobalShare.World.CurrentRoom.Template.CollisionMapWidth * World.TileSize) - 3)
                         nearWorldBorder = true;
             }
             if (allowFallJump)

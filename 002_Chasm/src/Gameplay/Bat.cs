@@ -377,7 +377,7 @@ namespace Chasm.Gameplay
                 for (int i = yt; i > 0; i--)
                 {
                     if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[xt, i - 1].CollisionShape == TileShape.Solid
-                        && GlobalShare.World.CurrentRoom.Template.CollisionTileMap[xt, i].CollisionShape == TileShape.Air)
+                        && GlobalShare.World.CurrentRoom.Template.CollisionTileMap[xt, i].CollisionShape == TileShape.None)
                     {
                         // The result is the centre of the column, a quarter tile below the
                         // ceiling's lower edge, so the sprite appears to hang from it.
@@ -414,7 +414,7 @@ namespace Chasm.Gameplay
                 for (int i = yt; i > spawnZone.Top; i--)
                 {
                     if (room.Template.CollisionTileMap[xt, i - 1].CollisionShape == TileShape.Solid
-                        && room.Template.CollisionTileMap[xt, i].CollisionShape == TileShape.Air)
+                        && room.Template.CollisionTileMap[xt, i].CollisionShape == TileShape.None)
                     {
                         result = new Vector2(xt * TileMap.TILE_SIZE + TileMap.TILE_SIZE / 2, i * TileMap.TILE_SIZE + TileMap.TILE_SIZE / 4);
 

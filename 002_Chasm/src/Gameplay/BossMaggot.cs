@@ -222,7 +222,7 @@ namespace Chasm.Gameplay
             {
                 for (int i = 0; i < animation.Info.Hitboxes[animation.CurrentFrame].Count; i++)
                 {
-                    if (!includeAttackHitboxes && animation.Info.Hitboxes[animation.CurrentFrame][i].Type >= HitboxType.PlayerAttack)
+                    if (!includeAttackHitboxes && animation.Info.Hitboxes[animation.CurrentFrame][i].Type >= HitboxType.Attack1)
                         continue;
                     Rectangle pR = animation.Info.Hitboxes[animation.CurrentFrame][i].GetTranslated(postion, false, 0, 0, scale);
                     // The overlap is written on every hitbox, so a miss leaves Rectangle.Empty and
@@ -591,7 +591,7 @@ namespace Chasm.Gameplay
                 BodyParts[i].Animation.Update(elapsed);
             }
 
-            if (ForceFlip != ForceFlip.Normal)
+            if (ForceFlip != ForceFlip.None)
             {
                 if (ForceFlip == Gameplay.ForceFlip.NotVert)
                     effects = SpriteEffects.None;
@@ -605,7 +605,7 @@ namespace Chasm.Gameplay
 
             if (UpdateFlip)
             {
-                if (ForceFlip == Gameplay.ForceFlip.Normal)
+                if (ForceFlip == Gameplay.ForceFlip.None)
                 {
                     // Automatic flipping is re-evaluated at most once per second, to avoid jitter
                     // while the head circles the target.

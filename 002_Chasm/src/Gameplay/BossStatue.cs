@@ -200,13 +200,13 @@ namespace Chasm.Gameplay
                 HitResult worldCollision = this.RightHand.CheckPlayerHit();
                 if (worldCollision.IsHit)
                 {
-                    this.HitPlayer(this.HitInfo[HitboxType.World01], worldCollision.Overlap.Center);
+                    this.HitPlayer(this.HitInfo[HitboxType.Attack1], worldCollision.Overlap.Center);
                     return true;
                 }
                 HitResult leftHand = this.LeftHand.CheckPlayerHit();
                 if (leftHand.IsHit)
                 {
-                    this.HitPlayer(this.HitInfo[HitboxType.World01], leftHand.Overlap.Center);
+                    this.HitPlayer(this.HitInfo[HitboxType.Attack1], leftHand.Overlap.Center);
                     return true;
                 }
                 return base.CheckForPlayerHits();
@@ -219,7 +219,7 @@ namespace Chasm.Gameplay
             // The base loads first, so IdleAnimation and the other fields here replace whatever it
             // set.
             base.LoadAnimations();
-            this.IdleAnimation = this.Database.GetAnimationPooled("boss_statue_head", false);
+            this.IdleAnimation = Database.GetAnimationPooled("boss_statue_head", false);
             // Trail settings: a ghost is spawned every 0.03 s and fades over 0.12 s, so about four
             // are visible at once.
             this.IdleAnimation.AnimationEffect = AnimationEffect.Trail;
@@ -229,13 +229,13 @@ namespace Chasm.Gameplay
                 FadeTime = 0.12f,
                 SpawnRate = 0.03f
             };
-            this._boss_statue_mouthopen = this.Database.GetAnimationPooled("boss_statue_mouthopen", false);
-            this._boss_statue_mouthclose = this.Database.GetAnimationPooled("boss_statue_mouthclose", false);
-            this._boss_statue_mouth_loop = this.Database.GetAnimationPooled("boss_statue_mouth_loop", false);
-            this._boss_statue_projectile_tell = this.Database.GetAnimationPooled("boss_statue_projectile_tell", true);
-            this._boss_statue_eye = this.Database.GetAnimationPooled("boss_statue_holoweye", true);
-            this._boss_statue_gem = this.Database.GetAnimationPooled("boss_statue_gem", true);
-            this._boss_intro_bird = this.Database.GetAnimationPooled("boss_statue_intro_bird", true);
+            this._boss_statue_mouthopen = Database.GetAnimationPooled("boss_statue_mouthopen", false);
+            this._boss_statue_mouthclose = Database.GetAnimationPooled("boss_statue_mouthclose", false);
+            this._boss_statue_mouth_loop = Database.GetAnimationPooled("boss_statue_mouth_loop", false);
+            this._boss_statue_projectile_tell = Database.GetAnimationPooled("boss_statue_projectile_tell", true);
+            this._boss_statue_eye = Database.GetAnimationPooled("boss_statue_holoweye", true);
+            this._boss_statue_gem = Database.GetAnimationPooled("boss_statue_gem", true);
+            this._boss_intro_bird = Database.GetAnimationPooled("boss_statue_intro_bird", true);
             this._deathSequence.LoadAnimation();
             this.PlayAnimation(this.IdleAnimation, null, false);
             this.LeftHand.LoadAnimations();
@@ -567,7 +567,7 @@ namespace Chasm.Gameplay
                     {
                         this._boss_intro_bird.Draw(spriteBatch, this.introBirdPos[i].Add(offsetNormal, offsetNormal2).Round(), i == 0, 0f, Color.White);
                     }
-                    spriteBatch.Draw(this.Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].Wrap.Texture, this.introHeadPos.Add(offsetNormal, offsetNormal2).Round(), new Rectangle?(this.Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].SrcRect), Color.White);
+                    spriteBatch.Draw(Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].Wrap.Texture, this.introHeadPos.Add(offsetNormal, offsetNormal2).Round(), new Rectangle?(Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].SrcRect), Color.White);
                 }
             }
         }

@@ -38,7 +38,7 @@ namespace Chasm.Gameplay
         protected override void LoadAnimations()
         {
             base.LoadAnimations();
-            newPatrolAnimation = this.Database.GetAnimationPooled("cultist_walk");
+            newPatrolAnimation = Database.GetAnimationPooled("cultist_walk");
             idleAnimation = Database.GetAnimationPooled("cultist_idle");
             attackTellAnimation = Database.GetAnimationPooled("cultist_attack_tell");
             attackTellLoopAnimation = Database.GetAnimationPooled("cultist_attack_tell_loop");
@@ -184,7 +184,7 @@ namespace Chasm.Gameplay
                         HitResult result = lightningAnimation.HitTest(reference, GlobalShare.LocalPlayer.HitBox, Facing == Direction.Right);
                         if (result.IsHit)
                         {
-                            GlobalShare.LocalPlayer.Hit(this, DamageType.Lightning, HitInfo[HitboxType.ELECTRICITY].MAT, result.Overlap.Center, true);
+                            GlobalShare.LocalPlayer.Hit(this, DamageType.Lightning, HitInfo[HitboxType.Attack1].MAT, result.Overlap.Center, true);
                         }
 
                     }

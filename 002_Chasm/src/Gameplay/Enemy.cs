@@ -76,6 +76,21 @@ namespace Chasm.Gameplay
         public Action<Enemy> Killed;
 
         public bool IsGroundEnemy = true;
+
+        /// <summary>
+        /// The enemy's kind; each enemy sets its own in its constructor.
+        /// </summary>
+        public EnemyType Type;
+        protected Animation2D IdleAnimation;
+        protected Animation2D PatrolAnimation;
+        /// <summary>
+        /// A kill by the player hands over between 1 and this much gold; 0 gives none.
+        /// </summary>
+        protected int MaxGoldDrop;
+        /// <summary>
+        /// Pixels thrown off on each hit, in BloodColor1 and BloodColor2; 0 throws none.
+        /// </summary>
+        protected int PixelEffectHitCount;
         /// <summary>
         /// Check is created once and kept for the life of the instance.
         /// </summary>
@@ -84,6 +99,22 @@ namespace Chasm.Gameplay
         #endregion
 
         #region Properties
+        /// <summary>
+        /// The attack and defence of the body (the Body1 hitbox stats that HitPlayer deals touch
+        /// damage with).
+        /// </summary>
+        protected int ATT
+        {
+            get { return HitInfo[HitboxType.Body1].MAT; }
+            set { SetBodyStats(value, DEF); }
+        }
+
+        protected int DEF
+        {
+            get { return HitInfo[HitboxType.Body1].DEF; }
+            set { SetBodyStats(ATT, value); }
+        }
+
         public bool IsPoisoned
         {
             get
@@ -762,6 +793,16 @@ namespace Chasm.Gameplay
             HitInfo = spawnData.Hitinfo;
         }
 
+        /// <summary>
+        /// HitInfo is copied first, so the spawn data shared by every enemy of the type stays as
+        /// loaded.
+        /// </summary>
+        void SetBodyStats(int mat, int def)
+        {
+            HitInfo = new Dictionary<HitboxType, HitboxStats>(HitInfo);
+            HitInfo[HitboxType.Body1] = new HitboxStats(HitInfo[HitboxType.Body1].DamageType, mat, def);
+        }
+
         public virtual void Initialize(EnemyInfo info)
         {
             Initialize(info, null);
@@ -1021,6 +1062,10 @@ namespace Chasm.Gameplay
                     };
 
                     GlobalShare.World.ParticleManager.Engine.IntializeParticleGroup("blood", info.Hitpoint, x, param);
+                }
+                if (this.PixelEffectHitCount > 0)
+                {
+                    GlobalShare.World.ParticleManager.AddBloodEffect(BoundingBox, PixelEffectHitCount, BloodColor1, BloodColor2);
                 }
                 this.PostHitFX();
                 return true;
@@ -1662,6 +1707,11 @@ namespace Chasm.Gameplay
             DeathFXAndXP(info);
 
             DropItem(info);
+
+            if (MaxGoldDrop > 0 && (info.Sender is Player || info.Sender is Projectile))
+            {
+                GlobalShare.LocalPlayer.AddGold(Utility.RandomBetween(1, MaxGoldDrop + 1), Position);
+            }
 
             if (info.Weapon != null)
             {

@@ -75,7 +75,7 @@ namespace Chasm.Gameplay
 			return "Unknown";
 		}
 
-		public void LoadCSV(CSVProcessor.CSVData enemyData, int index)
+		public void LoadCSV(welsalor.common.CSVProcessor.CSVData enemyData, int index)
 		{
 			Name = enemyData.GetData(index, "name");
 
@@ -145,7 +145,7 @@ namespace Chasm.Gameplay
 			BestiaryUnlockMax = Convert.ToInt32(enemyData.GetData(index, "unlock_maxkills"));
 		}
 
-		public void SaveCSV(CSVProcessor.CSVData enemyData)
+		public void SaveCSV(welsalor.common.CSVProcessor.CSVData enemyData)
 		{
 			// Start with one empty cell per header so any column not written below is saved as an
 			// empty string rather than shifting later columns.

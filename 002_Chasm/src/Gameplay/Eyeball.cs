@@ -39,9 +39,9 @@ namespace Chasm.Gameplay
             CreateSliceTexture(IdleAnimation.Texture, new Rectangle(0, 0, 18, 24), SliceType.Bisect);
 		}
 
-		public override bool Hit(int MAT, DamageType dmgType, bool wasPlayer)
+		public override bool Hit(DamageInfo info)
 		{
-			bool dealtDamage = base.Hit(MAT, dmgType, wasPlayer);
+			bool dealtDamage = base.Hit(info);
 			// Getting hit interrupts a dash and pushes the eyeball back, unless the hit was fatal.
 			if (IsAlive && dealtDamage)
 				ChangeState(EnemyState.KnockedBack);
@@ -50,8 +50,8 @@ namespace Chasm.Gameplay
 		}
 
         const int attackDist = 55;
-		SpriteAnimation attackAnimationStart;
-        SpriteAnimation attackAnimationEnd;
+		Animation2D attackAnimationStart;
+        Animation2D attackAnimationEnd;
         private Vector2 targetPos;
         private Vector2 attackheading;
 		private bool endTriggered;
@@ -66,7 +66,7 @@ namespace Chasm.Gameplay
                 return new Rectangle((int)GlobalShare.LocalPlayer.Position. X + ((GlobalShare.LocalPlayer.Position.X > Position.X) ? (-attackDist-offset) : (offset)), (int)GlobalShare.LocalPlayer.Position.Y - 16, attackDist, 32);
             }
         }
-        public override EnemyState UpdateState(float elapsed)
+        protected override EnemyState UpdateState(float elapsed)
 		{
 			switch (State) {
 				case EnemyState.Idle:
@@ -145,7 +145,7 @@ namespace Chasm.Gameplay
 			return State;
 		}
 
-		public override void EnterState()
+		protected override void EnterState()
 		{
             switch (State) {
 				case EnemyState.Idle:

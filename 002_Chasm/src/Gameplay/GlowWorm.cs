@@ -47,14 +47,14 @@ namespace Chasm.Gameplay
                 x = Utility.RandomBetweenSeq(spawnZone.X, spawnZone.Right);
                 y = Utility.RandomBetweenSeq(spawnZone.Top, spawnZone.Bottom);
                 // start at top
-                if (room.Template.CollisionTileMap[x, y].CollisionShape == TileShape.Empty)
+                if (room.Template.CollisionTileMap[x, y].CollisionShape == TileShape.None)
                 {
                     // Walks up from the picked tile toward the zone top. It looks for an empty
                     // tile with solid directly above and empty directly below, which is a ceiling
                     // with room to hang.
                     for (int dy = y; dy > spawnZone.Top; dy--)
                     {
-                        if (room.Template.CollisionTileMap[x, dy - 1].CollisionShape == TileShape.Solid && room.Template.CollisionTileMap[x, dy].CollisionShape == TileShape.Empty && room.Template.CollisionTileMap[x, dy + 1].CollisionShape == TileShape.Empty)
+                        if (room.Template.CollisionTileMap[x, dy - 1].CollisionShape == TileShape.Solid && room.Template.CollisionTileMap[x, dy].CollisionShape == TileShape.None && room.Template.CollisionTileMap[x, dy + 1].CollisionShape == TileShape.None)
                         {
                             #region determine count of empty blocks in column below start search
                             // Ends as the last empty row scanning down from dy. The scan stops two
@@ -62,7 +62,7 @@ namespace Chasm.Gameplay
                             int totalEmpty = dy;
                             for (int tryLoop = dy; tryLoop < room.Template.CollisionMapHeight - 2; tryLoop++)
                             {
-                                if (room.Template.CollisionTileMap[x, tryLoop].CollisionShape != TileShape.Empty)
+                                if (room.Template.CollisionTileMap[x, tryLoop].CollisionShape != TileShape.None)
                                 {
                                     break;
                                 }
@@ -166,7 +166,7 @@ namespace Chasm.Gameplay
             // find top most block in column
             for (int i = y; i > -1; i--)
             {
-                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[x, i].CollisionShape != TileShape.Empty)
+                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[x, i].CollisionShape != TileShape.None)
                 {
                     break;
                 }
@@ -194,7 +194,7 @@ namespace Chasm.Gameplay
             
             for (int i = y; i < GlobalShare.World.CurrentRoom.Template.CollisionTileMap.GetUpperBound(1); i++)
             {
-                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[x, i].CollisionShape != TileShape.Empty)
+                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[x, i].CollisionShape != TileShape.None)
                 {
                     break;
                 }

@@ -84,7 +84,7 @@ namespace Chasm.Gameplay
             int ceilY = yThing;
             for (int i = yThing; i > -1; i--)
             {
-                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[xThing, i].CollisionShape != CollisionTile.Shape.Empty)
+                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[xThing, i].CollisionShape != TileShape.None)
                     break;
                 ceilY = i;
             }
@@ -110,7 +110,7 @@ namespace Chasm.Gameplay
             // limit.
             for (int y = ceilingTileY + 1; y < GlobalShare.World.CurrentRoom.Template.CollisionTileMap.GetUpperBound(1); y++)
             {
-                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[x, y].CollisionShape != CollisionTile.Shape.Empty)
+                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[x, y].CollisionShape != TileShape.None)
                     break;
                 maxFloor = y;
             }

@@ -554,7 +554,7 @@ namespace Chasm.Gameplay
                         var isAngleShape = isAngle(feetCollisionShape) || isAngle(groundCollisionShape);
                         //check ground and face
                         if (faceCollision != TileType.Normal && faceCollision != TileType.Ladder || (!isAngleShape && (faceCollisionShape != TileShape.CeilingHalfSolid && faceCollisionShape != TileShape.GroundHalfSolid &&
-                            faceCollisionShape != TileShape.Solid && faceCollisionShape != TileShape.Empty && faceCollisionShape != TileShape.Oneway)))
+                            faceCollisionShape != TileShape.Solid && faceCollisionShape != TileShape.None && faceCollisionShape != TileShape.Oneway)))
                         {
                             //wall
                             ReverseMovement();

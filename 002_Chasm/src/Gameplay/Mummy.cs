@@ -117,7 +117,7 @@ namespace Chasm.Gameplay
 			if (flameAnimation.IsPlaying)
 			{
 				flameAnimation.Update(elapsed);
-				if (flameAnimation.HitTest(flamePosition, GlobalShare.LocalPlayer.HitBox, (Facing == global::Chasm.Gameplay.Direction.Right), 0, 1).IsHit)
+				if (flameAnimation.HitTest(flamePosition, GlobalShare.LocalPlayer.HitBox, (Facing == global::Chasm.Direction.Right), 0, 1).IsHit)
 				{
 					GlobalShare.LocalPlayer.StatusEffects.Add(StatusEffectType.Poison, 120);
 				}
@@ -358,7 +358,7 @@ namespace Chasm.Gameplay
 
 			if (State == EnemyState.Attack && flameAnimation.IsPlaying)
 			{
-				flameAnimation.Draw(spriteBatch, flamePosition, Facing == global::Chasm.Gameplay.Direction.Right, 0, Color.White);
+				flameAnimation.Draw(spriteBatch, flamePosition, Facing == global::Chasm.Direction.Right, 0, Color.White);
 			}
 		}
 

@@ -473,8 +473,8 @@ namespace Chasm.Gameplay
                                     GlobalShare.World.GetTileShape(new Point(xTilePos.X, y)) == TileShape.Oneway)
                                 {
                                     if (GlobalShare.World.GetTileType(new Point(xTilePos.X, y)) == TileType.Normal && 
-                                        GlobalShare.World.GetTileShape(new Point(xTilePos.X, y - 1)) == TileShape.Empty && 
-                                        GlobalShare.World.GetTileShape(new Point(xTilePos.X, y - 2)) == TileShape.Empty)
+                                        GlobalShare.World.GetTileShape(new Point(xTilePos.X, y - 1)) == TileShape.None && 
+                                        GlobalShare.World.GetTileShape(new Point(xTilePos.X, y - 2)) == TileShape.None)
                                     {
                                         // The target is centred on the tile with the body resting
                                         // on top of it, e.g. tile column 10 and row 5 give X 168

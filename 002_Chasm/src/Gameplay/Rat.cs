@@ -41,7 +41,7 @@ namespace Chasm.Gameplay
             base.Initialize(info);
         }
 
-        public override EnemyState UpdateState(float elapsed)
+        protected override EnemyState UpdateState(float elapsed)
         {
             switch (State)
             {
@@ -95,7 +95,7 @@ namespace Chasm.Gameplay
             return State;
         }
 
-        public override void EnterState()
+        protected override void EnterState()
         {
             switch (State)
             {

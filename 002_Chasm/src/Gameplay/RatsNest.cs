@@ -5,7 +5,7 @@ using Chasm.Graphics;
 
 namespace Chasm.Gameplay
 {
-	public class RatsNest : Enemy
+	public class RatsNest : Spawner
 	{
 		public RatsNest()
 			: base()
@@ -18,8 +18,7 @@ namespace Chasm.Gameplay
 			XP = 15;
 			MaxGoldDrop = 4;
 
-			IsSpawner = true;
-			SpawnerType = EnemyType.Rat;
+			SpawnerType = typeof(Rat);
 			SpawnFrequencyMin = 1.5f;
 			SpawnFrequencyMax = 3.5f;
 			SpawnMax = 3;
@@ -31,8 +30,8 @@ namespace Chasm.Gameplay
 			IdleAnimation = Database.GetAnimation("ratsnest_idle");
 
 			PixelEffectHitCount = 30;
-			PixelEffectColor1 = new Color(165, 101, 97);
-			PixelEffectColor2 = new Color(210, 153, 120);
+			BloodColor1 = new Color(165, 101, 97);
+			BloodColor2 = new Color(210, 153, 120);
 			CreateSliceTexture(IdleAnimation.Texture, new Rectangle(0, 0, 26, 18), SliceType.Shard);
 			SliceShards = 10;
 		}
@@ -45,11 +44,11 @@ namespace Chasm.Gameplay
 			base.Initialize(info);
 		}
 
-		public override EnemyState UpdateState(float elapsed)
+		protected override EnemyState UpdateState(float elapsed)
 		{
 			// Any one-shot animation, such as the spawn rattle, returns to idle when it finishes.
 			// Without this, the nest would stay on its last frame.
-			if (Animation.IsFinished)
+			if (CurrentAnimation.IsFinished)
 				PlayAnimation(IdleAnimation);
 
 			return base.UpdateState(elapsed);

@@ -178,7 +178,7 @@ namespace Chasm.Gameplay
                 GlobalShare.LocalPlayer.Hit(
                     this,
                     DamageType.Hit,
-                    HitInfo[HitboxType.Flame].MAT,
+                    HitInfo[HitboxType.Attack1].MAT,
                     hitResult.Overlap.Center, true, false, false);
             }
         }

@@ -187,7 +187,7 @@ namespace Chasm.Gameplay
                         GlobalShare.LocalPlayer.Hit(
                             this,
                             DamageType.Hit,
-                            HitInfo[HitboxType.Flame].MAT,
+                            HitInfo[HitboxType.Attack2].MAT,
                             hitResult.Overlap.Center,
                             true, false, false);
                     }

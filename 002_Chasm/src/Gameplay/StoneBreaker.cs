@@ -30,7 +30,7 @@ namespace Chasm.Gameplay
 
 		float meleeTimeout;
 
-		protected override Chasm.Gameplay.SoundDescription DeathSound
+		protected override Chasm.SoundDescription DeathSound
 		{
 			get
 			{
@@ -88,9 +88,9 @@ namespace Chasm.Gameplay
 		public void Fire()
 		{
 			this.FacePlayer();
-			var muzzle = shootAnimation.GetReference(this.GroundPosition, "Muzzle", Facing == global::Chasm.Gameplay.Direction.Right);
+			var muzzle = shootAnimation.GetReference(this.GroundPosition, "Muzzle", Facing == global::Chasm.Direction.Right);
 			// Thrown up and toward the player's side; with Gravity 4 it travels in an arc.
-			var shootVel = new Vector2(30 * ((this.PlayerSide == Chasm.Gameplay.Side.Left) ? -1 : 1), -9f);
+			var shootVel = new Vector2(30 * ((this.PlayerSide == Chasm.Side.Left) ? -1 : 1), -9f);
 			Chasm.Gameplay.Projectile proj = GlobalShare.World.ProjectileManager.GetProjectile();
 			var animation = Database.GetAnimationPooled("stonebreaker_projectile");
 			animation.AnimationEffect = Chasm.Graphics.AnimationEffect.Trail;
@@ -188,7 +188,7 @@ namespace Chasm.Gameplay
 					}
 
 					FacePlayer();
-					Velocity.X = ((PlayerSide == Chasm.Gameplay.Side.Left) ? -1 : 1) * (Speed * 1.5f);
+					Velocity.X = ((PlayerSide == Chasm.Side.Left) ? -1 : 1) * (Speed * 1.5f);
 					if (CurrentAnimation != walkAnimation && !IsStunned)
 						PlayAnimation(walkAnimation);
 

@@ -390,7 +390,7 @@ namespace Chasm.Gameplay
                 // Passes the player position minus the minimum translation vector as the hit's
                 // push point.
                 Vector2 pushAmount = GlobalShare.LocalPlayer.Position - r.MinimumTranslationVector;
-                GlobalShare.LocalPlayer.Hit(this, DamageType.Hit, (int)(Scaling * HitInfo[HitboxType.Normal].MAT), pushAmount.ToPoint(), true);
+                GlobalShare.LocalPlayer.Hit(this, DamageType.Hit, (int)(Scaling * HitInfo[HitboxType.Attack1].MAT), pushAmount.ToPoint(), true);
             }
         }
 
