@@ -68,7 +68,7 @@ namespace Chasm.Gameplay {
             // MapGround keeps its previous value.
             for (int y = mapY; y < GlobalShare.World.CurrentRoom.Template.CollisionMapHeight; y++) {
                 if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[mapX, y]
-                    .CollisionShape != CollisionShape.None) {
+                    .CollisionShape != TileShape.None) {
                     MapGround = y * 16;
                     break;
                 }

@@ -69,7 +69,7 @@ namespace Chasm.Gameplay {
 			for (int i = 50; i > 0; i--) {
 				int ix = Utility.RandomBetweenSeq(spawnZone.X, spawnZone.Right);
 				int iy = Utility.RandomBetweenSeq(spawnZone.Top, spawnZone.Bottom);
-				if (room.Template.CollisionTileMap[ix, iy].CollisionShape == CollisionShape.Empty) {
+				if (room.Template.CollisionTileMap[ix, iy].CollisionShape == TileShape.None) {
 					// Tile indices become world pixels at 16 per tile, so tile (3, 2) gives (48,
 					// 32).
 					var sPos = new Vector2(ix * 16, iy * 16);

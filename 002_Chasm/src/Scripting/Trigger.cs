@@ -158,7 +158,7 @@ namespace Chasm.Scripting
                     GlobalShare.LocalPlayer.IsActionAvailable = true;
 
                     // Activation is blocked during room transitions.
-                    if (GlobalShare.LocalPlayer.Input.IsInteracting && GlobalShare.World.CurrentTransition == TransitionType.None)
+                    if (GlobalShare.LocalPlayer.Input.IsInteracting && GlobalShare.World.CurrentTransition == Gameplay.TransitionAction.None)
                     {
                         // wasInteracting turns a held interact button into a single activation.
                         if (!wasInteracting)
