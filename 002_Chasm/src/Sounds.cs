@@ -9,7 +9,7 @@ namespace Chasm {
 		public float Volume;
 		public float Pitch;
 
-		public SoundDescription (string name, float volume, float pitch) {
+		public SoundDescription (string name, float volume = 1f, float pitch = 0f) {
 			Name = name;
 			Volume = volume;
 			Pitch = pitch;
