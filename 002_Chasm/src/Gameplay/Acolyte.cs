@@ -175,7 +175,7 @@ namespace Chasm.Gameplay
                 offsetX = 11;
             }
             Projectile p = GlobalShare.World.ProjectileManager.GetProjectile();
-            p.Initialize(ProjectileCategory.Enemy, Database.GetAnimationPooled("acolyte_knife"), ProjectileType.Arch, this, _targetPosition,new Vector2(offsetX, 10), this.SpawnData.ProjectileDamage1);
+            p.Initialize(ProjectileCategory.Enemy, Database.GetAnimationPooled("acolyte_knife"), ProjectileType.Arch, this, _targetPosition,new Vector2(offsetX, 10), this.SpawnData.ProjectileDamage1, true);
             // The knife passes through terrain and follows its arc to the target.
             p.IgnoreCollisions = true;
             p.DeathSound = new SoundDescription(SoundNames.WRAITH_EXTINGUISH, 1, 0);

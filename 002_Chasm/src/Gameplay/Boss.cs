@@ -157,7 +157,7 @@ namespace Chasm.Gameplay {
             CurrentAnimation.Play(reverse, callback);
         }
 
-        internal virtual PatternCombo GetNewPattern(PatternCombo current) {
+        internal virtual PatternCombo GetNewPattern(PatternCombo current = null) {
             if (Patterns.Count == 0) {
                 return null;
             }
@@ -292,8 +292,8 @@ namespace Chasm.Gameplay {
                 );
             }
 
-            GlobalShare.World.ParticleManager.AddBloodEffect(area, spurtSpeed: 64, colour1: Color.Black,
-                                                 colour2: ColorPalette.UIRed);
+            GlobalShare.World.ParticleManager.AddBloodEffect(area, count: 64, color1: Color.Black,
+                                                 color2: ColorPalette.UIRed);
         }
 
         public override void Draw(SpriteBatch spriteBatch) {

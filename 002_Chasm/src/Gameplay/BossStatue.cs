@@ -565,9 +565,9 @@ namespace Chasm.Gameplay
                     float offsetNormal2 = (GlobalShare.Camera.Position.Y - v.Y) * b.Y;
                     for (int i = 0; i < this.introBirdPos.Length; i++)
                     {
-                        this._boss_intro_bird.Draw(spriteBatch, this.introBirdPos[i].Add(offsetNormal, offsetNormal2).Round(), i == 0, 0f, Color.White);
+                        this._boss_intro_bird.Draw(spriteBatch, Vector2.Round(this.introBirdPos[i].Add(offsetNormal, offsetNormal2)), i == 0, 0f, Color.White);
                     }
-                    spriteBatch.Draw(Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].Wrap.Texture, this.introHeadPos.Add(offsetNormal, offsetNormal2).Round(), new Rectangle?(Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].SrcRect), Color.White);
+                    spriteBatch.Draw(Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].Wrap.Texture, Vector2.Round(this.introHeadPos.Add(offsetNormal, offsetNormal2)), new Rectangle?(Database.TextureAtlas["Entity/Gardens/boss_statue_smaller"].SrcRect), Color.White);
                 }
             }
         }

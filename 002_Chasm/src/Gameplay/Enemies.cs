@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using welsalor.common;
 using welsalor.common.Debug;
+using welsalor.common.Graphics;
 using Chasm.Graphics;
 using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
@@ -765,7 +766,7 @@ namespace Chasm.Gameplay
 
 			// Lantern
 			if (State == EnemyState.Attack && CurrentAnimation == attackTellAnimation)
-				spriteBatch.Draw(lantern.Wrap.Texture, lanternPos.Round(), lantern.SrcRect, Color.White, lanternRotation, new Vector2(2, 0), 1.0f, SpriteEffects.None, 1.0f);
+				spriteBatch.Draw(lantern.Wrap.Texture, Vector2.Round(lanternPos), lantern.SrcRect, Color.White, lanternRotation, new Vector2(2, 0), 1.0f, SpriteEffects.None, 1.0f);
 
 			if(IsAlive)
 			{
@@ -774,7 +775,7 @@ namespace Chasm.Gameplay
 					// The glow sits 16 px along the lantern's direction plus a quarter turn, so it
 					// follows the end of the swinging lantern.
 					Vector2 a = lanternPos + Utility.RadiansToVector2(lanternRotation + MathHelper.PiOver2) * 16f;
-					lampFxAnimation.Draw(spriteBatch, a.Round(), Facing == Direction.Left, lanternRotation, Color.White);
+					lampFxAnimation.Draw(spriteBatch, Vector2.Round(a), Facing == Direction.Left, lanternRotation, Color.White);
 				}
 			}
 		}

@@ -1090,6 +1090,18 @@ namespace Chasm.Gameplay
             this.CurrentAnimation.Play(reverse, callback);
         }
 
+        /// <summary>
+        /// With restart false, an animation that is already playing carries on instead of starting
+        /// over, so it can be asked for on every update.
+        /// </summary>
+        public void PlayAnimation(Animation2D animation, bool restart)
+        {
+            if (restart || this.CurrentAnimation != animation)
+            {
+                PlayAnimation(animation);
+            }
+        }
+
         internal bool IsPolyTouchingPlayer(welsalor.common.Polygon bodyPoly, ref Vector2 hitPosition)
         {
             // IsColliding is reset first, so it reflects only this test.

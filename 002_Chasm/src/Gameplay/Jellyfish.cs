@@ -43,7 +43,7 @@ namespace Chasm.Gameplay
 			base.Initialize(info);
 
 			// Starts 32 pixels above the floor under its spawn point.
-			this.PositionF = GlobalShare.World.FindFloor(Position).Subtract(y: 32);
+			this.PositionF = GlobalShare.World.FindFloor(Position).Subtract(0, 32);
 		}
 
 		protected override void EnterState()

@@ -2,6 +2,7 @@ using Chasm.Gameplay.Weapons;
 using Chasm.Graphics;
 using welsalor.common;
 using welsalor.common.Debug;
+using welsalor.common.Graphics.Brushes;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -153,7 +154,7 @@ namespace Chasm.Gameplay
                     if (_cooldownSummon <= 0 && IsPlayerInSight)
                         return EnemyState.Attack;
 
-                    var dir = new Vector2();
+                    var patrolDir = new Vector2();
                     var max = new Vector2(Facing == Direction.Right ? (SpawnPosition.X + PatrolDistance) : (SpawnPosition.X - PatrolDistance), Position.Y);
 
                     if (Facing == Direction.Right)
@@ -163,17 +164,17 @@ namespace Chasm.Gameplay
                         if ((PatrolDistance > 0 && Position.X >= max.X) || IsWallInPath || IsOnEdgeOfMap || IsNextBlockFalloff)
                             Facing = Direction.Left;
                         else
-                            dir.X = 1;
+                            patrolDir.X = 1;
                     }
                     else
                     {
                         if ((PatrolDistance > 0 && Position.X <= max.X) || IsWallInPath || IsOnEdgeOfMap || IsNextBlockFalloff)
                             Facing = Direction.Right;
                         else
-                            dir.X = -1;
+                            patrolDir.X = -1;
                     }
 
-                    Velocity.X = dir.X * Speed;
+                    Velocity.X = patrolDir.X * Speed;
                     break;
 
                 case EnemyState.Seek:

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using welsalor.common;
 using welsalor.common.Linq;
 using Chasm.Menus;

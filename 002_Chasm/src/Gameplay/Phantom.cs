@@ -258,7 +258,7 @@ namespace Chasm.Gameplay
             }
             else if (p != null && p.IsAlive && p.Id == -1)
             {
-                lightSourceAnimation.Draw(spriteBatch, p.Position.Round(), false, 0, Color.White, .6f);
+                lightSourceAnimation.Draw(spriteBatch, Vector2.Round(p.Position), false, 0, Color.White, .6f);
             }
         }
         public override void DrawDebug(SpriteBatch spriteBatch)

@@ -1,6 +1,7 @@
 using System;
 using Microsoft.Xna.Framework;
 using Chasm.Graphics;
+using welsalor.common;
 
 namespace Chasm.Gameplay
 {

@@ -101,7 +101,7 @@ namespace Chasm.Gameplay
 			// Captured but not read anywhere in this pattern.
 			playerPosition = GlobalShare.LocalPlayer.Position;
 
-			var overcentre = new Vector2(Boss.RoomBounds.X + Boss.RoomBounds.Width / 2, Boss.OriginalY);
+			var overcentre = new Vector2(Boss.RoomBounds.X + Boss.RoomBounds.Width / 2, statue.OriginalY);
 			// The move to the centre starts here, before Phase1, so Phase1 only waits for it.
 			GlobalShare.Camera.CameraShake(3.0f);
 			statue.GotoPosition(overcentre, 0.5f, 4f, 0.06f, 5f);

@@ -82,7 +82,7 @@ namespace Chasm.Gameplay
             if (this.elapsedDropTime <= 0f)
             {
                 var projectile = GlobalShare.World.ProjectileManager.GetProjectile();
-                projectile.Initialize(ProjectileCategory.Enemy, this.Database.GetAnimationPooled("boss_statue_firedrop", false), new Vector2(0f, -0.1f), this.statue.MouthPosition + new Vector2(0f, -1f), 15, false, 65f, new Action<Projectile>(this.Callback), 15f, 0f, false);
+                projectile.Initialize(ProjectileCategory.Enemy, Database.GetAnimationPooled("boss_statue_firedrop", false), new Vector2(0f, -0.1f), this.statue.MouthPosition + new Vector2(0f, -1f), 15, false, 65f, new Action<Projectile>(this.Callback), 15f, 0f, false);
                 projectile.Scale = 1f;
                 projectile.ProjectileType = ProjectileType.LightArch;
                 projectile.MaxBounceCount = 0;
@@ -111,7 +111,7 @@ namespace Chasm.Gameplay
             if (p.Position.X >= 224f && p.Position.X <= 542f)
             {
                 var projectile = GlobalShare.World.ProjectileManager.GetProjectile();
-                projectile.Initialize(ProjectileCategory.Enemy, this.Database.GetAnimationPooled("boss_statue_fireground", false), p.Position, Vector2.Zero, null);
+                projectile.Initialize(ProjectileCategory.Enemy, Database.GetAnimationPooled("boss_statue_fireground", false), p.Position, Vector2.Zero, null);
                 projectile.MaxBounceCount = 0;
                 // The ground fire burns for 2 s and then plays the extinguish animation.
                 projectile.DeathTimer = 2f;

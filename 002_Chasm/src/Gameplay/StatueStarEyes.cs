@@ -167,7 +167,7 @@ namespace Chasm.Gameplay
 			{
 				case PatternPhase.Phase1:
 					statue.ShowGlowingEyes = true;
-					var offsetPos = new Vector2(Boss.RoomBounds.X + Boss.RoomBounds.Width / 2, Boss.OriginalY);
+					var offsetPos = new Vector2(Boss.RoomBounds.X + Boss.RoomBounds.Width / 2, statue.OriginalY);
 					statue.GotoPosition(offsetPos, 0.5f, 4.0f, 0.03f, 5f, true, false, true);
 					// Clears projectiles from the previous run of this pattern.
 					projectiles.Clear();

@@ -96,7 +96,7 @@ namespace Chasm.Gameplay
 				case PatternPhase.Phase1:
 					// Uses the player position captured in Enter, so the statue tracks where the
 					// player stood, not where they are now.
-					var aboveTarget = new Vector2(this.playerPosition.X, Boss.OriginalY);
+					var aboveTarget = new Vector2(this.playerPosition.X, statue.OriginalY);
 					statue.GotoPosition(aboveTarget, 0.3f, 2.5f, 0.4f, 5f, true, false, true);
 					break;
 

@@ -765,9 +765,9 @@ namespace Chasm.Gameplay
             if (this.Eyestate == EyeState.Open)
             {
                 var pos = Position.Add(SceneOffset);
-                this.innerHeadBackgroundAnimation.Draw(spriteBatch, (pos + new Vector2(0, 2)).Round());
+                this.innerHeadBackgroundAnimation.Draw(spriteBatch, Vector2.Round(pos + new Vector2(0, 2)));
                 this.FlashEffectStart(spriteBatch);
-                this.CurrentInnerHeadAnimation.Draw(spriteBatch, (pos + new Vector2(0, 3)).Round());
+                this.CurrentInnerHeadAnimation.Draw(spriteBatch, Vector2.Round(pos + new Vector2(0, 3)));
                 this.FlashEffectEnd(spriteBatch);
             }
 

@@ -194,7 +194,7 @@ namespace Chasm.Gameplay
 			var hitPoint = Point.Zero;
 			// The ray is cut short at the first tile hit so the beam stops at walls; with no hit
 			// it reaches its full 900 units.
-			var hit = GlobalShare.World.Raycast(new Point((int)CastPoint.X, (int)CastPoint.Y), new Point((int)tEnd.X, (int)tEnd.Y), out hitPoint, 0, false, false, true, false, TileType.Normal);
+			var hit = GlobalShare.World.Raycast(new Point((int)CastPoint.X, (int)CastPoint.Y), new Point((int)tEnd.X, (int)tEnd.Y), ref hitPoint, 0, false, false, true, false, TileType.Normal);
 			if (hit)
 			{
 				rayEnd = new Vector2(hitPoint.X, hitPoint.Y);
@@ -336,7 +336,7 @@ namespace Chasm.Gameplay
 					rayEnd = CastPoint + (Utility.RadiansToVector2(rayAngle) * 900);
 
 					var hitPoint = Point.Zero;
-					var hit = GlobalShare.World.Raycast(new Point((int)CastPoint.X, (int)CastPoint.Y), new Point((int)rayEnd.X, (int)rayEnd.Y), out hitPoint, 0, false, false, true, false, TileType.Normal);
+					var hit = GlobalShare.World.Raycast(new Point((int)CastPoint.X, (int)CastPoint.Y), new Point((int)rayEnd.X, (int)rayEnd.Y), ref hitPoint, 0, false, false, true, false, TileType.Normal);
 					if (hit)
 					{
 						rayEnd = new Vector2(hitPoint.X, hitPoint.Y);

@@ -236,7 +236,7 @@ namespace Chasm.Gameplay
 
 					// Tell overlays are placed by eye state; any other eye state draws no head
 					// tell, only dust.
-					if (ulak.Eyestate == Ulak.EyeState.Normal)
+					if (ulak.Eyestate == Ulak.EyeState.Closed)
 					{
 						this.lightningTellFront.Draw(sb, (ulak.GroundPosition + ulak.SceneOffset).Add(-22, -48).Truncate());
 						this.lightningTellSide.Draw(sb, (ulak.GroundPosition + ulak.SceneOffset).Add(-58, -33).Truncate());

@@ -87,7 +87,7 @@ namespace Chasm.Gameplay
 			int num = (int)((double)currentX / 16.0);
 			int index = (int)((double)this._yRockDrop / 16.0);
 			for (int i = index; i > 0; --i) {
-				if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap [num, i].CollisionShape != CollisionShapes.Empty) {
+				if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap [num, i].CollisionShape != TileShape.None) {
 					return (float)(i * 16);
 				}
 			}

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Graphics;
+using Brushes = welsalor.common.Graphics.Brushes;
 using Chasm.Gameplay.BossPatterns;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
@@ -220,7 +221,7 @@ namespace Chasm.Gameplay
 
                             Point pt = Point.Zero;
                             if (GlobalShare.World.Raycast(new Point((int) CastPoint.X, (int) CastPoint.Y),
-                                new Point((int) rayEnd.X, (int) rayEnd.Y), ref pt))
+                                new Point((int) rayEnd.X, (int) rayEnd.Y), ref pt, (int) CastPoint.X, false, true, false, false))
                                 rayEnd = new Vector2(pt.X, pt.Y);
                         }
                     }
@@ -242,7 +243,7 @@ namespace Chasm.Gameplay
 
                             Point pt = Point.Zero;
                             if (GlobalShare.World.Raycast(new Point((int)CastPoint.X, (int)CastPoint.Y),
-                                new Point((int)rayEnd.X, (int)rayEnd.Y), ref pt))
+                                new Point((int)rayEnd.X, (int)rayEnd.Y), ref pt, (int) CastPoint.X, false, true, false, false))
                                 rayEnd = new Vector2(pt.X, pt.Y);
                         }
 
@@ -272,7 +273,7 @@ namespace Chasm.Gameplay
 
                         Point pt = Point.Zero;
                         bool blocked = GlobalShare.World.Raycast(new Point((int) CastPoint.X, (int) CastPoint.Y),
-                            new Point((int) rayEnd2.X, (int) rayEnd2.Y), ref pt);
+                            new Point((int) rayEnd2.X, (int) rayEnd2.Y), ref pt, (int) CastPoint.X, false, true, false, false);
                         if (blocked)
                             rayEnd = new Vector2(pt.X, pt.Y);
                         else
