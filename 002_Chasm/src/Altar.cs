@@ -6,7 +6,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Chasm.Gameplay;
 using Chasm.Graphics;
-using Chasm.Audio;
 
 namespace Chasm
 {
@@ -40,7 +39,7 @@ namespace Chasm
 		{
 			Activatable = false;
 
-			if (!Used && GlobalShare.LocalPlayer.CanInteract && Discord.Utility.CollideRectangles(GlobalShare.LocalPlayer.HitBox, Bounds))
+			if (!Used && GlobalShare.LocalPlayer.CanInteract && welsalor.common.Utility.CollideRectangles(GlobalShare.LocalPlayer.HitBox, Bounds))
 			{
 				GlobalShare.LocalPlayer.IsActionAvailable = true;
 				Activatable = true;

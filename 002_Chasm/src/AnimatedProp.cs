@@ -223,7 +223,7 @@ namespace Chasm
             }
             if (_animation != null && !_animation.Equals(Animation2D.Empty))
             {
-                _animation.Draw(sb, Position.Round(), FlipTexture, Rotation, Color.White);
+                _animation.Draw(sb, Vector2.Round(Position), FlipTexture, Rotation, Color.White);
                 if (GlobalShare.Debug)
                 {
                     sb.Draw(GlobalShare.WhitePixel, Bounds, Color.Blue * 0.5f);

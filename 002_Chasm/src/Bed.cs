@@ -3,8 +3,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Chasm.Graphics;
 using Chasm.Gameplay;
-using Chasm.Audio;
-using Discord;
+using welsalor.common;
 
 namespace Chasm
 {

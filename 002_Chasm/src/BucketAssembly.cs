@@ -429,7 +429,7 @@ namespace Chasm
                     // The sprite is drawn above and centred on the platform box, rounded to whole
                     // pixels to avoid shimmering.
                     sb.Draw(Database.TextureAtlas[BucketKey].Wrap.Texture,
-                            (new Vector2(plat.Position.X - plat.CollisionBox.Width / 2 - 3, plat.Position.Y - (plat.CollisionBox.Height) - 3)).Round(),
+                            Vector2.Round(new Vector2(plat.Position.X - plat.CollisionBox.Width / 2 - 3, plat.Position.Y - (plat.CollisionBox.Height) - 3)),
                             Database.TextureAtlas[BucketKey].SrcRect,
                             Color.White);
                 }

@@ -6,8 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Chasm.Gameplay;
 using Chasm.Graphics;
-using Chasm.Audio;
-using Discord;
+using welsalor.common;
 
 namespace Chasm
 {

@@ -2,7 +2,6 @@ using welsalor.common.Debug;
 using Chasm.Graphics;
 using Chasm.Gameplay;
 using Chasm.Gameplay.Props;
-using Chasm.Gameplay.Objects;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using Microsoft.Xna.Framework;

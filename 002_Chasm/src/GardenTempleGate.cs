@@ -1,9 +1,6 @@
 using welsalor.common.Debug;
 using Chasm.Gameplay;
-using Chasm.Gameplay.Games.Combat;
 using Chasm.Gameplay.Props;
-using Chasm.Gameplay.Props.Interactive;
-using Chasm.Gameplay.Props.Interactive.Gates;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -1,7 +1,6 @@
 using welsalor.common.Debug;
 using Chasm.Gameplay;
 using Chasm.Graphics;
-using Chasm.Gameplay.Objects;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using Microsoft.Xna.Framework;

@@ -1,8 +1,6 @@
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
-using Chasm.Gameplay.Environment.Lights;
-using Chasm.Gameplay.Games.Combat;
 using Chasm.Gameplay.Props;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

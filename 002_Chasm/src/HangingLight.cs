@@ -165,7 +165,7 @@ namespace Chasm
             // If none is found, ceilingY keeps its earlier value, which is 0 on first load.
             for (int i = tileY; i > -1; i--)
             {
-                if (GlobalShare.World.GetTileShape(new Point(tileX, i)) != TileShape.Blank)
+                if (GlobalShare.World.GetTileShape(new Point(tileX, i)) != TileShape.None)
                 {
                     ceilingY = (i + 1) * 16;
                     break;
@@ -366,7 +366,7 @@ namespace Chasm
             if (IsAlive)
             {
                 spriteBatch.StartAdditive();
-                lightAnimation.Draw(spriteBatch, Position.Add(0, 6).Round(), false, 0, Color.White, 1.0f);
+                lightAnimation.Draw(spriteBatch, Vector2.Round(Position.Add(0, 6)), false, 0, Color.White, 1.0f);
                 spriteBatch.EndAdditive();
             }
             Vector2 drawPos = Position;
@@ -381,7 +381,7 @@ namespace Chasm
 
                 // Origin at x 1 and top edge, rotated against the swing so each segment lines up
                 // with the arc.
-                spriteBatch.Draw(_ropeTexture.Wrap.Texture, drawPos.Round()
+                spriteBatch.Draw(_ropeTexture.Wrap.Texture, Vector2.Round(drawPos)
                     , _ropeTexture.SrcRect, Color.White, CanSwing ? -SwingAngle : 0, new Vector2(1.0f, 0f), 1, SpriteEffects.None, 1f);
 
                 if (i >= Distance) break;
@@ -389,7 +389,7 @@ namespace Chasm
 
             if (IsAlive && Animation != null)
             {
-                Animation.Draw(spriteBatch, Position.Round(), false, CanSwing?-SwingAngle:0, Color.White);
+                Animation.Draw(spriteBatch, Vector2.Round(Position), false, CanSwing?-SwingAngle:0, Color.White);
             }
 
             if (GlobalShare.Debug)

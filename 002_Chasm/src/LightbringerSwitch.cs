@@ -2,7 +2,6 @@ using System;
 using welsalor.common.Debug;
 using Chasm.Gameplay;
 using Chasm.Graphics;
-using Chasm.Gameplay.Objects;
 using welsalor.common;
 using welsalor.common.Scripting.Attributes;
 using Microsoft.Xna.Framework;

@@ -1,3 +1,4 @@
+using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
 using Chasm.Gameplay;

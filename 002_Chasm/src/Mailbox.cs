@@ -4,7 +4,6 @@ namespace Chasm
     using welsalor.common.Debug;
     using Chasm.Gameplay;
     using Chasm.Gameplay.Props;
-    using Chasm.Gameplay.Structures;
     using Microsoft.Xna.Framework.Graphics;
     using System;
 

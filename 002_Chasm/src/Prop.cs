@@ -3,8 +3,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Chasm.Graphics;
 using Chasm.Gameplay;
-using Chasm.Audio;
-using Discord;
 
 namespace Chasm
 {

@@ -6,8 +6,6 @@ using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
 using Chasm.Gameplay;
-using Chasm.Gameplay.Effects;
-using Chasm.Gameplay.Games.Combat;
 using Chasm.Gameplay.Props;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
@@ -291,7 +289,7 @@ namespace Chasm
                 GlobalShare.World.MessageDisplay.AddStatusMessage(Database.GetString(LockedMessage), false, Color.White);
 
             if (!String.IsNullOrEmpty(SoundLocked))
-                SoundHelper.Play(SoundLocked, ambientvol: 1f, ambientpitch: -0.1f);
+                SoundHelper.Play(SoundLocked, 1f, -0.1f);
         }
 
         private void PlayAnimation()

@@ -1,7 +1,6 @@
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
 using Chasm.Gameplay;
-using Chasm.Gameplay.Games.Combat;
 using Chasm.Gameplay.Props;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;
@@ -118,7 +117,7 @@ namespace Chasm
         /// </summary>
         public override void Initialize()
         {
-            humLoop = new SoundEmitter(SoundNames.REACTOR_LOOP_3, volume: 1f, maxVariance: 0.6f, play: true, repeat: true, maxDistance: 400f);
+            humLoop = new SoundEmitter(SoundNames.REACTOR_LOOP_3, 1f, 0.6f, true, true, 400f);
             base.Initialize();
 
             startpos = Position;
@@ -206,7 +205,7 @@ namespace Chasm
                     GlobalShare.WorldSaveState.SetBoolean(SaveActiveKey, true);
                     isDisconnected = true;
                     humLoop.Stop();
-                    SoundHelper.Play(SoundNames.REACTOR_POWER_SWITCHOFF, ambientvol: 0.5f, ambientpitch: 0.1f);
+                    SoundHelper.Play(SoundNames.REACTOR_POWER_SWITCHOFF, 0.5f, 0.1f);
                 }
             }
 

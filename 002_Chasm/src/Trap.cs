@@ -4,7 +4,6 @@ using welsalor.common.Debug;
 using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Chasm.Commands.EntityCommands;
 using welsalor.common.Scripting.Attributes;
 
 namespace Chasm

@@ -2,7 +2,6 @@ using System;
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
-using Chasm.Gameplay.Games.Combat;
 using Chasm.Gameplay.Props;
 using Chasm.Graphics;
 using Microsoft.Xna.Framework;

@@ -1,6 +1,4 @@
-using Chasm.Core.Collision;
 using Chasm.Graphics;
-using Chasm.Graphics.GUIs;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;

@@ -18,11 +18,11 @@ namespace Chasm.Gameplay
         [AllowEdit]
         public bool OffsetCamera { get; set; }
 
-        public void PreLoad(Scripting.RoomInstance instance)
+        public void PreLoad(RoomInstance instance)
         {
         }
 
-        public void Intialize(Scripting.RoomInstance instance)
+        public void Intialize(RoomInstance instance)
         {
         }
 

@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using Chasm.Graphics;
 using Chasm.Gameplay.Weapons;
-using Chasm.Core.Collision;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;

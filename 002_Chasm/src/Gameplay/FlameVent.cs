@@ -171,7 +171,7 @@ namespace Chasm.Gameplay
             // The flame pulses as sin(2t) times the full length, a period of about 3.14 seconds.
             // The negative half of the wave clamps to zero, so the vent is idle about half the
             // time.
-            currentLength = Chasm.Tile.TileSize.X * TileLength;
+            currentLength = GlobalShare.WorldTileSize * TileLength;
             if (!ConstantSize)
                 currentLength *= range;
 

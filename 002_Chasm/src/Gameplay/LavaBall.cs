@@ -5,7 +5,6 @@ using Chasm.Scripting;
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
-using welsalor.common.Scripting.Thunked;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

@@ -1,11 +1,9 @@
 using System;
 using System.Collections.Generic;
 using welsalor.common;
-using welsalor.common.Content.TileEngine;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Graphics;
 using Chasm.Graphics;
-using Chasm.Saving;
 using System.IO;
 
 using Microsoft.Xna.Framework;

@@ -7,7 +7,6 @@ using welsalor.common.Graphics;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Tween;
 using Chasm.Graphics;
-using Chasm.IO;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 

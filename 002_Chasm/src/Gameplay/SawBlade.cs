@@ -508,7 +508,7 @@ namespace Chasm.Gameplay
                 Vector2 pos = start + (direction * height);
 
                 sb.Draw(_chainTexture.Wrap.Texture
-                        , pos.Round()
+                        , Vector2.Round(pos)
                         , _chainTexture.SrcRect
                         , Color.White
                         , (angle + MathHelper.PiOver2)

@@ -3,7 +3,6 @@ using System;
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Scripting.Attributes;
-using welsalor.common.Wrappers;
 
 using Chasm.Graphics;
 

@@ -1,10 +1,8 @@
 using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Graphics;
-using welsalor.common.Rendering;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Tween;
-using Chasm.Gameplay.Scripting;
 using Chasm.Gameplay.Weapons;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

@@ -2,14 +2,10 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
-using welsalor.common.Content;
-using welsalor.common.Content.TileEngine;
 using welsalor.common.Graphics;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Tween;
-using Chasm.Gameplay.Components;
 using Chasm.Graphics;
-using Chasm.Saving;
 using System.IO;
 using System.Linq;
 

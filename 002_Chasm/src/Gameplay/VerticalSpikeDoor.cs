@@ -1,6 +1,4 @@
 using Microsoft.Xna.Framework;
-using Chasm.Saving;
-using Chasm.Gameplay.Components;
 
 namespace Chasm.Gameplay
 {

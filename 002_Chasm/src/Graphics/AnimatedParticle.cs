@@ -449,11 +449,11 @@ namespace Chasm.Graphics
 			}
 			if (this.Fade)
 			{
-				this.Animation.Draw(sb, this.Position.Round(), this.Flip, this.Rotation, this.Color * this._alpha);
+				this.Animation.Draw(sb, Vector2.Round(this.Position), this.Flip, this.Rotation, this.Color * this._alpha);
 			}
 			else
 			{
-				this.Animation.Draw(sb, this.Position.Round(), this.Flip, this.Rotation, this.Color);
+				this.Animation.Draw(sb, Vector2.Round(this.Position), this.Flip, this.Rotation, this.Color);
 			}
 		}
 	}

@@ -168,7 +168,7 @@ namespace Chasm.Graphics
             return (Animation2D)this.MemberwiseClone();
         }
 
-        public Vector2 GetReference(Vector2 Position, string name, bool flip, float? rotate = null)
+        public Vector2 GetReference(Vector2 Position, string name, bool flip = false, float? rotate = null)
         {
             // With rotate, a flip mirrors Y instead of X and adds FlipOffset plus 4 pixels down
             // before rotating around zero. Without rotate, a flip only negates X.
@@ -193,7 +193,7 @@ namespace Chasm.Graphics
         /// <summary>
         /// Hittest method. Position is the middle bottom position that the entity is standing on (fighters position in room/world).
         /// </summary>
-        public HitResult HitTest(Vector2 position, Rectangle bounds, bool flip, float rotation = 0f, float scale = 1f)
+        public HitResult HitTest(Vector2 position, Rectangle bounds, bool flip = false, float rotation = 0f, float scale = 1f)
         {
             // Boxes for the current frame are tested last to first, and the first overlap wins.
             // Overlap holds only that box's intersection. A frame with no entry in Hitboxes never
@@ -494,9 +494,19 @@ namespace Chasm.Graphics
             this.Draw(sb, position, false, 0f, Color.White);
         }
 
+        public void Draw(SpriteBatch sb, Vector2 position, bool flip, float rotation = 0f)
+        {
+            this.Draw(sb, position, flip, rotation, Color.White, 1f);
+        }
+
         public void Draw(SpriteBatch sb, Vector2 position, bool flip, float rotation, Color color)
         {
             this.Draw(sb, position, flip, rotation, color, 1f);
+        }
+
+        public void Draw(SpriteBatch sb, Vector2 position, SpriteEffects effects)
+        {
+            this.Draw(sb, position, effects, Vector2.Zero, 0f, Color.White);
         }
 
         public void Draw(SpriteBatch sb, Vector2 position, bool flip, float rotation, Color color, float scale)

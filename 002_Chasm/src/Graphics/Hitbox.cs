@@ -51,7 +51,7 @@ namespace Chasm.Graphics
         /// entity position. Only exact float matches of PiOver2, Pi, 3*PiOver2 or -PiOver2 get the
         /// corner fixes. Any other angle rebuilds the box around its rotated centre.
         /// </summary>
-        public Rectangle GetTranslated(Vector2 position, bool flip, float rotation, int flipOffsetX = 0, float size = 1f)
+        public Rectangle GetTranslated(Vector2 position, bool flip = false, float rotation = 0f, int flipOffsetX = 0, float size = 1f)
         {
             var rX = this.Rectangle.X;
             var rY = this.Rectangle.Y;

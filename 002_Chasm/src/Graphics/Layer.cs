@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using Chasm.Audio;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Chasm.Gameplay;

@@ -73,7 +73,7 @@ namespace Chasm.Graphics
         /// number. The sign of damage only picks the player colour; the shown value is always
         /// positive.
         /// </summary>
-        public void AddDamageMessage(int damage, Vector2 position, DamageType type, bool isPlayer)
+        public void AddDamageMessage(int damage, Vector2 position, DamageType type, bool isPlayer = false)
 		{
 			DamageDisplayText ddt = damagePool.GetNextAvailable();
 			if (ddt == null) return;

@@ -424,7 +424,7 @@ namespace Chasm.Graphics
         {
             // Rounded to whole pixels. When a tracking body is set, Position is an offset from
             // that body and flips with its facing.
-            Vector2 pos = Position.Round();
+            Vector2 pos = Vector2.Round(Position);
             var flip = SpriteEffects.None;
             if (TrackingBody != null)
             {

@@ -145,7 +145,7 @@ namespace Chasm.Graphics {
             return IntializeParticleGroup(ParticleGroups[name], tracking, offset, 0, ColorParam.Empty);
         }
 
-        public int IntializeParticleGroup(string name, Vector2 position, float direction)
+        public int IntializeParticleGroup(string name, Vector2 position, float direction = 0f)
         {
             return IntializeParticleGroup(ParticleGroups[name], null, position, direction, ColorParam.Empty);
         }

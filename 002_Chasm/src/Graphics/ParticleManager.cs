@@ -7,7 +7,6 @@ namespace Chasm.Graphics
     using Chasm.Gameplay;
     using Microsoft.Xna.Framework;
     using Microsoft.Xna.Framework.Graphics;
-    using Chasm.Conditions;
     using welsalor.common.Lists;
     using welsalor.common;
     using welsalor.common.Scripting.Attributes;
@@ -129,7 +128,7 @@ namespace Chasm.Graphics
             }
         }
 
-        public void AddBloodEffect(Point position, Direction splatterDirection, int count, Color color1, Color color2, Body body)
+        public void AddBloodEffect(Point position, Direction splatterDirection, int count, Color color1, Color color2, Body body = null)
         {
             for (int i = 0; i < count; i++)
             {
@@ -205,7 +204,7 @@ namespace Chasm.Graphics
         /// Spreads count particles in an arc: x speed steps evenly from xRange.Min to xRange.Max,
         /// while y speed moves one way for the first half and back for the second half.
         /// </summary>
-        public void AddAnimatedParticle(string animationKey, Vector2 position, int count, Range xRange, Range yRange, List<AnimatedParticle> particles = null, float gravity = 0f, float airResistance = 0f)
+        public void AddAnimatedParticle(string animationKey, Vector2 position, int count, RandMinMax xRange, RandMinMax yRange, List<AnimatedParticle> particles = null, float gravity = 0f, float airResistance = 0f)
         {
             var startPos = xRange.Min;
             var height = yRange.Min;
@@ -306,7 +305,7 @@ namespace Chasm.Graphics
 
         public void AddAnimatedParticle(string animationKey, Vector2 position, int count, List<AnimatedParticle> particles = null, float gravity = 0f)
         {
-            AddAnimatedParticle(animationKey, position, count, new Range(-2.6f, 2.6f), new Range(-4.6f, -2.6f), particles, gravity, 0f);
+            AddAnimatedParticle(animationKey, position, count, new RandMinMax(-2.6f, 2.6f), new RandMinMax(-4.6f, -2.6f), particles, gravity, 0f);
         }
 
         /// <summary>
@@ -602,7 +601,7 @@ namespace Chasm.Graphics
         /// <summary>
         /// Shatters a sprite into up to MaxSegments pieces with seeds placed anywhere in it.
         /// </summary>
-        public void RandomShardSprite(Vector2 topLeft, int numberOfSegments, Color[,] texture_data, Color colorModifier, MassType mass, bool fromPlayer)
+        public void RandomShardSprite(Vector2 topLeft, int numberOfSegments, Color[,] texture_data, Color colorModifier, MassType mass, bool fromPlayer = false)
         {
             // Only MaxSegments entries exist in Segments, so larger requests are clamped.
             if (numberOfSegments > MaxSegments)

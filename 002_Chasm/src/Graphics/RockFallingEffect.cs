@@ -7,7 +7,6 @@ using welsalor.common;
 using Chasm.Gameplay;
 using welsalor.common.Scripting.Attributes;
 using welsalor.common.Lists;
-using Chasm.Gameplay.Entities;
 
 namespace Chasm.Graphics
 {

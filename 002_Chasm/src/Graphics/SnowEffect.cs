@@ -5,7 +5,6 @@ using System.IO;
 using welsalor.common;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Input;
-using Chasm.Gameplay.Lights;
 using welsalor.common.Scripting.Attributes;
 
 namespace Chasm.Graphics

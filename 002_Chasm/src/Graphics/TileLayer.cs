@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using MetroidFramework;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Content;
@@ -68,6 +67,21 @@ namespace Chasm.Graphics
         public TileLayer()
         {
             IsVisible = true;
+        }
+
+        /// <summary>
+        /// Draw order given by the creator; a tile prop uses 5.
+        /// </summary>
+        public int ZOrder { get; set; }
+
+        /// <summary>
+        /// An empty layer of world-sized tiles that scrolls at the given parallax factor, ready
+        /// to be resized through SizeSetter.
+        /// </summary>
+        public TileLayer(int zOrder, float scroll)
+            : this(0, 0, GlobalShare.WorldTileSize, Point.Zero, new Vector2(scroll, scroll))
+        {
+            ZOrder = zOrder;
         }
 
         public override string ToString()

@@ -4,7 +4,6 @@ using welsalor.common;
 using welsalor.common.Debug;
 using welsalor.common.Graphics;
 using welsalor.common.Scripting.Attributes;
-using welsalor.common.Wrappers;
 
 using Chasm.Graphics;
 using Chasm.Menus;
