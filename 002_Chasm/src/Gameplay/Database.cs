@@ -197,6 +197,7 @@ namespace Chasm.Gameplay
 			for (int row = 0; row < data.values.Count; row++) {
 				var info = new Animation2DInfo();
 				info.Name = data.GetData(row, "name");
+				info.AtlasKey = data.GetData(row, "atlas");
 				info.AtlasTexture = TextureAtlas[data.GetData(row, "atlas")];
 				info.FrameSize = new Point(ReadInt(data, row, "frame_width"), ReadInt(data, row, "frame_height"));
 				info.TotalFrames = ReadInt(data, row, "frames");
