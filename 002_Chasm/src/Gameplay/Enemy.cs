@@ -92,6 +92,17 @@ namespace Chasm.Gameplay
         /// </summary>
         protected int PixelEffectHitCount;
         /// <summary>
+        /// How the sprite breaks apart when the enemy dies (set by CreateSliceTexture); None leaves
+        /// it whole.
+        /// </summary>
+        protected SliceType SliceType;
+        /// <summary>
+        /// Pieces a Shard slice breaks into.
+        /// </summary>
+        protected int SliceShards;
+        private welsalor.common.Graphics.AtlasTexture _sliceTexture;
+        private Rectangle _sliceRegion;
+        /// <summary>
         /// Check is created once and kept for the life of the instance.
         /// </summary>
         protected readonly List<Vector2> Check = new List<Vector2>();
@@ -1296,6 +1307,45 @@ namespace Chasm.Gameplay
             }
         }
 
+        /// <summary>
+        /// Sets the part of an atlas image (region, relative to the image) that breaks apart when
+        /// the enemy dies: in two (Bisect) or in SliceShards pieces (Shard).
+        /// </summary>
+        protected void CreateSliceTexture(welsalor.common.Graphics.AtlasTexture texture, Rectangle region, SliceType type)
+        {
+            _sliceTexture = texture;
+            _sliceRegion = new Rectangle(texture.SrcRect.X + region.X, texture.SrcRect.Y + region.Y, region.Width, region.Height);
+            SliceType = type;
+        }
+
+        /// <summary>
+        /// Breaks the slice region into shards standing on the bottom of the bounding box. The
+        /// pixels are read from the atlas page here, in the game loop, not when the enemy is
+        /// built.
+        /// </summary>
+        private void SliceSprite(bool fromPlayer)
+        {
+            var page = _sliceTexture.Wrap.Texture;
+            var region = Rectangle.Intersect(_sliceRegion, page.Bounds);
+            if (region.Width == 0 || region.Height == 0)
+                return;
+            var pixels = new Color[region.Width * region.Height];
+            page.GetData(0, region, pixels, 0, pixels.Length);
+            var data = new Color[region.Width, region.Height];
+            for (int x = 0; x < region.Width; x++)
+            {
+                for (int y = 0; y < region.Height; y++)
+                {
+                    data[x, y] = pixels[y * region.Width + x];
+                }
+            }
+            var topLeft = new Vector2(BoundingBox.Center.X - region.Width / 2, BoundingBox.Bottom - region.Height);
+            if (SliceType == SliceType.Bisect)
+                GlobalShare.World.ParticleManager.BisectSprite(topLeft, data, Color.White, MassType.HeavyWeight);
+            else
+                GlobalShare.World.ParticleManager.RandomShardSprite(topLeft, SliceShards, data, Color.White, MassType.HeavyWeight, fromPlayer);
+        }
+
         protected void DeathFXAndXP(DamageInfo info)
         {
             if (info.Sender is Familiar)
@@ -1332,6 +1382,11 @@ namespace Chasm.Gameplay
                 if (BloodType != BloodType.None)
                 {
                     GlobalShare.World.ParticleManager.AddBloodEffect(BoundingBox, DeathAnimation == null ? 25 : 40, BloodColor1, BloodColor2, 1);
+                }
+
+                if (SliceType != SliceType.None)
+                {
+                    SliceSprite(info.Sender is Player);
                 }
 
                 // Flames are played here only for enemies without a DeathAnimation. The rest start

@@ -125,6 +125,11 @@ namespace Chasm.Graphics
         /// </summary>
         public bool IsPlaying { get; set; }
 
+        /// <summary>
+        /// The atlas image the frames are cut from; frame 0 sits at its top-left corner.
+        /// </summary>
+        public welsalor.common.Graphics.AtlasTexture Texture => this.Info.AtlasTexture;
+
         public Animation2D() { }
 
         public Animation2D(Animation2DInfo info)
