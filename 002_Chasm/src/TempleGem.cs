@@ -132,7 +132,7 @@ namespace Chasm
 				if ( Utility.CollideRectangles( GlobalShare.LocalPlayer.HitBox, new Rectangle( ( int )gemPos.X, ( int )gemPos.Y, 16, 16 ) ) )
 				{
 					GlobalShare.WorldSaveState.SetVarible( saveKey, true );
-					GlobalShare.LocalPlayer.AddItem( saveKey );
+					GlobalShare.LocalPlayer.AddItem( saveKey, 1 );
 					GlobalShare.World.AnimatedEffectManager.Add( AnimatedEffectType.KeyItem_Pickup, gemPos.Add( 8, 14 ) );
 					SoundHelper.Play( SoundHelper.SoundEffectType.PickupItem );
 					SoundHelper.Play( SoundNames.REACTOR_POWER_SWITCHOFF, 0.5f, -0.1f );

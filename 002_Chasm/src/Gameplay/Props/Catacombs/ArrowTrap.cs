@@ -245,8 +245,8 @@ namespace Chasm.Gameplay.Props.Catacombs {
 	    }
       var proj = GlobalShare.World.ProjectileManager.GetProjectile( ProjectileCategory.Trap,
                                              Database.GetAnimationPooled( "prop_arrow", false ),
-                                             aimPos, spawnPos, GameDamages.Props.ArrowTrap, shotSpreadDegree: 0f,
-                                             shotRange: 50, startPause: false, kill: ProjectileKill, rotate:Rotation);
+                                             aimPos, spawnPos, GameDamages.Props.ArrowTrap, gravity: 0f,
+                                             killedCallback: ProjectileKill, rotation: Rotation);
 	    // No bounces plus a kill on collision means the arrow breaks on its first contact, which
 	    // calls ProjectileKilled.
 	    proj.DisposeAnimation = true;
