@@ -113,17 +113,20 @@ namespace Chasm
 			Consoled.Enabled = ConfigReader.ReadBoolean("Console");
 			Components.Add(Consoled);
 			Platform.LoadConfiguration();
-			if (ConfigReader.Commands != null) {
-				foreach (var command in ConfigReader.Commands) {
-					Consoled.RunCommand(command);
-				}
-			}
 
 			if (ConfigReader.ReadBoolean("ShowFPS") || ConfigReader.ReadBoolean("ShowPerformanceMetric")) {
 				Components.Add(new PerformanceMetrics(this));
 			}
 
 			base.Initialize();
+
+			// The config's "cmd=" lines run once the console has its commands and the game is
+			// loaded.
+			if (ConfigReader.Commands != null) {
+				foreach (var command in ConfigReader.Commands) {
+					Consoled.RunCommand(command);
+				}
+			}
 		}
 
 		protected override void LoadContent()

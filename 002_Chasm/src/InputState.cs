@@ -23,7 +23,7 @@ namespace Chasm
 		public KeyboardState LastKeyboardState;
 
         public Dictionary<InputAction, Keys> KeyboardMappings;
-        private Dictionary<InputAction, Buttons> ControllerMappings;
+        public Dictionary<InputAction, Buttons> ControllerMappings;
 
         public bool GamePadEnabled = true;
 		public bool InputCheckScreen;

@@ -201,7 +201,7 @@ namespace Chasm
             PlayPositional(GetSound(name), position, maxVolume, pitch);
         }
 
-        public static void PlayPositional(string name, Vector2 position, float maxVolume, float pitch, float maxdistance = 400.0f)
+        public static void PlayPositional(string name, Vector2 position, float maxVolume, float pitch = 0.0f, float maxdistance = 400.0f)
         {
             PlayPositional(GetSound(name), position, maxVolume, pitch, maxdistance);
         }

@@ -1,0 +1,13 @@
+namespace Chasm
+{
+	/// <summary>
+	/// Fixed sizes of the world grid.
+	/// </summary>
+	public static class Globals
+	{
+		/// <summary>
+		/// Pixels per collision tile.
+		/// </summary>
+		public const int TileSize = 16;
+	}
+}
