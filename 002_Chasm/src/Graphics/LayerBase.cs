@@ -95,12 +95,6 @@ namespace Chasm.Graphics
         public BlendType Blending { get; set; }
 
         /// <summary>
-        /// The visibility Reset returns to: the value the layer had when it was initialized.
-        /// </summary>
-        [JsonIgnore]
-        private bool _initialVisible = true;
-
-        /// <summary>
         /// Pixels added to world positions when the layer is drawn, so that it scrolls at
         /// Parallax times the camera's speed. Zero unless IsParallax is set.
         /// </summary>
@@ -117,26 +111,21 @@ namespace Chasm.Graphics
 
         public abstract void Draw(SpriteBatch spriteBatch);
 
+        // Initialize, Update and Reset are hooks for the derived layers, which call the base
+        // version from their overrides. The base data needs none of them: ParallaxOffset is
+        // worked out from the camera whenever it is read, so it is already right after the
+        // camera jumps (World resets the layers then).
+
         public virtual void Initialize()
         {
-            _initialVisible = IsVisible;
         }
 
-        /// <summary>
-        /// The base layer holds nothing that changes over time; layers with animated content
-        /// override this.
-        /// </summary>
         public virtual void Update(float elapsed)
         {
         }
 
-        /// <summary>
-        /// Undoes what scripts changed at run time: the layer shows or hides as when it was
-        /// initialized.
-        /// </summary>
         public virtual void Reset()
         {
-            IsVisible = _initialVisible;
         }
 
         /// <summary>
