@@ -61,6 +61,15 @@ namespace Chasm
 			return (int)left.X;
 		}
 
+		public static int DrawRightAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color, Color shadow,
+			float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
+		{
+			var left = new Vector2(position.X - font.MeasureString(text).X * scale, position.Y);
+			sb.DrawString(font, text, new Vector2(left.X, left.Y + 1), shadow, rotation, origin, scale, effects, layerDepth);
+			sb.DrawString(font, text, left, color, rotation, origin, scale, effects, layerDepth);
+			return (int)left.X;
+		}
+
 		public static int DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color,
 			float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
 		{

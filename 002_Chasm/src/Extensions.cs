@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
+using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
@@ -49,6 +51,14 @@ namespace Chasm
 		public static Vector2 Subtract(this Vector2 v, Vector2 other)
 		{
 			return v - other;
+		}
+
+		/// <summary>
+		/// The unit vector in the same direction (zero stays zero).
+		/// </summary>
+		public static Vector2 Normalized(this Vector2 v)
+		{
+			return v == Vector2.Zero ? v : Vector2.Normalize(v);
 		}
 
 		public static Vector2 Half(this Vector2 v)
@@ -109,11 +119,11 @@ namespace Chasm
 		}
 
 		/// <summary>
-		/// The floor below the position in the current room.
+		/// The floor below the position, in the room given or else the current room.
 		/// </summary>
-		public static Vector2 FindFloor(this Vector2 v)
+		public static Vector2 FindFloor(this Vector2 v, RoomInstance instance = null)
 		{
-			return GlobalShare.World.FindFloor(v);
+			return instance == null ? GlobalShare.World.FindFloor(v) : GlobalShare.World.FindFloor(instance, v);
 		}
 
 		/// <summary>
@@ -150,6 +160,11 @@ namespace Chasm
 		public static bool Contains(Rectangle r, Vector2 v)
 		{
 			return r.Contains(v);
+		}
+
+		public static Rectangle Union(this Rectangle a, Rectangle b)
+		{
+			return Rectangle.Union(a, b);
 		}
 
 		public static Rectangle Deflate(this Rectangle r, int amount)
@@ -225,6 +240,40 @@ namespace Chasm
 			sb.DrawRectangleFill(new Rectangle(r.Left, r.Bottom - h, 1, h), color);
 			sb.DrawRectangleFill(new Rectangle(r.Right - w, r.Bottom - 1, w, 1), color);
 			sb.DrawRectangleFill(new Rectangle(r.Right - 1, r.Bottom - h, 1, h), color);
+		}
+
+		#endregion
+
+		#region Tiles
+
+		/// <summary>
+		/// The 45 and 22.5 degree ground, ceiling and one-way shapes.
+		/// </summary>
+		public static bool IsSlope(this TileShape shape)
+		{
+			switch (shape) {
+				case TileShape.Ground45Left:
+				case TileShape.Ground45Right:
+				case TileShape.Ground22TopLeft:
+				case TileShape.Ground22BottomLeft:
+				case TileShape.Ground22BottomRight:
+				case TileShape.Ground22TopRight:
+				case TileShape.Ceiling45Left:
+				case TileShape.Ceiling45Right:
+				case TileShape.Ceiling22BottomLeft:
+				case TileShape.Ceiling22TopLeft:
+				case TileShape.Ceiling22TopRight:
+				case TileShape.Ceiling22BottomRight:
+				case TileShape.Oneway45Left:
+				case TileShape.Oneway45Right:
+				case TileShape.Oneway22TopLeft:
+				case TileShape.Oneway22BottomLeft:
+				case TileShape.Oneway22BottomRight:
+				case TileShape.Oneway22TopRight:
+					return true;
+				default:
+					return false;
+			}
 		}
 
 		#endregion
@@ -388,6 +437,19 @@ namespace Chasm
 		public static List<T> ToList<T>(IEnumerable<T> values)
 		{
 			return new List<T>(values);
+		}
+
+		/// <summary>
+		/// The items without repeats, in their first order.
+		/// </summary>
+		public static T[] Unique<T>(this T[] items)
+		{
+			return items.Distinct().ToArray();
+		}
+
+		public static int[] ToIntArray(this string[] items)
+		{
+			return items.Select(i => int.Parse(i.Trim(), System.Globalization.CultureInfo.InvariantCulture)).ToArray();
 		}
 
 		public static bool IsNull(this string s)

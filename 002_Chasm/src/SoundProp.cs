@@ -86,7 +86,7 @@ namespace Chasm
             base.Initialize();
             // The emitter captures the edited values here. Later changes to Sound, volume, pitch
             // or distance only apply after Initialize runs again.
-            this.emitter = new SoundEmitter(this.Sound, MaxVolume, Pitch, loop: true, attenuated: !NonPositional, maxDistance: Distance);
+            this.emitter = new SoundEmitter(this.Sound, MaxVolume, Pitch, true, !NonPositional, Distance);
         }
 
         public override void Loaded()

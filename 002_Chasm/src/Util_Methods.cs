@@ -1,6 +1,4 @@
 using welsalor.common;
-using welsalor.common.Input;
-using welsalor.common.Input.Gamepads;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using welsalor.common.Input;
 
 namespace Chasm.Gameplay
 {

@@ -939,7 +939,7 @@ namespace Chasm.Gameplay
 
 					// The position is rounded so pixel art does not shimmer at fractional
 					// coordinates.
-					Animation.Draw(spriteBatch, Position.Round(), FlipAnimation, Rotation, tint*_alpha, Scale);
+					Animation.Draw(spriteBatch, Extensions.Round(Position), FlipAnimation, Rotation, tint*_alpha, Scale);
 					if (GlobalShare.Debug)
 					{
 						spriteBatch.Draw(GlobalShare.WhitePixel, Position, Color.White);

@@ -14,6 +14,7 @@ using welsalor.common.Linq;
 using System.Threading;
 using System.Globalization;
 using welsalor.common.Lists;
+using Chasm.UpdateSystems;
 
 
 namespace Chasm.Gameplay.OverWorld

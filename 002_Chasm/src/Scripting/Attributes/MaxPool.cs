@@ -1,6 +1,4 @@
 using System;
-using Chasm.Actors;
-using Chasm.Actors.Enemies;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using welsalor.common;
