@@ -9,6 +9,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using welsalor.common;
+using welsalor.common.Graphics;
 
 namespace Chasm
 {
@@ -52,6 +53,7 @@ namespace Chasm
 		readonly GraphicsDeviceManager m_graphics;
 		SpriteBatch m_spriteBatch;
 		Effect m_crtEffect;
+		Camera2D m_menuCamera;
 		readonly Queue<Action> m_actionQueue = new Queue<Action>();
 
 		public GameState State { get; set; }
@@ -173,6 +175,12 @@ namespace Chasm
 			GlobalShare.MusicPlayer.LoadContent(Content);
 			SoundHelper.LoadContent();
 			RumbleManager.Init();
+
+			// The main menu's background draws its tile layers through the camera's view, so a
+			// camera over the native screen exists before any world makes its own.
+			m_menuCamera = new Camera2D(size.ToVector2(), size.ToVector2() / 2f, 0, 0, 1f, 0.5f, 0.5f, 1f, Rectangle.Empty, 0.3f);
+			m_menuCamera.ResetVeiwPort();
+			GlobalShare.Camera = m_menuCamera;
 
 			GlobalShare.Menus = new MenuManager();
 			GlobalShare.Menus.LoadTextures();
@@ -368,6 +376,7 @@ namespace Chasm
 			GlobalShare.IsPaused = false;
 			GlobalShare.IgnoreInput = false;
 			GlobalShare.FreezeWorld = false;
+			GlobalShare.Camera = m_menuCamera;
 			RumbleManager.ClearRumbles();
 			GlobalShare.Menus.ShowMainMenu();
 		}

@@ -7,7 +7,6 @@ using Microsoft.Xna.Framework.Graphics;
 using System.Globalization;
 using System.Reflection;
 using welsalor.common;
-using System.Windows.Forms;
 
 namespace Chasm
 {
