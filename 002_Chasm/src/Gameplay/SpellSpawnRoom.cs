@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using welsalor.common;
 using welsalor.common.Linq;
 
@@ -70,7 +71,7 @@ namespace Chasm.Gameplay
                 {
                     var s = switches[i];
                     s.IsAlive = true; // bring floor siwtch back from the dead                    
-                    var c = crates.Get(i);
+                    var c = crates.ElementAtOrDefault(i);
                     if (c != null)
                     {
                         // The switch sits 3 pixels right of and below its crate's position.
