@@ -86,8 +86,9 @@ namespace Chasm
 		{
 			GlobalShare.Fullscreen = ConfigReader.ReadBoolean("Fullscreen");
 			GlobalShare.FX_VisualStyle = (VisualStyle)ConfigReader.ReadInt("DisplayStyle");
-			GlobalShare.UseStrobes = ConfigReader.ReadBoolean("UseStrobes");
-			GlobalShare.ShowHUD = ConfigReader.ReadBoolean("ShowHUD");
+			// A key the config leaves out keeps the starting value.
+			GlobalShare.UseStrobes = string.IsNullOrEmpty(ConfigReader.ReadString("UseStrobes")) ? GlobalShare.UseStrobes : ConfigReader.ReadBoolean("UseStrobes");
+			GlobalShare.ShowHUD = string.IsNullOrEmpty(ConfigReader.ReadString("ShowHUD")) ? GlobalShare.ShowHUD : ConfigReader.ReadBoolean("ShowHUD");
 			GlobalShare.ShowTimer = ConfigReader.ReadBoolean("ShowTimer");
 			GlobalShare.SendErrors = ConfigReader.ReadBoolean("SendErrors");
 			if (ConfigReader.ReadInt("res_x") > 0 && ConfigReader.ReadInt("res_y") > 0) {
