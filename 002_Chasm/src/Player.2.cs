@@ -258,7 +258,7 @@ namespace Chasm {
             PlayAnimation(animation_kneel, true);
         }
 
-        public PlayerHitInfo Hit(object sender, DamageType type, int att, Point collisionPoint, bool doKnockback, bool isBlockable = false, bool ignoreDef = false) {
+        public PlayerHitInfo Hit(object sender, DamageType type, int att, Point collisionPoint, bool doKnockback = true, bool isBlockable = false, bool ignoreDef = false) {
             PlayerHitInfo info = new PlayerHitInfo();
 
             //Invincible?
