@@ -6,7 +6,8 @@ namespace Chasm
 {
 	/// <summary>
 	/// Text drawn right-aligned or centred on a position, with an optional one-pixel drop shadow.
-	/// Each returns the x where the text starts.
+	/// Right-aligned draws return the x where the text starts; centred draws return where it was
+	/// drawn.
 	/// </summary>
 	public static class DrawStringHelper
 	{
@@ -38,18 +39,18 @@ namespace Chasm
 			return (int)left.X;
 		}
 
-		public static int DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color)
+		public static Vector2 DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color)
 		{
 			var left = new Vector2((int)(position.X - font.MeasureString(text).X / 2f), position.Y);
 			sb.DrawString(font, text, left, color);
-			return (int)left.X;
+			return left;
 		}
 
-		public static int DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color, Color shadow)
+		public static Vector2 DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color, Color shadow)
 		{
 			var left = new Vector2((int)(position.X - font.MeasureString(text).X / 2f), position.Y);
 			sb.DrawString(font, text, left, color, shadow);
-			return (int)left.X;
+			return left;
 		}
 
 		public static int DrawRightAligned(this SpriteBatch sb, SpriteFont font, StringBuilder text, Vector2 position, Color color, Color shadow,
@@ -70,12 +71,12 @@ namespace Chasm
 			return (int)left.X;
 		}
 
-		public static int DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color,
+		public static Vector2 DrawCenterAligned(this SpriteBatch sb, SpriteFont font, string text, Vector2 position, Color color,
 			float rotation, Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
 		{
 			var left = new Vector2((int)(position.X - font.MeasureString(text).X * scale / 2f), position.Y);
 			sb.DrawString(font, text, left, color, rotation, origin, scale, effects, layerDepth);
-			return (int)left.X;
+			return left;
 		}
 	}
 }

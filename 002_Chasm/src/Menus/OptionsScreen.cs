@@ -316,7 +316,7 @@ namespace Chasm.Menus {
 					var bboxOffset = new Point(2, -2);
 					var bboxSize = new Point(-4, 1);
 					MessageBox.DrawModel(spriteBatch, OptionCategories.RelativePosition.ToPoint().Add(bboxOffset), new Point(OptionCategories.Width, OptionCategories.Height).Add(bboxSize), 
-										 makeTransparent:false, opacity: opacity, hideHole: true, hideSideTabs: true);
+										 false, opacity);
 
 					// i is the row offset in pixels and grows by 13 per category. The arrow and
 					// the text both use it, so they stay on the same row.
@@ -384,7 +384,7 @@ namespace Chasm.Menus {
 						bboxSize = new Point(0, -3);
 					}
 					MessageBox.DrawModel(spriteBatch, Settings.RelativePosition.ToPoint().Add(bboxOffset), new Point(Settings.Width,Settings.Height).Add(bboxSize), 
-										 makeTransparent:false, opacity: opacity, hideHole: true, hideSideTabs: true);
+										 false, opacity);
 
 					Settings.Draw(spriteBatch, opacity);
 				}

@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using System.Text;
+using welsalor.common;
 
 namespace Chasm.Menus
 {
