@@ -92,11 +92,7 @@ namespace Chasm.Gameplay
             this.Buff_LCK = 0;
         }
 
-        /// <summary>
-        /// The parameter order here is (str, con, inte, lck). Callers in the manager pass (str,
-        /// inte, con, lck), so the INT and CON values arrive swapped into each other's fields.
-        /// </summary>
-        public void Initialize(int duration, int str, int con, int inte, int lck)
+        public void Initialize(int duration, int str, int inte, int con, int lck)
         {
             this.EffectType = StatusEffectType.StatBuff;
             this.Duration = duration;
