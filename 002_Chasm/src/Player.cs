@@ -576,7 +576,7 @@ namespace Chasm
                 Item item = Gameplay.Database.GetItem("sword_short", true);
                 WeaponHand = item;
                 AddItem(item);
-                Item item2 = Gameplay.Database.GetItem("spell_blades", true);
+                Item item2 = Gameplay.Database.GetItem("spell_Blades", true);
                 ItemHand = item2;
                 AddItem(item2);
 
