@@ -1,0 +1,225 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
+using Chasm;
+using Chasm.Gameplay;
+using Chasm.Graphics;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
+using welsalor.common;
+using welsalor.common.Graphics;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// Content with a silent sound for every sound name, as the game's blank placeholders are.
+    /// </summary>
+    public class SilentSoundContent : ContentManager
+    {
+        [DllImport("libc")]
+        static extern int setenv(string name, string value, int overwrite);
+
+        public SilentSoundContent() : base(new GameServiceContainer())
+        {
+            // Without a sound card OpenAL opens only with its null driver (as .ci/run sets it);
+            // a driver the environment already names is kept.
+            setenv("ALSOFT_DRIVERS", "null", 0);
+        }
+
+        public override T Load<T>(string assetName)
+        {
+            if (typeof(T) == typeof(SoundEffect))
+                return (T)(object)new SoundEffect(new byte[2], 22050, AudioChannels.Mono);
+            return base.Load<T>(assetName);
+        }
+    }
+
+    /// <summary>
+    /// A world with the managers an enemy reports its hits and deaths to.
+    /// </summary>
+    public class EnemyTestWorld : World
+    {
+        public EnemyTestWorld()
+        {
+            MessageDisplay = new MessageDisplayer();
+            AnimatedEffectManager = new AnimatedEffectManager();
+        }
+    }
+
+    /// <summary>
+    /// Enemies and bosses as the world runs them: a player, the world save with its bestiary
+    /// counters, and the enemy table and animations the enemies load.
+    /// </summary>
+    [Collection("Chasm statics")]
+    public class EnemyTests : IDisposable
+    {
+        readonly string m_folder = Path.Combine(Path.GetTempPath(), "chasm-enemies-" + Guid.NewGuid().ToString("N"));
+        readonly FastRandom m_random = Utility.RandUnsequential;
+
+        public EnemyTests()
+        {
+            Directory.CreateDirectory(m_folder);
+            var mappings = new List<string>();
+            foreach (InputAction action in Enum.GetValues(typeof(InputAction)))
+                mappings.Add("Mapping_" + action + "=X");
+            File.WriteAllLines(Path.Combine(m_folder, "config.ini"), mappings);
+            ChasmGame.Platform = new FolderPlatform(m_folder);
+            ChasmGame.Platform.Initialize(null);
+            ConfigReader.LoadConfig();
+            GlobalShare.InputState = new InputState();
+
+            // The game object only tells the sound lookup that no area is playing.
+            GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
+            GlobalShare.SharedContent = new SilentSoundContent();
+            GlobalShare.Camera = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
+
+            // The atlas images the player's HUD and status bar take at construction.
+            foreach (string key in new[] { "UI/ui_hud_hpmp", "FX/fx_shadow", "Items/ui_icons", "UI/ui_hud_statuseffectbar" })
+                Database.TextureAtlas[key] = Image();
+            AddAnimation("ui_health", 1);
+            AddAnimation("ui_magic", 1);
+
+            GlobalShare.WorldSaveState = new WorldSaveState();
+            GlobalShare.UserInfo = new UserInfo();
+            GlobalShare.World = new EnemyTestWorld();
+            GlobalShare.LocalPlayer = new Player();
+            GlobalShare.LocalPlayer.PositionF = new Vector2(40, 100);
+        }
+
+        public void Dispose()
+        {
+            Utility.RandUnsequential = m_random;
+            GlobalShare.Game = null;
+            Directory.Delete(m_folder, true);
+        }
+
+        static AtlasTexture Image()
+        {
+            return new AtlasTexture(null, new Rectangle(0, 0, 16, 16));
+        }
+
+        static void AddAnimation(string key, int frames)
+        {
+            Database.Animations[key] = new Animation2DInfo {
+                Name = key,
+                AtlasTexture = Image(),
+                FrameSize = new Point(16, 16),
+                TotalFrames = frames,
+                TimePerFrame = 0.1f,
+            };
+        }
+
+        /// <summary>
+        /// A row of the enemy table: no drops, no resistances, body hitboxes that hit for 1.
+        /// </summary>
+        static void AddEnemyData(Type type, int hp, int xp, int level)
+        {
+            var hitinfo = new Dictionary<HitboxType, HitboxStats>();
+            foreach (HitboxType box in new[] { HitboxType.Body1, HitboxType.Body2, HitboxType.Body3, HitboxType.Attack1, HitboxType.Attack2, HitboxType.Attack3 })
+                hitinfo[box] = new HitboxStats(DamageType.Hit, 1);
+            Database.EnemySpawnInfo[type] = new EnemySpawnData {
+                EnemyType = type,
+                Name = type.Name,
+                MaxHP = hp,
+                XP = xp,
+                Level = level,
+                Speed = 1f,
+                SightDistance = 100,
+                Hitinfo = hitinfo,
+                BestiaryUnlockMax = 15,
+            };
+            if (!Database.EnemyTypeList.Contains(type))
+                Database.EnemyTypeList.Add(type);
+        }
+
+        [Fact]
+        public void AKillGivesThePlayerExperienceAndCountsTowardTheBestiary()
+        {
+            AddEnemyData(typeof(Ghost), 12, 20, 1);
+            AddAnimation("miniboss_spectralsix_idle1", 4);
+            AddAnimation("miniboss_spectralsix_death1", 4);
+            // The bestiary entry as a new world sets it up (IntializeWorldData): 4 kills to unlock.
+            GlobalShare.WorldSaveState.EnemiesKilled[typeof(Ghost)] = new EnemyCounter { Needed = 4 };
+            // A fixed sequence for the free rolls (critical hit, money, magic particle).
+            Utility.RandUnsequential = new FastRandom(7);
+
+            var ghost = new Ghost();
+            ghost.Initialize(new EnemyInfo { EnemyType = typeof(Ghost), SpawnPosition = new Vector2(60, 100) });
+            var player = GlobalShare.LocalPlayer;
+
+            Assert.True(ghost.Hit(new DamageInfo(player, 5, DamageType.Cut, ghost.Position)));
+            Assert.True(ghost.IsAlive);
+            Assert.Equal(0, player.Stats.Experience);
+
+            ghost.Hit(new DamageInfo(player, 10, DamageType.Cut, ghost.Position));
+
+            Assert.False(ghost.IsAlive);
+            Assert.Equal(EnemyState.Dead, ghost.State);
+            Assert.Equal(20, player.Stats.Experience);
+            Assert.Equal(1u, player.Stats.Kills);
+            var counter = GlobalShare.WorldSaveState.EnemiesKilled[typeof(Ghost)];
+            Assert.Equal(1, counter.Current);
+            Assert.False(counter.Unlocked);
+        }
+
+        [Fact]
+        public void ABossPatternRunsItsPhasesInOrderAndThenFinishes()
+        {
+            AddEnemyData(typeof(Trell), 300, 500, 10);
+            foreach (string key in new[] { "boss_trell_idle", "boss_trell_intro_stand", "boss_trell_intro_flipcape",
+                "boss_trell_intro_pullsword_start", "boss_trell_intro_pullsword_loop", "boss_trell_intro_pullsword",
+                "boss_trell_intro_hop_start", "boss_trell_intro_hop_up", "boss_trell_intro_hop_down", "boss_trell_intro_hop_land",
+                "boss_trell_death_dropsword", "boss_trell_death_painloop", "boss_trell_death_spillenergy_start",
+                "boss_trell_death_spillenergy_loop", "boss_trell_death_spillenergy_end", "boss_trell_death_collapse",
+                "boss_trell_taunt_loop", "boss_trell_block" })
+                AddAnimation(key, 1);
+            AddAnimation("boss_trell_taunt_enter", 5);
+            AddAnimation("boss_trell_taunt_exit", 3);
+
+            var trell = new Trell();
+            trell.Initialize(new EnemyInfo { EnemyType = typeof(Trell), SpawnPosition = new Vector2(200, 136) }, null);
+            var taunt = new TrellTaunt(trell);
+            taunt.Initialize();
+            taunt.Enter();
+
+            Assert.Equal(PatternPhase.Phase1, taunt.CurrentPhase);
+            Assert.Same(trell.boss_trell_taunt_enter, trell.CurrentAnimation);
+            Assert.Equal(Direction.Left, trell.Facing);
+
+            var phases = new List<PatternPhase> { taunt.CurrentPhase };
+            float time = 0, phase2Start = 0, phase2End = 0;
+            bool finished = false;
+            while (!finished && time < 10f)
+            {
+                // Each frame the boss advances its animation, then its running pattern.
+                trell.CurrentAnimation.Update(0.05f);
+                finished = taunt.Update(0.05f);
+                time += 0.05f;
+                if (taunt.CurrentPhase != phases[phases.Count - 1])
+                {
+                    phases.Add(taunt.CurrentPhase);
+                    if (taunt.CurrentPhase == PatternPhase.Phase2)
+                        phase2Start = time;
+                    if (taunt.CurrentPhase == PatternPhase.Phase3)
+                    {
+                        phase2End = time;
+                        Assert.Same(trell.boss_trell_taunt_exit, trell.CurrentAnimation);
+                    }
+                }
+            }
+
+            Assert.True(finished);
+            Assert.Equal(new[] { PatternPhase.Phase1, PatternPhase.Phase2, PatternPhase.Phase3, PatternPhase.Phase4 }, phases);
+            // The enter clip (5 frames of 0.1 s) plays out before the laugh, which lasts 2 s.
+            Assert.InRange(phase2Start, 0.5f, 0.6f);
+            Assert.InRange(phase2End - phase2Start, 2f, 2.1f);
+
+            taunt.Exit();
+            Assert.Same(trell.IdleAnimation, trell.CurrentAnimation);
+        }
+    }
+}
