@@ -8,7 +8,8 @@ namespace ContentGen
 	/// <summary>
 	/// Writes the game's placeholder content from a plain manifest: blank textures, silent sounds,
 	/// plain fonts rasterized from a TTF, pass-through effects that declare the game's parameters,
-	/// CSV tables as XNB, and the XACT engine/wave bank/sound bank files for music.
+	/// CSV tables as XNB, the game's binary data tables (.ser), and the XACT engine/wave bank/sound
+	/// bank files for music.
 	///
 	/// Usage: dotnet run --project tools/ContentGen -- [manifest] [output folder]
 	/// (defaults: tools/ContentGen/manifest.txt and 002_Chasm/Content, relative to the current
@@ -82,6 +83,9 @@ namespace ContentGen
 				break;
 			case "csv":
 				yield return Pair(xnb, Assets.Csv(entry));
+				break;
+			case "ser":
+				yield return Pair(entry.Name + ".ser", Tables.Ser(entry));
 				break;
 			case "xact":
 				foreach (var file in Xact.Build(entry)) {
