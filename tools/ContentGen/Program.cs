@@ -87,6 +87,9 @@ namespace ContentGen
 			case "ser":
 				yield return Pair(entry.Name + ".ser", Tables.Ser(entry));
 				break;
+			case "particles":
+				yield return Pair(entry.Name + ".json.bin", Particles.Build(entry));
+				break;
 			case "xact":
 				foreach (var file in Xact.Build(entry)) {
 					yield return Pair(Path.Combine(entry.Name, file.Key), file.Value);
