@@ -1,0 +1,264 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Chasm;
+using Chasm.Gameplay;
+using Chasm.Graphics;
+using Microsoft.Xna.Framework;
+using welsalor.common;
+
+namespace WorldGen
+{
+	/// <summary>
+	/// One map: "map &lt;name&gt; &lt;id&gt; &lt;area&gt; [tags=a,b] [crates] [dark] [tiles=sheet]
+	/// [layers=-,#,...]", then its legend lines ("&lt;letter&gt; &lt;type&gt; [Field=value ...] [dx=]
+	/// [dy=]", or "&lt;letter&gt; enemy &lt;type&gt;") and its rows, one character a 16 px tile:
+	/// '#' solid, '-' one-way, '.' empty, '@' the player's spawn, a legend letter an empty tile
+	/// with that prop standing on the tile's floor (its bottom centre, moved by dx, dy). A screen
+	/// is 24 x 13 tiles (rows past whole screens only draw, as the main menu's shaft does); an
+	/// open tile in a side column makes a door at that screen row.
+	/// </summary>
+	public class MapText
+	{
+		const int ScreenColumns = RoomTemplate.CollisionMapBaseWidth;
+		const int ScreenRows = RoomTemplate.CollisionMapBaseHeight;
+
+		public readonly string Name;
+		readonly int m_id;
+		readonly string m_area;
+		readonly List<string> m_tags = new List<string>();
+		readonly bool m_crates;
+		readonly bool m_dark;
+		readonly string m_sheet = "placeholder";
+		readonly string[] m_layers = { "#" };
+		readonly Dictionary<char, string[]> m_legend = new Dictionary<char, string[]>();
+		readonly List<string> m_rows = new List<string>();
+
+		public MapText(string[] words)
+		{
+			Name = words[0];
+			m_id = int.Parse(words[1]);
+			m_area = words[2];
+			m_crates = words.Contains("crates");
+			m_dark = words.Contains("dark");
+			foreach (var pair in Values.Pairs(words)) {
+				switch (pair.Key) {
+					case "tags":
+						m_tags.AddRange(pair.Value.Split(','));
+						break;
+					case "tiles":
+						m_sheet = pair.Value;
+						break;
+					case "layers":
+						m_layers = pair.Value.Split(',');
+						break;
+				}
+			}
+		}
+
+		public void Add(string line)
+		{
+			if (line.Length > 1 && line[1] == ' ') {
+				m_legend.Add(line[0], line.Substring(2).Split((char[])null, StringSplitOptions.RemoveEmptyEntries));
+			} else {
+				m_rows.Add(line);
+			}
+		}
+
+		int Columns { get { return m_rows[0].Length; } }
+
+		/// <summary>
+		/// The template as the editor would have saved it: collision grid, doors from its open
+		/// side tiles, camera bounds over the whole room, and the props and enemy spawn points of
+		/// its constant spawn template. Prop ids follow on from the previous map's.
+		/// </summary>
+		public RoomTemplate Build(ref int propId)
+		{
+			if (m_rows.Any(r => r.Length != Columns) || Columns % ScreenColumns != 0 || m_rows.Count < ScreenRows) {
+				throw new InvalidDataException(Name + ": rows must be whole screens of 24 x 13 tiles");
+			}
+			var template = new RoomTemplate(false) {
+				Id = m_id,
+				Area = m_area,
+				Tags = m_tags,
+				Width = Columns / ScreenColumns,
+				Height = m_rows.Count / ScreenRows,
+				NoCrates = !m_crates,
+				IsDarkRoom = m_dark,
+				CollisionMapWidth = Columns,
+				CollisionMapHeight = m_rows.Count,
+				Bounds = new Rectangle(0, -4, Columns * World.TileSize, m_rows.Count * World.TileSize + 8),
+				CollisionTileMap = new CollisionTile[Columns, m_rows.Count],
+				ConstantTemplate = new SpawnTemplate {
+					Name = string.Empty,
+					GenericProps = new List<GenericProp>(),
+					Triggers = new List<Chasm.Scripting.Trigger>(),
+					SpawnPoints = new List<SpawnPoint>(),
+					SpawnZones = new List<SpawnZone>(),
+				},
+				SpawnTemplates = new List<SpawnTemplate>(),
+			};
+			for (var y = 0; y < m_rows.Count; y++) {
+				for (var x = 0; x < Columns; x++) {
+					var c = m_rows[y][x];
+					template.CollisionTileMap[x, y] = new CollisionTile(Shape(c), TileType.Normal);
+					var floor = new Vector2(x * World.TileSize + World.TileSize / 2, (y + 1) * World.TileSize);
+					if (c == '@') {
+						template.PlayerSpawnPoint = floor - new Vector2(0, World.TileSize / 2);
+					} else if (m_legend.ContainsKey(c)) {
+						AddProp(template.ConstantTemplate, m_legend[c], floor, ref propId);
+					}
+				}
+			}
+			template.BuildDoors();
+			return template;
+		}
+
+		static TileShape Shape(char c)
+		{
+			return c == '#' ? TileShape.Solid : c == '-' ? TileShape.Oneway : TileShape.None;
+		}
+
+		static void AddProp(SpawnTemplate spawns, string[] words, Vector2 floor, ref int propId)
+		{
+			var values = Values.Pairs(words).ToDictionary(p => p.Key, p => p.Value);
+			var position = floor + new Vector2(values.ContainsKey("dx") ? int.Parse(values["dx"]) : 0, values.ContainsKey("dy") ? int.Parse(values["dy"]) : 0);
+			if (words[0] == "enemy") {
+				spawns.SpawnPoints.Add(new SpawnPoint(words[1], position, SpawnType.Enemy, null, values.ContainsKey("FlipX")));
+				return;
+			}
+			var type = typeof(RoomTemplate).Assembly.GetType(words[0]);
+			if (type == null) {
+				throw new InvalidDataException("no prop type " + words[0]);
+			}
+			var prop = (GenericProp)Activator.CreateInstance(type);
+			prop.Id = ++propId;
+			prop.IsAlive = true;
+			foreach (var pair in values.Where(p => p.Key != "dx" && p.Key != "dy")) {
+				Values.Set(prop, pair.Key, pair.Value);
+			}
+			// Last, so that the bounds follow the collision box set above.
+			prop.Position = position;
+			spawns.GenericProps.Add(prop);
+		}
+
+		/// <summary>
+		/// The .map.tiles.bin: no foreground layers and one background TileLayer per entry of
+		/// layers ('#' the map's solid and one-way tiles from the tile sheet, '-' an empty layer
+		/// of the same size), in the order RoomTemplate.LoadLayers and TileLayer.Load read them.
+		/// </summary>
+		public void SaveLayers(BinaryWriter writer)
+		{
+			writer.Write("0.04");
+			writer.Write(0);
+			writer.Write(m_layers.Length);
+			for (var i = 0; i < m_layers.Length; i++) {
+				var tiled = m_layers[i] == "#";
+				writer.Write(typeof(TileLayer).FullName);
+				writer.Write(new Point(Columns, m_rows.Count));
+				writer.Write(Columns - 1);
+				writer.Write(m_rows.Count - 1);
+				writer.Write((short)1);
+				writer.Write(tiled ? m_sheet : string.Empty);
+				for (var x = 0; x < Columns; x++) {
+					for (var y = 0; y < m_rows.Count; y++) {
+						if (!tiled || Shape(m_rows[y][x]) == TileShape.None) {
+							writer.Write((short)-1);
+							continue;
+						}
+						writer.Write((short)0);
+						writer.Write((ushort)0);
+						writer.Write((ushort)0);
+						writer.Write((byte)0);
+						writer.Write((byte)TileRotation.Zero);
+					}
+				}
+				// No animated tiles; tile size, offset, then the base layer: name, visible,
+				// parallax, its factor, colour and blending.
+				writer.Write(0);
+				writer.Write(World.TileSize);
+				writer.Write(Point.Zero);
+				writer.Write("layer" + i);
+				writer.Write(true);
+				writer.Write(false);
+				writer.Write(Vector2.Zero);
+				writer.Write(Color.White.PackedValue);
+				writer.Write((int)BlendType.Normal);
+			}
+			writer.Write(0);
+		}
+	}
+
+	/// <summary>
+	/// key=value words and the text forms of the values they set.
+	/// </summary>
+	public static class Values
+	{
+		public static IEnumerable<KeyValuePair<string, string>> Pairs(IEnumerable<string> words)
+		{
+			foreach (var word in words) {
+				var equals = word.IndexOf('=');
+				if (equals > 0) {
+					yield return new KeyValuePair<string, string>(word.Substring(0, equals), word.Substring(equals + 1));
+				}
+			}
+		}
+
+		/// <summary>
+		/// Sets the public property or field of that name from its text: a number, true/false,
+		/// an enum member, "x,y" for a Point or Vector2, "x,y,w,h" for a Rectangle, or a string.
+		/// </summary>
+		public static void Set(object target, string name, string text)
+		{
+			var type = target.GetType();
+			var property = type.GetProperty(name, BindingFlags.Public | BindingFlags.Instance);
+			var field = type.GetField(name, BindingFlags.Public | BindingFlags.Instance);
+			var valueType = property != null ? property.PropertyType : field != null ? field.FieldType : null;
+			if (valueType == null) {
+				throw new InvalidDataException(type.Name + " has no " + name);
+			}
+			var value = Parse(Nullable.GetUnderlyingType(valueType) ?? valueType, text);
+			if (property != null) {
+				property.SetValue(target, value);
+			} else {
+				field.SetValue(target, value);
+			}
+		}
+
+		static object Parse(Type type, string text)
+		{
+			var numbers = text.Split(',');
+			if (type == typeof(string)) {
+				return text;
+			}
+			if (type.IsEnum) {
+				return Enum.Parse(type, text);
+			}
+			if (type == typeof(Rectangle)) {
+				return new Rectangle(int.Parse(numbers[0]), int.Parse(numbers[1]), int.Parse(numbers[2]), int.Parse(numbers[3]));
+			}
+			if (type == typeof(Point)) {
+				return ParsePoint(text);
+			}
+			if (type == typeof(Vector2)) {
+				return new Vector2(float.Parse(numbers[0], CultureInfo.InvariantCulture), float.Parse(numbers[1], CultureInfo.InvariantCulture));
+			}
+			return Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+		}
+
+		public static Point ParsePoint(string text)
+		{
+			var numbers = text.Split(',');
+			return new Point(int.Parse(numbers[0]), int.Parse(numbers[1]));
+		}
+
+		public static Color ParseColor(string hex)
+		{
+			var rgba = uint.Parse(hex, NumberStyles.HexNumber);
+			return new Color((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
+		}
+	}
+}
