@@ -189,6 +189,8 @@ namespace Chasm.Gameplay
 		/// animation_hitboxes.ser: animation, frame, type (HitboxType), x, y, width, height.
 		/// animation_sounds.ser: animation, frame, sound, pitch_min, pitch_max, volume.
 		/// animation_points.ser: animation, name, x, y.
+		/// animation_polygons.ser: animation, frame, points ("x,y x,y ..."), one collision polygon
+		/// a row.
 		/// </summary>
 		static void LoadAnimations()
 		{
@@ -242,6 +244,23 @@ namespace Chasm.Gameplay
 			for (int row = 0; row < points.values.Count; row++) {
 				var info = Animations[points.GetData(row, "animation")];
 				info.ReferencePoints[points.GetData(row, "name")] = new Vector2(ReadFloat(points, row, "x"), ReadFloat(points, row, "y"));
+			}
+
+			var polygons = LoadTable("animation_polygons");
+			for (int row = 0; row < polygons.values.Count; row++) {
+				var info = Animations[polygons.GetData(row, "animation")];
+				var frame = ReadInt(polygons, row, "frame");
+				if (!info.Polygones.ContainsKey(frame)) {
+					info.Polygones.Add(frame, new List<Polygon>());
+				}
+				var polygon = new Polygon();
+				foreach (var point in polygons.GetData(row, "points").Split(' ')) {
+					var xy = point.Split(',');
+					polygon.Points.Add(new Vector2(float.Parse(xy[0], CultureInfo.InvariantCulture), float.Parse(xy[1], CultureInfo.InvariantCulture)));
+				}
+				polygon.SetCenter();
+				polygon.Intialize();
+				info.Polygones[frame].Add(polygon);
 			}
 		}
 
