@@ -28,6 +28,90 @@ namespace Tests
         }
     }
 
+    /// <summary>
+    /// A world of rooms with a floor on their last tile row, with the managers that World.LoadCore
+    /// and Initialize make (those that make textures without their textures), and the player
+    /// entering room 1.
+    /// </summary>
+    public class RoomWorld : World
+    {
+        public RoomWorld()
+        {
+            GlobalShare.World = this;
+            // The solid tile's mask is full; the rooms use no other shape.
+            GlobalShare.TileCollisionMasks = Enum.GetValues(typeof(TileShape)).Cast<TileShape>()
+                .Select(shape => { var mask = new bool[16, 16]; if (shape == TileShape.Solid) foreach (var i in Enumerable.Range(0, 256)) mask[i % 16, i / 16] = true; return mask; }).ToArray();
+            GlobalShare.AreaSoundContent = GlobalShare.SharedContent;
+            OverWorldManager = new Chasm.Gameplay.OverWorld.OverWorldManager();
+            OverWorldManager.ResetCollections();
+
+            Pickups = new PickupManager();
+            ParticleManager = WithoutDevice<ParticleManager>();
+            TrailManager = new TrailManager();
+            ExplosionManager = new ExplosionManager();
+            StrobeManager = new StrobeManager();
+            AnimatedEffectManager = new AnimatedEffectManager();
+            ProjectileManager = new ProjectileManager();
+            SpawnManager = new SpawnManager();
+            MessageDisplay = new MessageDisplayer();
+            MusicManager = Chasm.Audio.MusicManager.Load();
+            typeof(World).GetField("_longRunningEvents", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, new List<LongRunningEvent>());
+            GlobalShare.Camera = Camera2Dw = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
+            CameraPosition = new CameraPosition();
+
+            player = new Player();
+            GlobalShare.LocalPlayer = player;
+            player.LoadContent();
+            ChangeRoomImmediate(AddRoom(1, 1), new Vector2(100, 100));
+        }
+
+        /// <summary>
+        /// A room of the given number of screens side by side.
+        /// </summary>
+        public RoomInstance AddRoom(int id, int screens)
+        {
+            var rows = GlobalShare.NativeResolution.Y / TileSize;
+            var template = new RoomTemplate(false)
+            {
+                Width = screens, Height = 1, Area = "Test",
+                CollisionMapWidth = RoomTemplate.CollisionMapBaseWidth * screens, CollisionMapHeight = rows,
+            };
+            template.CollisionTileMap = new CollisionTile[template.CollisionMapWidth, rows];
+            for (var x = 0; x < template.CollisionMapWidth; x++)
+                template.CollisionTileMap[x, rows - 1] = new CollisionTile(TileShape.Solid, TileType.Normal);
+            var room = new RoomInstance(template) { Id = id, Area = "Test" };
+            OverWorldManager.RoomInstances.Add(id, room);
+            return room;
+        }
+
+        /// <summary>
+        /// The world's update, then the fade timer that World.Draw advances each frame.
+        /// </summary>
+        public override void Update()
+        {
+            base.Update();
+            UpdateFadeTime();
+        }
+
+        /// <summary>
+        /// A manager whose constructor makes textures, made without a graphics device: its
+        /// lists and pools are new and empty, its textures absent.
+        /// </summary>
+        static T WithoutDevice<T>()
+        {
+            var made = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
+            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                if (!field.FieldType.IsArray && field.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                {
+                    var value = Activator.CreateInstance(field.FieldType);
+                    if (value is PoolList<AnimatedParticle>)
+                        ((PoolList<AnimatedParticle>)value).LazyLoad = true;
+                    field.SetValue(made, value);
+                }
+            return made;
+        }
+    }
+
     [Collection("Chasm statics")]
     public class PlayerJobsTests : IDisposable
     {
@@ -63,94 +147,21 @@ namespace Tests
         }
 
         /// <summary>
-        /// One screen-wide room with a floor on its last tile row.
-        /// </summary>
-        static RoomInstance Room()
-        {
-            var rows = GlobalShare.NativeResolution.Y / World.TileSize;
-            var template = new RoomTemplate(false)
-            {
-                Width = 1, Height = 1, Area = "Test",
-                CollisionMapWidth = RoomTemplate.CollisionMapBaseWidth, CollisionMapHeight = rows,
-            };
-            template.CollisionTileMap = new CollisionTile[template.CollisionMapWidth, rows];
-            for (var x = 0; x < template.CollisionMapWidth; x++)
-                template.CollisionTileMap[x, rows - 1] = new CollisionTile(TileShape.Solid, TileType.Normal);
-            var room = new RoomInstance(template) { Id = 1, Area = "Test" };
-            return room;
-        }
-
-        /// <summary>
-        /// A manager whose constructor makes textures, made without a graphics device: its
-        /// lists and pools are new and empty, its textures absent.
-        /// </summary>
-        static T WithoutDevice<T>()
-        {
-            var made = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!field.FieldType.IsArray && field.FieldType.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    var value = Activator.CreateInstance(field.FieldType);
-                    if (value is PoolList<AnimatedParticle>)
-                        ((PoolList<AnimatedParticle>)value).LazyLoad = true;
-                    field.SetValue(made, value);
-                }
-            return made;
-        }
-
-        /// <summary>
-        /// A world in a room, with the managers the player and props report to, and its player.
+        /// The world the tests play in, with its player.
         /// </summary>
         Player InWorld()
         {
             GlobalShare.WorldSaveState = new WorldSaveState { Seed = 1234 };
-            var world = new EnemyTestWorld();
-            world.CurrentRoom = Room();
-            world.OverWorldManager = new Chasm.Gameplay.OverWorld.OverWorldManager();
-            world.OverWorldManager.ResetCollections();
-            world.OverWorldManager.RoomInstances.Add(world.CurrentRoom.Id, world.CurrentRoom);
-            world.SpawnManager = new SpawnManager();
-            world.Pickups = new PickupManager();
-            world.StrobeManager = new StrobeManager();
-            world.ProjectileManager = new ProjectileManager();
-            world.ExplosionManager = new ExplosionManager();
-            world.ParticleManager = WithoutDevice<ParticleManager>();
-            world.TrailManager = new TrailManager();
-            GlobalShare.World = world;
-            // The solid tile's mask is full; the test rooms use no other shape.
-            GlobalShare.TileCollisionMasks = Enum.GetValues(typeof(TileShape)).Cast<TileShape>()
-                .Select(shape => { var mask = new bool[16, 16]; if (shape == TileShape.Solid) foreach (var i in Enumerable.Range(0, 256)) mask[i % 16, i / 16] = true; return mask; }).ToArray();
-            GlobalShare.Camera = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
-            var player = new Player();
-            GlobalShare.LocalPlayer = player;
-            player.LoadContent();
-            player.Initialize(new Vector2(100, 100));
-            return player;
+            GlobalShare.Game.State = ChasmGame.GameState.Playing;
+            typeof(ChasmGame).GetProperty("ElapsedTime").SetValue(null, 1 / 60f);
+            new RoomWorld();
+            return GlobalShare.LocalPlayer;
         }
 
         /// <summary>
-        /// One frame with the keys down, as the game reads the keyboard, then the menus update.
+        /// Frames of the game's loop: the keyboard held as given, the menus, then the world.
         /// </summary>
-        static void Frame(params Keys[] keys)
-        {
-            var input = GlobalShare.InputState;
-            input.InputType = InputType.Keyboard;
-            input.LastKeyboardState = input.CurrentKeyboardState;
-            input.CurrentKeyboardState = new KeyboardState(keys);
-            GlobalShare.Menus.Update(0.1f);
-        }
-
-        static void Press(Keys key)
-        {
-            Frame(key);
-            Frame();
-        }
-
-        /// <summary>
-        /// Frames of the game's loop for the player: the keyboard held as given, the menus, then
-        /// the player unless a menu pauses the world, as World.Update runs it.
-        /// </summary>
-        static void Run(Player player, float seconds, params Keys[] keys)
+        static void Run(float seconds, params Keys[] keys)
         {
             var input = GlobalShare.InputState;
             for (float t = 0; t < seconds; t += 1 / 60f)
@@ -160,28 +171,37 @@ namespace Tests
                 input.CurrentKeyboardState = new KeyboardState(keys);
                 ChasmGame.GameTime = new GameTime(ChasmGame.GameTime.TotalGameTime + TimeSpan.FromSeconds(1 / 60f), TimeSpan.FromSeconds(1 / 60f));
                 GlobalShare.Menus.Update(1 / 60f);
-                if (GlobalShare.World != null && !GlobalShare.Menus.PausingWorld)
-                    player.Update(1 / 60f);
+                if (GlobalShare.World != null)
+                    GlobalShare.World.Update();
             }
+        }
+
+        /// <summary>
+        /// A key pressed for one frame, then released for one.
+        /// </summary>
+        static void Press(Keys key)
+        {
+            Run(1 / 60f, key);
+            Run(1 / 60f);
         }
 
         [Fact]
         public void ThePlayerWalksJumpsAndLands()
         {
             var player = InWorld();
-            Run(player, 1f);
+            Run(1f);
             Assert.True(player.IsOnGround);
             var start = player.PositionF;
 
-            Run(player, 0.5f, Keys.Right);
+            Run(0.5f, Keys.Right);
             Assert.Equal(MovementState.Walking, player.Movement);
             Assert.True(player.PositionF.X > start.X + 20);
             Assert.Equal(start.Y, player.PositionF.Y);
 
-            Run(player, 0.2f, Keys.Z);
+            Run(0.2f, Keys.Z);
             Assert.False(player.IsOnGround);
             Assert.True(player.PositionF.Y < start.Y - 10);
-            Run(player, 2f);
+            Run(2f);
             Assert.True(player.IsOnGround);
             Assert.Equal(start.Y, player.PositionF.Y);
         }
@@ -190,29 +210,29 @@ namespace Tests
         public void SlideAndFlipNeedTheirPowerUps()
         {
             var player = InWorld();
-            Run(player, 1f);
+            Run(1f);
 
             // Down and jump: a crouch without the slide, a slide with it.
-            Run(player, 0.1f, Keys.Down);
-            Run(player, 0.05f, Keys.Down, Keys.Z);
+            Run(0.1f, Keys.Down);
+            Run(0.05f, Keys.Down, Keys.Z);
             Assert.Equal(MovementState.Crouch, player.Movement);
-            Run(player, 0.5f);
+            Run(0.5f);
             GlobalShare.WorldSaveState.SetVarible("pu_slide", true);
-            Run(player, 0.1f, Keys.Down);
-            Run(player, 0.05f, Keys.Down, Keys.Z);
+            Run(0.1f, Keys.Down);
+            Run(0.05f, Keys.Down, Keys.Z);
             Assert.Equal(MovementState.Sliding, player.Movement);
-            Run(player, 1f);
+            Run(1f);
 
             // A second jump in the air: nothing without the flip, a flip with it.
-            Run(player, 0.1f, Keys.Z);
-            Run(player, 0.1f);
-            Run(player, 0.05f, Keys.Z);
+            Run(0.1f, Keys.Z);
+            Run(0.1f);
+            Run(0.05f, Keys.Z);
             Assert.NotEqual(MovementState.Flipping, player.Movement);
-            Run(player, 2f);
+            Run(2f);
             GlobalShare.WorldSaveState.SetVarible("pu_flip", true);
-            Run(player, 0.1f, Keys.Z);
-            Run(player, 0.1f);
-            Run(player, 0.05f, Keys.Z);
+            Run(0.1f, Keys.Z);
+            Run(0.1f);
+            Run(0.05f, Keys.Z);
             Assert.Equal(MovementState.Flipping, player.Movement);
         }
 
@@ -222,7 +242,7 @@ namespace Tests
             var player = InWorld();
             GlobalShare.WorldSaveState.IsMortal = true;
             GlobalShare.WorldSaveState.SaveSlot = 3;
-            Run(player, 1f);
+            Run(1f);
 
             player.Hit(this, DamageType.Fire, 1000, player.Position.ToPoint());
 
@@ -234,19 +254,74 @@ namespace Tests
             Assert.True(GlobalShare.SaveLock.WaitOne(5000));
             Assert.True(WorldSaveState.Load("slot3.sav").Died);
 
-            Run(player, 1f);
+            Run(1f);
             Assert.False(GlobalShare.Menus.IsActive);
-            Run(player, 4f);
+            Run(4f);
             Assert.True(GlobalShare.Menus.PausingWorld);
-            Run(player, 7f);
+            Run(7f);
             Assert.Null(GlobalShare.World);
+        }
+
+        [Fact]
+        public void TheInventoryUsesFoodAndScrolls()
+        {
+            var player = InWorld();
+            player.AddItem("food_apple", 2);
+            player.AddItem("scroll_learn", 1);
+            player.HPCurrent = 1;
+            var stats = player.Stats;
+            int sum = stats.STR + stats.INT + stats.CON + stats.LCK;
+
+            Press(Keys.Escape);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+
+            Assert.Equal(11, player.HPCurrent);
+            Assert.Equal(1, player.GetOwnedItem("food_apple").Count);
+
+            Press(Keys.Right);
+            Press(Keys.Enter);
+            Assert.Equal(sum + 1, stats.STR + stats.INT + stats.CON + stats.LCK);
+            Assert.False(player.IsItemOwned("scroll_learn"));
+
+            // The crystal brooch adds 30 % to food.
+            player.EQAcc1 = Database.GetItem("accessory_crystalbrooch");
+            player.HPCurrent = 1;
+            Press(Keys.Left);
+            Press(Keys.Enter);
+            Assert.Equal(14, player.HPCurrent);
+            Assert.False(player.IsItemOwned("food_apple"));
+        }
+
+        [Fact]
+        public void TheTownScrollClosesTheMenuAndWarpsToTown()
+        {
+            var player = InWorld();
+            var town = ((RoomWorld)GlobalShare.World).AddRoom(24, 3);
+            player.AddItem("scroll_town", 1);
+            Run(1f);
+
+            Press(Keys.Escape);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Run(1f);
+
+            Assert.False(GlobalShare.Menus.IsActive);
+            Assert.False(GlobalShare.IsPaused);
+            Assert.False(player.IsItemOwned("scroll_town"));
+            Run(5f);
+            Assert.Same(town, GlobalShare.World.CurrentRoom);
+            Assert.Equal(878, player.PositionF.X);
+            Assert.Equal(MovementState.Standing, player.Movement);
         }
 
         [Fact]
         public void ThePauseMenuPausesAndQuitsToTheMainMenu()
         {
             InWorld();
-            GlobalShare.Menus.ShowPlayerMenu();
+            Press(Keys.Escape);
             Assert.True(GlobalShare.IsPaused);
             Assert.True(GlobalShare.Menus.PausingWorld);
 
