@@ -318,6 +318,76 @@ namespace Tests
         }
 
         [Fact]
+        public void TheGearPageEquipsTheItemPicked()
+        {
+            var player = InWorld();
+            player.AddItem("sword_short", 1);
+            player.AddItem("sword_hunting", 1);
+            player.AddItem("accessory_crystalbrooch", 1);
+            var shortSword = player.GetOwnedItem("sword_short");
+            var huntingSword = player.GetOwnedItem("sword_hunting");
+            var ring = player.GetOwnedItem("accessory_crystalbrooch");
+            player.WeaponHand = shortSword;
+
+            Press(Keys.Escape);
+            Press(Keys.Enter);
+            // The browser opens on the sword in hand; the next one is the hunting sword.
+            Press(Keys.Enter);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.Same(huntingSword, player.WeaponHand);
+            Assert.Equal(huntingSword.MAT + player.STR - player.STR / 2, player.ATT_Left);
+
+            // The first accessory slot takes the brooch; the second cannot take it too.
+            for (int i = 0; i < 4; i++)
+                Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.Same(ring, player.EQAcc1);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.Same(Item.Empty, player.EQAcc2);
+        }
+
+        [Fact]
+        public void ASpellCastsForMPAndTheBumpersSwitchSpells()
+        {
+            var player = InWorld();
+            player.AddItem("spell_Blades", 1);
+            player.AddItem("spell_Axes", 1);
+            var blades = player.GetOwnedItem("spell_Blades");
+            var axes = player.GetOwnedItem("spell_Axes");
+            blades.MP_Cost = 4;
+            player.ItemHand = blades;
+            Run(1f);
+
+            Run(0.05f, Keys.C);
+            bool thrown = false;
+            for (int frame = 0; frame < 60 && !thrown; frame++)
+            {
+                Run(1 / 60f);
+                thrown = GlobalShare.World.ProjectileManager.HitTest(new Rectangle(0, 0, 384, 216), false, true, false).Hit;
+            }
+            Assert.True(thrown);
+            Assert.Equal(player.MPMax - 4, player.MPCurrent);
+            Run(1f);
+
+            // Too little MP: nothing is cast.
+            player.MPCurrent = 3;
+            Run(0.05f, Keys.C);
+            Run(1f);
+            Assert.Equal(3, player.MPCurrent);
+
+            Press(Keys.D);
+            Assert.Same(axes, player.ItemHand);
+            Press(Keys.A);
+            Assert.Same(blades, player.ItemHand);
+        }
+
+        [Fact]
         public void ThePauseMenuPausesAndQuitsToTheMainMenu()
         {
             InWorld();
