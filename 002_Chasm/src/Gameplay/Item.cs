@@ -348,7 +348,9 @@ namespace Chasm.Gameplay
                 {
                     // Built as a Fist so an empty weapon hand still behaves like a bare-hand
                     // weapon.
-                    blankItem = new Weapons.Fist();
+                    // Its strike and cooldown are the player's own fist clips, which
+                    // Fist.SetAnimation needs.
+                    blankItem = new Weapons.Fist { AnimationStrike = "player_fist_strike", AnimationCooldown = "player_fist_cooldown" };
 
                     blankItem.Type = ItemType.None;
                     blankItem.DmgType = DamageType.None;
