@@ -8,6 +8,7 @@ using Chasm;
 using Chasm.Gameplay;
 using Chasm.Graphics;
 using Chasm.Menus;
+using Chasm.Util;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
@@ -38,15 +39,20 @@ namespace Tests
         public RoomWorld()
         {
             GlobalShare.World = this;
+            welsalor.common.Scripting.ScriptEngine.Reset();
             // The solid tile's mask is full; the rooms use no other shape.
             GlobalShare.TileCollisionMasks = Enum.GetValues(typeof(TileShape)).Cast<TileShape>()
                 .Select(shape => { var mask = new bool[16, 16]; if (shape == TileShape.Solid) foreach (var i in Enumerable.Range(0, 256)) mask[i % 16, i / 16] = true; return mask; }).ToArray();
-            GlobalShare.AreaSoundContent = GlobalShare.SharedContent;
+            GlobalShare.AreaSoundContent = GlobalShare.TileTextures = GlobalShare.SharedContent;
             OverWorldManager = new Chasm.Gameplay.OverWorld.OverWorldManager();
             OverWorldManager.ResetCollections();
 
             Pickups = new PickupManager();
+            // ParticleManager.Intialize without the engine's shard textures.
             ParticleManager = WithoutDevice<ParticleManager>();
+            ParticleManager.Engine.Load(null);
+            ParticleManager.Engine.Shards = new Queue<Texture2D>();
+            ParticleManager.Engine.Intialize();
             TrailManager = new TrailManager();
             ExplosionManager = new ExplosionManager();
             StrobeManager = new StrobeManager();
@@ -62,7 +68,20 @@ namespace Tests
             player = new Player();
             GlobalShare.LocalPlayer = player;
             player.LoadContent();
-            ChangeRoomImmediate(AddRoom(1, 1), new Vector2(100, 100));
+            if (GlobalShare.WorldSaveState.OverworldFileName == null)
+            {
+                ChangeRoomImmediate(AddRoom(1, 1), new Vector2(100, 100));
+                return;
+            }
+            // The shipped world, built as World's constructor and Initialize build it; the build
+            // logs to the game's console.
+            if (ChasmGame.Consoled == null)
+                typeof(ChasmGame).GetProperty("Consoled").SetValue(null, new ConsoleCommands(null));
+            Chasm.Gameplay.OverWorld.RoomManager.Load(Utility.GetDirectory() + "/Content/databases/roommanager.json");
+            WorldSaveState.IntializeWorldData(GlobalShare.WorldSaveState);
+            OverWorldManager = Chasm.Gameplay.OverWorld.OverWorldManager.Load(GlobalShare.WorldSaveState);
+            OverWorldManager.BuildWorld(false, false, () => { }, (text, percent) => { });
+            ChangeRoomImmediate(OverWorldManager.StartingRoom, OverWorldManager.StartingRoom.Template.PlayerSpawnPoint);
         }
 
         /// <summary>
@@ -141,6 +160,7 @@ namespace Tests
 
         public void Dispose()
         {
+            GlobalShare.FreezeHazards = false;
             GlobalShare.SaveLock.Set();
             GlobalShare.Game = null;
             Directory.Delete(m_folder, true);
@@ -149,9 +169,9 @@ namespace Tests
         /// <summary>
         /// The world the tests play in, with its player.
         /// </summary>
-        Player InWorld()
+        Player InWorld(string overworld = null)
         {
-            GlobalShare.WorldSaveState = new WorldSaveState { Seed = 1234 };
+            GlobalShare.WorldSaveState = new WorldSaveState { Seed = 1234, OverworldFileName = overworld };
             GlobalShare.Game.State = ChasmGame.GameState.Playing;
             typeof(ChasmGame).GetProperty("ElapsedTime").SetValue(null, 1 / 60f);
             new RoomWorld();
@@ -385,6 +405,75 @@ namespace Tests
             Assert.Same(axes, player.ItemHand);
             Press(Keys.A);
             Assert.Same(blades, player.ItemHand);
+        }
+
+        [Fact]
+        public void TheMapPausesAndMarksTheRoom()
+        {
+            var player = InWorld("overworld");
+            var room = GlobalShare.World.CurrentRoom;
+            Run(1f);
+
+            Press(Keys.Tab);
+            Assert.True(GlobalShare.IsPaused);
+            Assert.True(GlobalShare.Menus.PausingWorld);
+
+            Press(Keys.X);
+            Assert.True(GlobalShare.WorldSaveState.RoomMarks.ContainsKey(room.Id));
+            Press(Keys.X);
+            Assert.False(GlobalShare.WorldSaveState.RoomMarks.ContainsKey(room.Id));
+            Press(Keys.X);
+
+            Press(Keys.Tab);
+            Run(0.1f);
+            Assert.False(GlobalShare.IsPaused);
+            Assert.False(GlobalShare.Menus.IsActive);
+            Assert.True(GlobalShare.WorldSaveState.RoomMarks.ContainsKey(room.Id));
+        }
+
+        /// <summary>
+        /// Swings the weapon in hand, each swing played out, until the enemy dies.
+        /// </summary>
+        static void SwingUntilDead(Enemy enemy)
+        {
+            for (int swing = 0; swing < 10 && enemy.IsAlive; swing++)
+            {
+                Run(0.05f, Keys.X);
+                Run(3f);
+            }
+            Assert.False(enemy.IsAlive);
+        }
+
+        [Fact]
+        public void TheHuntingSwordUnlocksABestiaryEntryAtTheFirstKill()
+        {
+            var player = InWorld("overworld");
+            Run(1f);
+            var bestiary = GlobalShare.WorldSaveState.EnemiesKilled;
+            Assert.InRange(bestiary[typeof(Slime)].Needed, 4, 5);
+
+            // Enemies stand still (hazards and spawns frozen, as scripts freeze them).
+            GlobalShare.World.FreezeHazards(true);
+            player.AddItem("sword_short", 1);
+            player.WeaponHand = player.GetOwnedItem("sword_short");
+            var front = player.PositionF + new Vector2(player.Facing == Direction.Left ? -20 : 20, 0);
+            SwingUntilDead(GlobalShare.World.SpawnManager.Spawn(typeof(Slime), front));
+            Assert.Equal(1, bestiary[typeof(Slime)].Current);
+            Assert.False(bestiary[typeof(Slime)].Unlocked);
+
+            player.AddItem("sword_hunting", 1);
+            player.WeaponHand = player.GetOwnedItem("sword_hunting");
+            SwingUntilDead(GlobalShare.World.SpawnManager.Spawn(typeof(Kobold), front));
+            Assert.True(bestiary[typeof(Kobold)].Unlocked);
+
+            // The bestiary page opens from the pause menu and closes with Back.
+            Press(Keys.Escape);
+            for (int i = 0; i < 6; i++)
+                Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.True(GlobalShare.Menus.BestiaryScreen.Active);
+            Press(Keys.C);
+            Assert.False(GlobalShare.Menus.BestiaryScreen.Active);
         }
 
         [Fact]
