@@ -233,6 +233,8 @@ namespace Chasm
 			if (GlobalShare.World != null) {
 				GlobalShare.World.Update();
 			}
+			// Checks the achievements that changed world variables queued.
+			GlobalShare.UserInfo.Update(ElapsedTime);
 			GlobalShare.MusicPlayer.Update(gameTime);
 			RumbleManager.Update();
 		}

@@ -216,6 +216,7 @@ namespace Chasm.Util
         {
             //bring in default commands from base class(Chasm uses all of them, must call base)
             base.InitializeCustomCommands();
+            InitializeDebugCustomCammands();
 
 
             CmdObject cmd = new CmdObject();
