@@ -1,0 +1,651 @@
+// The debug-only console commands compile where this is defined (the game's build leaves it out);
+// it is defined here so that the test can register and run them.
+#define DEBUG_COMMANDS_ENABLED
+
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using System.Text;
+using System.Text.Json;
+using System.Threading;
+using Chasm;
+using Chasm.Audio;
+using Chasm.Gameplay;
+using Chasm.Gameplay.OverWorld;
+using Chasm.Graphics;
+using Chasm.Platforms;
+using Chasm.Reporting;
+using Chasm.Scripting;
+using Chasm.Util;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using welsalor.common;
+using welsalor.common.Graphics;
+using welsalor.common.Scripting;
+using welsalor.common.Scripting.Attributes;
+using welsalor.common.Scripting.ScriptEditor;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// A world with a room loaded: the managers a room's props, triggers and music call on.
+    /// </summary>
+    public class PropWorld : World
+    {
+        public PropWorld()
+        {
+            MessageDisplay = new MessageDisplayer();
+            AnimatedEffectManager = new AnimatedEffectManager();
+            SpawnManager = new SpawnManager();
+            OverWorldManager = new OverWorldManager();
+            MusicManager = new MusicManager();
+        }
+    }
+
+    /// <summary>
+    /// The PC platform (in-game banner) that also lists what it was asked to unlock.
+    /// </summary>
+    public class BannerPlatform : FolderPlatform
+    {
+        public readonly List<string> Unlocked = new List<string>();
+
+        public BannerPlatform(string folder) : base(folder)
+        {
+        }
+
+        public override void UnlockAchievement(Achievement ach)
+        {
+            Unlocked.Add(ach.Id);
+            base.UnlockAchievement(ach);
+        }
+    }
+
+    /// <summary>
+    /// The game's own systems around play: gamepad rumble, music and sound, puzzle props and
+    /// hazards, achievements and lifetime stats, room scripts, the developer console and the error
+    /// and room-note reports.
+    /// </summary>
+    [Collection("Chasm statics")]
+    public class SystemJobsTests : IDisposable
+    {
+        readonly string m_folder = Path.Combine(Path.GetTempPath(), "chasm-systemjobs-" + Guid.NewGuid().ToString("N"));
+        readonly string m_oldDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+        public SystemJobsTests()
+        {
+            Directory.CreateDirectory(m_folder);
+        }
+
+        public void Dispose()
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_oldDataHome);
+            GlobalShare.Game = null;
+            GlobalShare.DemoMode = false;
+            GlobalShare.SendErrors = false;
+            GlobalShare.Godmode = false;
+            GlobalShare.FreezeHazards = false;
+            GlobalShare.IgnoreInput = false;
+            Directory.Delete(m_folder, true);
+        }
+
+        #region Set-up
+
+        /// <summary>
+        /// What start-up and a new game leave behind: the settings (every action mapped, plus the
+        /// given lines), input, sound content, a camera, the world save, the lifetime stats, a
+        /// world in play with its player, and a fresh script engine.
+        /// </summary>
+        PropWorld StartGame(params string[] settings)
+        {
+            File.WriteAllLines(Path.Combine(m_folder, "config.ini"),
+                Enum.GetNames(typeof(InputAction)).Select(a => "Mapping_" + a + "=Z").Concat(settings));
+            ChasmGame.Platform = new BannerPlatform(m_folder);
+            ChasmGame.Platform.Initialize(null);
+            Directory.CreateDirectory(ChasmGame.Platform.ChasmUserSaveDir);
+            ConfigReader.LoadConfig();
+            GlobalShare.InputState = new InputState();
+
+            GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
+            GlobalShare.Game.State = ChasmGame.GameState.Playing;
+            GlobalShare.SharedContent = new SilentSoundContent();
+            GlobalShare.AreaSoundContent = new SilentSoundContent();
+            GlobalShare.Camera = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
+            GlobalShare.Font_Large_Bold = new SpriteFont(null, new List<Rectangle> { Rectangle.Empty }, new List<Rectangle> { Rectangle.Empty },
+                new List<char> { '?' }, 8, 0, new List<Vector3> { new Vector3(0, 6, 0) }, '?');
+
+            foreach (string key in new[] { "UI/ui_hud_hpmp", "FX/fx_shadow", "Items/ui_icons", "UI/ui_hud_statuseffectbar" })
+                Database.TextureAtlas[key] = new AtlasTexture(null, new Rectangle(0, 0, 16, 16));
+            AddAnimation("ui_health", 1);
+            AddAnimation("ui_magic", 1);
+
+            GlobalShare.WorldSaveState = new WorldSaveState();
+            GlobalShare.UserInfo = new UserInfo();
+            var world = new PropWorld();
+            GlobalShare.World = world;
+            GlobalShare.LocalPlayer = new Player();
+            // What World.LoadCore registers for room scripts.
+            ScriptEngine.Reset();
+            ScriptEngine.AddObject(world);
+            ScriptEngine.PreLoad();
+            ScriptEngine.AddObject(GlobalShare.LocalPlayer);
+            ScriptEngine.AddObject(world.MessageDisplay);
+            ScriptEngine.AddObject(GlobalShare.WorldSaveState);
+            return world;
+        }
+
+        static void AddAnimation(string key, int frames)
+        {
+            Database.Animations[key] = new Animation2DInfo {
+                Name = key,
+                AtlasTexture = new AtlasTexture(null, new Rectangle(0, 0, 16, 16)),
+                FrameSize = new Point(16, 16),
+                TotalFrames = frames,
+                TimePerFrame = 0.1f,
+            };
+        }
+
+        /// <summary>
+        /// A one-screen room of the given area whose constant layout holds the props and
+        /// triggers, made current and activated the way the world changes into it.
+        /// </summary>
+        static RoomInstance EnterRoom(string area, IEnumerable<GenericProp> props, IEnumerable<Trigger> triggers = null,
+            List<ScriptObject> scripts = null)
+        {
+            var template = new RoomTemplate(false) {
+                Id = 900, Name = "systemjobs_room", Area = area, Width = 1, Height = 1,
+                TileLayersBackground = new List<Layer>(), TileLayersForeground = new List<Layer>(),
+                ConstantTemplate = new SpawnTemplate(), ScriptObjects = scripts,
+            };
+            template.ConstantTemplate.GenericProps = props.ToList();
+            template.ConstantTemplate.Triggers = (triggers ?? new Trigger[0]).ToList();
+            var room = new RoomInstance(template) { Id = 1, Area = area };
+            room.Intialize();
+            ScriptEngine.Load();
+            GlobalShare.World.CurrentRoom = room;
+            room.Activate();
+            return room;
+        }
+
+        /// <summary>
+        /// The player standing on the ground at the point, pressing interact or not.
+        /// </summary>
+        static void StandAt(Vector2 position, bool interacting)
+        {
+            var player = GlobalShare.LocalPlayer;
+            player.PositionF = position;
+            player.IsOnGround = true;
+            player.Movement = MovementState.Standing;
+            player.Input.IsInteracting = interacting;
+        }
+
+        static ConsoleCommands Console()
+        {
+            var console = new ConsoleCommands(null);
+            console.InitializeCustomCommands();
+            return console;
+        }
+
+        #endregion
+
+        #region Rumble
+
+        static int ActiveRumbles()
+        {
+            return (int)typeof(RumbleManager).GetField("m_NumActiveRumbles", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        [Fact]
+        public void NamedRumblesQueueOnlyForAGamepadWithRumbleOn()
+        {
+            StartGame("RumbleEnabled=1");
+            RumbleManager.Init();
+            var input = GlobalShare.InputState;
+
+            // The keyboard is in use: an elevator's clank asks for a rumble and gets none.
+            input.InputType = InputType.Keyboard;
+            RumbleManager.Rumble("get_hit");
+            Assert.Equal(0, ActiveRumbles());
+
+            input.InputType = InputType.Gamepad;
+            RumbleManager.Rumble("get_hit");
+            RumbleManager.Rumble("no_such_rumble");
+            Assert.Equal(1, ActiveRumbles());
+            for (int i = 0; i < 30; i++)
+                RumbleManager.Rumble("get_hit");
+            Assert.Equal(20, ActiveRumbles());
+
+            // No pad answers on this machine: the frame's update drops the queue.
+            RumbleManager.Update();
+            Assert.Equal(0, ActiveRumbles());
+
+            // Turned off in Options.
+            input.RumbleEnabled = false;
+            RumbleManager.Rumble("get_hit");
+            Assert.Equal(0, ActiveRumbles());
+        }
+
+        #endregion
+
+        #region Music and sound
+
+        static void PlayMusic(Ghettoblaster music, float seconds, List<float> volumes = null)
+        {
+            for (float t = 0; t < seconds; t += 0.1f) {
+                music.Update(new GameTime(TimeSpan.FromSeconds(t), TimeSpan.FromSeconds(0.1)));
+                if (volumes != null)
+                    volumes.Add(Ghettoblaster.SystemVolume);
+            }
+        }
+
+        [Fact]
+        public void RoomMusicAndThePlayCommandFadeOverAndScriptsDuckIt()
+        {
+            StartGame("MusicVolume=0.8");
+            var music = GlobalShare.MusicPlayer = new Ghettoblaster();
+            music.LoadContent(new SilentSoundContent { RootDirectory = "Content" });
+            Assert.Equal(0.8f, Ghettoblaster.SystemVolume);
+
+            // Entering a Mines room queues the area's song from music.ser.
+            MusicManager.Load().Play(new RoomInstance { Area = "Mines" });
+            PlayMusic(music, 2f);
+            Assert.Equal("mines", music.currentSong);
+
+            // The console's play fades the song out, then fades the new one in to the user level.
+            Console().RunCommand("play outpost");
+            var volumes = new List<float>();
+            PlayMusic(music, 0.5f, volumes);
+            Assert.Equal("mines", music.currentSong);
+            PlayMusic(music, 2f, volumes);
+            Assert.Equal("outpost", music.currentSong);
+            Assert.True(volumes.Min() < 0.15f);
+            Assert.Equal(0.8f, Ghettoblaster.SystemVolume, 3);
+
+            // A script ducks to a quarter of the user level over a second.
+            music.FadeToTarget(1f, 0.25f);
+            PlayMusic(music, 0.5f);
+            Assert.InRange(Ghettoblaster.SystemVolume, 0.3f, 0.7f);
+            PlayMusic(music, 1f);
+            Assert.Equal(0.2f, Ghettoblaster.SystemVolume, 3);
+
+            // With the music slider at zero a new song is only remembered.
+            Ghettoblaster.UserVolume = 0f;
+            music.PlaySong("altar");
+            Assert.Equal("outpost", music.currentSong);
+            Assert.Equal("altar", music.SavedSong);
+        }
+
+        #endregion
+
+        #region Achievements and lifetime stats
+
+        static int Banners()
+        {
+            var field = typeof(MessageDisplayer).GetField("AcheivementMessages", BindingFlags.NonPublic | BindingFlags.Instance);
+            return ((System.Collections.ICollection)field.GetValue(GlobalShare.World.MessageDisplay)).Count;
+        }
+
+        [Fact]
+        public void KillsUnlockAchievementsOnceWithABannerAndTheStatsAreKept()
+        {
+            StartGame();
+            var platform = (BannerPlatform)ChasmGame.Platform;
+            Assert.True(UserInfo.Load());
+            var save = GlobalShare.WorldSaveState;
+            save.EnemiesKilled[typeof(Bat)] = new EnemyCounter { Needed = 1000 };
+            save.EnemiesKilled[typeof(Trell)] = new EnemyCounter { Needed = 1000 };
+
+            for (int i = 0; i < 99; i++)
+                save.KilledEnemy(typeof(Bat), false);
+            Assert.Empty(platform.Unlocked);
+            save.KilledEnemy(typeof(Bat), false);
+            save.KilledEnemy(typeof(Bat), false);
+            save.KilledEnemy(typeof(Trell), false);
+
+            Assert.Equal(new[] { "ACH_KILL_100", "ACH_BOSS_KING" }, platform.Unlocked);
+            Assert.Equal(2, Banners());
+            Assert.Equal(102, GlobalShare.UserInfo.GetStat("EnemiesSlain"));
+
+            // The lifetime stats and unlocks are written to UserInfo.cfg and read back.
+            GlobalShare.UserInfo.Save();
+            Assert.True(UserInfo.Load());
+            Assert.Equal(102, GlobalShare.UserInfo.GetStat("EnemiesSlain"));
+            Assert.True(GlobalShare.UserInfo.GetAcheivement("ACH_KILL_100").IsUnlocked);
+            Assert.False(GlobalShare.UserInfo.GetAcheivement("ACH_KILL_1000").IsUnlocked);
+        }
+
+        [Fact]
+        public void AchievementsAreBlockedInDemoModeAndAfterCheats()
+        {
+            StartGame();
+            var platform = (BannerPlatform)ChasmGame.Platform;
+            UserInfo.Load();
+
+            GlobalShare.DemoMode = true;
+            GlobalShare.UserInfo.RegisterAchievement("ACH_GLADIATOR");
+            GlobalShare.DemoMode = false;
+            GlobalShare.WorldSaveState.SetBoolean("disable_achievements", true);
+            GlobalShare.UserInfo.RegisterAchievement("ACH_GLADIATOR");
+            Assert.Empty(platform.Unlocked);
+
+            GlobalShare.WorldSaveState.SetBoolean("disable_achievements", false);
+            GlobalShare.UserInfo.RegisterAchievement("ACH_GLADIATOR");
+            GlobalShare.UserInfo.RegisterAchievement("ACH_NO_SUCH_ONE");
+            Assert.Equal(new[] { "ACH_GLADIATOR" }, platform.Unlocked);
+        }
+
+        [Fact]
+        public void WorldVariablesUnlockTheirAchievementOnTheNextUpdate()
+        {
+            StartGame();
+            var platform = (BannerPlatform)ChasmGame.Platform;
+            UserInfo.Load();
+            var save = GlobalShare.WorldSaveState;
+            var powerUps = new[] { "pu_slide", "pu_ledgegrab", "pu_walljump", "pu_flip", "pu_parachute", "pu_snorkel", "pu_lantern" };
+
+            foreach (var powerUp in powerUps)
+                save.SetVarible(powerUp, 1);
+            GlobalShare.UserInfo.Update(0.016f);
+            Assert.Empty(platform.Unlocked);
+
+            // The last power-up queues the check again; the side quests are still missing.
+            save.SetVarible("pu_translationbook", 1);
+            Assert.Empty(platform.Unlocked);
+            GlobalShare.UserInfo.Update(0.016f);
+            Assert.Equal(new[] { "ACH_100_POWER" }, platform.Unlocked);
+
+            save.Difficulty = Difficulty.Hard;
+            GlobalShare.UserInfo.GameWon();
+            GlobalShare.UserInfo.Update(0.016f);
+            Assert.Equal(new[] { "ACH_100_POWER", "ACH_BEAT_HARD" }, platform.Unlocked);
+            Assert.Equal(1, GlobalShare.UserInfo.GetStat("HardGamesWon"));
+        }
+
+        #endregion
+
+        #region Room scripts
+
+        static ScriptAction SetFlag(string name)
+        {
+            return new ScriptAction {
+                ObjectId = -1, ObjectType = "Chasm.Gameplay.WorldSaveState", TypeName = "WorldSaveState",
+                MethodName = "SetBoolean", Parameters = new object[] { name, "1" },
+            };
+        }
+
+        static ScriptEvent OnTrigger(string trigger, ScriptConditions conditions)
+        {
+            var e = new ScriptEvent { ObjectId = 5, ObjectType = "Chasm.Scripting.Trigger", TypeName = "Trigger", MethodName = trigger };
+            e.Conditions.Add(conditions);
+            return e;
+        }
+
+        [Fact]
+        public void ARoomScriptRunsOnEnterActivateAndExit()
+        {
+            StartGame();
+            // The room's script, as the editor lays it out: entering and leaving set a flag, and
+            // using the trigger opens the door if the key is owned, else says it is locked.
+            var script = new ScriptObject();
+            var enter = new ScriptConditions();
+            enter.Actions.Add(SetFlag("room_entered"));
+            var exit = new ScriptConditions();
+            exit.Actions.Add(SetFlag("room_left"));
+            var use = new ScriptConditions();
+            use.Conditions.Add(new ConditionDefinition {
+                ObjectId = -1, ObjectType = "Chasm.Gameplay.WorldSaveState", TypeName = "WorldSaveState",
+                Property = "GetBoolVarible", Operator = "==", Value = true, Parameters = new object[] { "has_key" },
+                ConditionType = ConditionType.Method,
+            });
+            use.Actions.Add(SetFlag("door_open"));
+            use.ElseActions.Add(SetFlag("door_locked"));
+            script.Triggers.Add(OnTrigger("OnEnter", enter));
+            script.Triggers.Add(OnTrigger("OnActivate", use));
+            script.Triggers.Add(OnTrigger("OnExit", exit));
+            var trigger = new Trigger(5) { TriggerEnabled = true, Bounds = new Rectangle(100, 60, 40, 40) };
+
+            var room = EnterRoom("Mines", new GenericProp[0], new[] { trigger }, new List<ScriptObject> { script });
+            var save = GlobalShare.WorldSaveState;
+
+            StandAt(new Vector2(20, 90), false);
+            room.Update(0.016f);
+            Assert.False(save.GetBoolValue("room_entered"));
+
+            StandAt(new Vector2(120, 90), false);
+            room.Update(0.016f);
+            Assert.True(save.GetBoolValue("room_entered"));
+
+            StandAt(new Vector2(120, 90), true);
+            room.Update(0.016f);
+            Assert.True(save.GetBoolValue("door_locked"));
+            Assert.False(save.GetBoolValue("door_open"));
+
+            save.SetBoolean("has_key", true);
+            StandAt(new Vector2(120, 90), false);
+            room.Update(0.016f);
+            StandAt(new Vector2(120, 90), true);
+            room.Update(0.016f);
+            Assert.True(save.GetBoolValue("door_open"));
+
+            Assert.False(save.GetBoolValue("room_left"));
+            StandAt(new Vector2(300, 90), false);
+            room.Update(0.016f);
+            Assert.True(save.GetBoolValue("room_left"));
+        }
+
+        #endregion
+
+        #region Puzzles
+
+        [Fact]
+        public void ASwitchNeedsItsWorldStateAndStaysOnThroughItsSaveFlag()
+        {
+            StartGame();
+            var template = new Switch {
+                Id = 7, IsAlive = true, Position = new Vector2(100, 60), CollisionBox = new Rectangle(0, 0, 32, 40),
+                SaveActiveKey = "mines_lever", AutoSetKey = true, RequiredWorldStates = new List<string> { "mines_power" },
+            };
+            var room = EnterRoom("Mines", new[] { template });
+            var lever = room.GetFirstProp<Switch>();
+            Assert.NotSame(template, lever);
+            var save = GlobalShare.WorldSaveState;
+
+            // Without power it stays off.
+            StandAt(new Vector2(112, 90), true);
+            room.Update(0.016f);
+            StandAt(new Vector2(112, 90), false);
+            room.Update(0.016f);
+            Assert.False(lever.IsActivated);
+            Assert.False(save.GetBoolValue("mines_lever"));
+
+            save.SetVarible("mines_power", 1);
+            StandAt(new Vector2(112, 90), true);
+            room.Update(0.016f);
+            Assert.True(lever.IsActivated);
+            Assert.True(save.GetBoolValue("mines_lever"));
+
+            // Coming back (or loading the save) builds the room again: the flag keeps it on.
+            ScriptEngine.Reset();
+            room = EnterRoom("Mines", new[] { template });
+            Assert.True(room.GetFirstProp<Switch>().IsActivated);
+        }
+
+        #endregion
+
+        #region Developer console
+
+        [Fact]
+        public void CheatCommandsWorkOnlyInAGameAndTurnAchievementsOff()
+        {
+            StartGame();
+            var console = Console();
+            var player = GlobalShare.LocalPlayer;
+            var save = GlobalShare.WorldSaveState;
+            player.HPCurrent = 1;
+
+            console.RunCommand("refill");
+            Assert.Equal(1, player.HPCurrent);
+            Assert.False(save.GetBoolValue("disable_achievements"));
+
+            EnterRoom("Mines", new GenericProp[0]);
+            console.RunCommand("refill");
+            Assert.Equal(player.HPMax, player.HPCurrent);
+            Assert.True(save.GetBoolValue("disable_achievements"));
+
+            GlobalShare.WorldSaveState = save = new WorldSaveState();
+            console.RunCommand("godmode");
+            Assert.True(GlobalShare.Godmode);
+            Assert.True(save.GetBoolValue("disable_achievements"));
+
+            var world = GlobalShare.World;
+            console.RunCommand("freeze");
+            Assert.True(world.Frozen);
+            console.RunCommand("slow all");
+            Assert.Equal(0.05f, world.SlowTime);
+            Assert.True(world.SlowPlayer);
+            console.RunCommand("slow");
+            Assert.Equal(0.1f, world.SlowTime);
+            Assert.False(world.SlowPlayer);
+            console.RunCommand("slow");
+            console.RunCommand("slow");
+            Assert.Equal(0f, world.SlowTime);
+        }
+
+        [Fact]
+        public void DebugCommandsSetVariablesStatsAndThePlayer()
+        {
+            StartGame();
+            UserInfo.Load();
+            var console = Console();
+            console.InitializeDebugCustomCammands();
+
+            console.RunCommand("set variable mines_power 3");
+            console.RunCommand("set stat Deaths 4");
+            console.RunCommand("set player gold 250");
+            console.RunCommand("set player maxhp 40");
+            console.RunCommand("set godmode on");
+            console.RunCommand("hardcore");
+
+            Assert.Equal(3, GlobalShare.WorldSaveState.GetValue("mines_power"));
+            Assert.Equal(4, GlobalShare.UserInfo.GetStat("Deaths"));
+            Assert.Equal(250, GlobalShare.LocalPlayer.Stats.Gold);
+            Assert.Equal(40, GlobalShare.LocalPlayer.HPCurrent);
+            Assert.True(GlobalShare.Godmode);
+            Assert.True(GlobalShare.WorldSaveState.IsMortal);
+            console.RunCommand("set godmode 0");
+            Assert.False(GlobalShare.Godmode);
+        }
+
+        #endregion
+
+        #region Reports
+
+        /// <summary>
+        /// A report service on this machine: it answers every POST with "0" and keeps the path
+        /// and the body.
+        /// </summary>
+        sealed class ReportService : IDisposable
+        {
+            readonly HttpListener m_listener = new HttpListener();
+            public readonly List<KeyValuePair<string, JsonElement>> Received = new List<KeyValuePair<string, JsonElement>>();
+            public readonly string Url;
+
+            public ReportService()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = "http://127.0.0.1:" + port;
+                m_listener.Prefixes.Add(Url + "/");
+                m_listener.Start();
+                m_listener.BeginGetContext(Answer, null);
+            }
+
+            void Answer(IAsyncResult result)
+            {
+                HttpListenerContext context;
+                try {
+                    context = m_listener.EndGetContext(result);
+                } catch (Exception) {
+                    return;
+                }
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                lock (Received)
+                    Received.Add(new KeyValuePair<string, JsonElement>(context.Request.HttpMethod + " " + context.Request.Url.AbsolutePath,
+                        JsonDocument.Parse(body).RootElement.GetProperty("value").Clone()));
+                var reply = Encoding.UTF8.GetBytes("0");
+                context.Response.ContentLength64 = reply.Length;
+                context.Response.OutputStream.Write(reply, 0, reply.Length);
+                context.Response.Close();
+                m_listener.BeginGetContext(Answer, null);
+            }
+
+            public void Dispose()
+            {
+                m_listener.Close();
+            }
+        }
+
+        [Fact]
+        public void ACrashIsLoggedAndOnlyTheFirstIsReportedUnlessForced()
+        {
+            using (var service = new ReportService()) {
+                StartGame("ServiceURL=" + service.Url, "username=tester");
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", m_folder);
+                typeof(NetSystem).GetField("reported", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+                GlobalShare.SendErrors = true;
+                EnterRoom("Mines", new GenericProp[0]);
+
+                ChasmGame.Platform.UnhandledException(new InvalidOperationException("first crash"));
+                ChasmGame.Platform.UnhandledException(new InvalidOperationException("second crash"));
+
+                Assert.Contains("second crash", File.ReadAllText(Path.Combine(m_folder, "Chasm", "crashlog.txt")));
+                var report = Assert.Single(service.Received);
+                Assert.Equal("POST /Bugs/SendException", report.Key);
+                Assert.Equal("first crash", report.Value.GetProperty("Message").GetString());
+                Assert.Equal("tester", report.Value.GetProperty("Email").GetString());
+                Assert.Equal("1.031", report.Value.GetProperty("Build").GetString());
+                Assert.Equal("1", report.Value.GetProperty("RoomId").GetString());
+
+                // The console's nettest forces one more.
+                Console().RunCommand("nettest");
+                Assert.Equal(2, service.Received.Count);
+                Assert.StartsWith("Test Error:", service.Received[1].Value.GetProperty("Message").GetString());
+            }
+        }
+
+        [Fact]
+        public void ARoomNoteGoesToTheServiceAndAFailedSendIsLogged()
+        {
+            string netLog = Path.Combine(Utility.GetDirectory(), "netLog.txt");
+            using (var service = new ReportService()) {
+                StartGame("ServiceURL=" + service.Url);
+                EnterRoom("Mines", new GenericProp[0]);
+                var console = Console();
+                console.InitializeDebugCustomCammands();
+
+                console.RunCommand("note door  does not open");
+
+                var note = Assert.Single(service.Received);
+                Assert.Equal("POST /Bugs/SendRoomNote", note.Key);
+                Assert.Equal("door does not open", note.Value.GetProperty("Note").GetString());
+                Assert.Equal(900, note.Value.GetProperty("RoomId").GetInt32());
+                Assert.Equal("systemjobs_room", note.Value.GetProperty("RoomName").GetString());
+                Assert.Equal(Environment.MachineName + ":" + Environment.UserName, note.Value.GetProperty("Email").GetString());
+            }
+            // The service is gone: the failure is written to netLog.txt beside the game.
+            File.Delete(netLog);
+            Console().RunCommand("note nobody listens");
+            Assert.True(File.Exists(netLog));
+            File.Delete(netLog);
+        }
+
+        #endregion
+    }
+}
