@@ -10,15 +10,19 @@ using Chasm.Graphics;
 using Chasm.Menus;
 using Chasm.Util;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using welsalor.common;
 using welsalor.common.Graphics;
-using welsalor.common.Lists;
 using Xunit;
 
 namespace Tests
 {
+    /// <summary>
+    /// Content with no graphics device: blank textures, fonts and effects, silent sounds.
+    /// </summary>
     public class BlankContent : SilentSoundContent
     {
         public override T Load<T>(string assetName)
@@ -30,9 +34,37 @@ namespace Tests
     }
 
     /// <summary>
+    /// The game's content loaded on a graphics device of the tests' own (with no display SDL
+    /// opens it offscreen), with a silent sound for every sound name.
+    /// </summary>
+    public class DeviceContent : SilentSoundContent
+    {
+        static Game s_game;
+        readonly ContentManager m_content;
+
+        public DeviceContent()
+        {
+            if (s_game == null)
+            {
+                s_game = new Game();
+                ((IGraphicsDeviceManager)new GraphicsDeviceManager(s_game)).CreateDevice();
+            }
+            GlobalShare.GraphicsDevice = s_game.GraphicsDevice;
+            m_content = new ContentManager(s_game.Services, Path.Combine(Utility.GetDirectory(), "Content"));
+        }
+
+        public override T Load<T>(string assetName)
+        {
+            if (typeof(T) == typeof(SoundEffect))
+                return base.Load<T>(assetName);
+            return m_content.Load<T>(assetName);
+        }
+    }
+
+    /// <summary>
     /// A world of rooms with a floor on their last tile row, with the managers that World.LoadCore
-    /// and Initialize make (those that make textures without their textures), and the player
-    /// entering room 1.
+    /// and Initialize make, and the player entering room 1; or, for an overworld file, the world
+    /// built from it as a new game.
     /// </summary>
     public class RoomWorld : World
     {
@@ -40,19 +72,14 @@ namespace Tests
         {
             GlobalShare.World = this;
             welsalor.common.Scripting.ScriptEngine.Reset();
-            // The solid tile's mask is full; the rooms use no other shape.
-            GlobalShare.TileCollisionMasks = Enum.GetValues(typeof(TileShape)).Cast<TileShape>()
-                .Select(shape => { var mask = new bool[16, 16]; if (shape == TileShape.Solid) foreach (var i in Enumerable.Range(0, 256)) mask[i % 16, i / 16] = true; return mask; }).ToArray();
-            GlobalShare.AreaSoundContent = GlobalShare.TileTextures = GlobalShare.SharedContent;
+            GlobalShare.TileTextures = new DeviceContent();
+            GlobalShare.AreaSoundContent = new SilentSoundContent();
             OverWorldManager = new Chasm.Gameplay.OverWorld.OverWorldManager();
             OverWorldManager.ResetCollections();
 
             Pickups = new PickupManager();
-            // ParticleManager.Intialize without the engine's shard textures.
-            ParticleManager = WithoutDevice<ParticleManager>();
-            ParticleManager.Engine.Load(null);
-            ParticleManager.Engine.Shards = new Queue<Texture2D>();
-            ParticleManager.Engine.Intialize();
+            ParticleManager = new ParticleManager();
+            ParticleManager.Intialize();
             TrailManager = new TrailManager();
             ExplosionManager = new ExplosionManager();
             StrobeManager = new StrobeManager();
@@ -112,23 +139,6 @@ namespace Tests
             UpdateFadeTime();
         }
 
-        /// <summary>
-        /// A manager whose constructor makes textures, made without a graphics device: its
-        /// lists and pools are new and empty, its textures absent.
-        /// </summary>
-        static T WithoutDevice<T>()
-        {
-            var made = (T)RuntimeHelpers.GetUninitializedObject(typeof(T));
-            foreach (var field in typeof(T).GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                if (!field.FieldType.IsArray && field.FieldType.GetConstructor(Type.EmptyTypes) != null)
-                {
-                    var value = Activator.CreateInstance(field.FieldType);
-                    if (value is PoolList<AnimatedParticle>)
-                        ((PoolList<AnimatedParticle>)value).LazyLoad = true;
-                    field.SetValue(made, value);
-                }
-            return made;
-        }
     }
 
     [Collection("Chasm statics")]
@@ -145,14 +155,23 @@ namespace Tests
             Directory.CreateDirectory(ChasmGame.Platform.ChasmUserSaveDir);
             ConfigReader.LoadConfig();
             GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
-            GlobalShare.SharedContent = new BlankContent();
-            var chars = Enumerable.Range(32, 95).Select(c => (char)c).ToList();
-            var glyphs = chars.Select(c => new Rectangle(0, 0, 5, 8)).ToList();
-            var font = new SpriteFont(null, glyphs, glyphs, chars, 9, 1, chars.Select(c => new Vector3(0, 5, 1)).ToList(), '?');
-            GlobalShare.Font_Regular = GlobalShare.Font_Regular_Bold = GlobalShare.Font_Large = GlobalShare.Font_Large_Bold = GlobalShare.Font_Small = GlobalShare.Font_BubbleNames = font;
+            // What ChasmGame.LoadContent loads before the Database and the menus.
+            var content = new DeviceContent();
+            GlobalShare.SharedContent = content;
+            GlobalShare.WhitePixel = GraphicUtil.GeneratePixel(GlobalShare.GraphicsDevice, Color.White);
+            GlobalShare.BlackPixel = GraphicUtil.GeneratePixel(GlobalShare.GraphicsDevice, Color.Black);
+            GlobalShare.Font_Regular = content.Load<SpriteFont>("fonts/Font_Regular");
+            GlobalShare.Font_Regular_Bold = content.Load<SpriteFont>("fonts/Font_Regular_Bold");
+            GlobalShare.Font_Large = content.Load<SpriteFont>("fonts/Font_Large");
+            GlobalShare.Font_Large_Bold = content.Load<SpriteFont>("fonts/Font_Large_Bold");
+            GlobalShare.Font_Small = content.Load<SpriteFont>("fonts/Font_Small");
+            GlobalShare.Font_BubbleNames = content.Load<SpriteFont>("fonts/Font_BubbleNames");
+            GlobalShare.TileCollisionMasks = (bool[][,])typeof(ChasmGame).GetMethod("BuildCollisionMasks", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { content.Load<Texture2D>("textures/collisionmasks"), GlobalShare.WorldTileSize });
             GlobalShare.InputState = new InputState();
             ChasmGame.GameTime = new GameTime();
             Database.Load();
+            Database.BuildTextureSlices();
             GlobalShare.UserInfo = new UserInfo();
             GlobalShare.MusicPlayer = new Ghettoblaster();
             GlobalShare.Menus = new MenuManager();
@@ -474,6 +493,110 @@ namespace Tests
             Assert.True(GlobalShare.Menus.BestiaryScreen.Active);
             Press(Keys.C);
             Assert.False(GlobalShare.Menus.BestiaryScreen.Active);
+        }
+
+        [Fact]
+        public void APowerUpGivesItsAbilityBehindABannerThatHoldsThreeSeconds()
+        {
+            var player = InWorld();
+            Run(1f);
+
+            player.AddItem("pu_slide", 1);
+
+            Assert.True(player.Stats.HasSlide);
+            Assert.True(GlobalShare.Menus.PausingWorld);
+            Run(2f);
+            Press(Keys.Z);
+            Assert.True(GlobalShare.Menus.IsActive);
+            Run(1f);
+            Press(Keys.Z);
+            Assert.False(GlobalShare.Menus.IsActive);
+        }
+
+        [Fact]
+        public void TheJournalReadsTheNotesReceived()
+        {
+            var player = InWorld();
+            player.AddItem("note_other_letterfromkarthas", 1);
+            player.AddItem("note_other_sheetmusic", 1);
+            Run(1f);
+
+            Press(Keys.Escape);
+            Press(Keys.Down);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+
+            Assert.IsType<NoteMenu>(GlobalShare.Menus.Menus.Last());
+            Press(Keys.C);
+            Assert.IsType<PlayerMenuScreen>(GlobalShare.Menus.Menus.Last());
+        }
+
+        [Fact]
+        public void ASignShowsItsMessageUntilAButtonIsPressed()
+        {
+            var player = InWorld();
+            var sign = new Chasm.Gameplay.Props.Sign { StringKey = "innkeeper_greet_01", Position = player.PositionF, IsAlive = true };
+            sign.CollisionBox = new Rectangle(-16, -32, 32, 48);
+            sign.Initialize();
+            GlobalShare.World.CurrentRoom.GenericProps.Add(sign);
+            Run(1f);
+
+            Press(Keys.Up);
+            Assert.True(GlobalShare.Menus.IsDialogVisible);
+            Run(1f);
+            Press(Keys.Z);
+            Assert.False(GlobalShare.Menus.IsActive);
+        }
+
+        /// <summary>
+        /// Stands the player just left of the prop, facing it, on the floor.
+        /// </summary>
+        static void StandBefore(GenericProp prop, int distance)
+        {
+            var player = GlobalShare.LocalPlayer;
+            player.PositionF = new Vector2(prop.Bounds.Center.X - distance, player.PositionF.Y);
+            player.Facing = Direction.Right;
+            Run(0.5f);
+        }
+
+        [Fact]
+        public void ACrateBreaksIntoItsDropOnceAndAChestGivesItsItem()
+        {
+            var player = InWorld("overworld");
+            var room = GlobalShare.World.CurrentRoom;
+            var crate = room.GetFirstProp<Crate>();
+            player.AddItem("sword_short", 1);
+            player.WeaponHand = player.GetOwnedItem("sword_short");
+            Run(1f);
+
+            StandBefore(crate, 14);
+            Run(0.05f, Keys.X);
+            Run(3f);
+            Assert.False(crate.IsAlive);
+            Assert.Equal(1, GlobalShare.WorldSaveState.CratesKilled);
+            // The token falls out and is picked up where the player stands.
+            Run(2f, Keys.Right);
+            Run(1f);
+            Assert.True(player.IsItemOwned("token"));
+
+            // Back in the room later, the crate is still broken.
+            GlobalShare.World.ChangeRoomImmediate(room, player.PositionF);
+            Assert.False(crate.IsAlive);
+
+            // The chest holds what the world build picked for it: here a sword.
+            var chest = room.GetFirstProp<TreasureChest>();
+            chest.ItemDrop = Database.GetItem("sword_hunting");
+            StandBefore(chest, 0);
+            Press(Keys.Up);
+            Run(3f);
+            Assert.Equal(TreasureChest.ChestState.Opened, chest.State);
+            Assert.False(chest.CanActivate);
+            Assert.True(player.IsItemOwned("sword_hunting"));
+            // The player moves again afterwards.
+            var x = player.PositionF.X;
+            Run(0.5f, Keys.Left);
+            Assert.True(player.PositionF.X < x);
         }
 
         [Fact]

@@ -326,7 +326,7 @@ namespace Chasm.Gameplay
 			if(ItemDrop == null)
 				ItemDrop = Database.GetItem("elixir_life");
 
-			GlobalShare.LocalPlayer.AddItem(ItemDrop);
+			GlobalShare.LocalPlayer.AddItem(ItemDrop, true);
 		}
 
 		public override void Draw(SpriteBatch spriteBatch)
