@@ -139,9 +139,10 @@ namespace Chasm.Menus
 
 			NameEntryBuilder.Clear();
 			// Reads the keyboard once so that keys already held when the panel opens are marked as
-			// held, not new. The input reset that follows drops any menu press left over from
-			// opening.
+			// held, not new; what that read types (the select key that opened the panel) is dropped.
+			// The input reset that follows drops any menu press left over from opening.
 			ProcessKeys();
+			NameEntryBuilder.Clear();
 			GlobalShare.InputState.Reset();
 			Characters = CommonStrings.UpperChars;
 			RightBumperText = Database.GetString("label_symbols");
