@@ -155,12 +155,12 @@ namespace Tests
         /// triggers, made current and activated the way the world changes into it.
         /// </summary>
         static RoomInstance EnterRoom(string area, IEnumerable<GenericProp> props, IEnumerable<Trigger> triggers = null,
-            List<ScriptObject> scripts = null)
+            List<ScriptObject> scripts = null, IRoomBehavior behavior = null)
         {
             var template = new RoomTemplate(false) {
                 Id = 900, Name = "systemjobs_room", Area = area, Width = 1, Height = 1,
                 TileLayersBackground = new List<Layer>(), TileLayersForeground = new List<Layer>(),
-                ConstantTemplate = new SpawnTemplate(), ScriptObjects = scripts,
+                ConstantTemplate = new SpawnTemplate(), ScriptObjects = scripts, RoomBehavior = behavior,
             };
             template.ConstantTemplate.GenericProps = props.ToList();
             template.ConstantTemplate.Triggers = (triggers ?? new Trigger[0]).ToList();
@@ -456,16 +456,12 @@ namespace Tests
             var save = GlobalShare.WorldSaveState;
 
             // Without power it stays off.
-            StandAt(new Vector2(112, 90), true);
-            room.Update(0.016f);
-            StandAt(new Vector2(112, 90), false);
-            room.Update(0.016f);
+            Use(room, lever);
             Assert.False(lever.IsActivated);
             Assert.False(save.GetBoolValue("mines_lever"));
 
             save.SetVarible("mines_power", 1);
-            StandAt(new Vector2(112, 90), true);
-            room.Update(0.016f);
+            Use(room, lever);
             Assert.True(lever.IsActivated);
             Assert.True(save.GetBoolValue("mines_lever"));
 
@@ -473,6 +469,74 @@ namespace Tests
             ScriptEngine.Reset();
             room = EnterRoom("Mines", new[] { template });
             Assert.True(room.GetFirstProp<Switch>().IsActivated);
+        }
+
+        /// <summary>
+        /// Walking up to the prop, one press of interact there, then letting go.
+        /// </summary>
+        static void Use(RoomInstance room, GenericProp prop)
+        {
+            foreach (bool interacting in new[] { false, true, false }) {
+                StandAt(new Vector2(prop.Bounds.Center.X, prop.Bounds.Bottom - 2), interacting);
+                room.Update(0.016f);
+            }
+        }
+
+        [Fact]
+        public void AWallLeverSetsItsFlagOncePulledAndStaysPulled()
+        {
+            StartGame();
+            AddAnimation("prop_walllever_mines_flash", 2);
+            AddAnimation("prop_walllever_mines_pull", 4);
+            var template = new WallLever { Id = 8, IsAlive = true, Position = new Vector2(100, 60), CollisionBox = new Rectangle(0, 0, 16, 40), SaveActiveKey = "mines_gate" };
+            var room = EnterRoom("Mines", new[] { template });
+            var lever = room.GetFirstProp<WallLever>();
+
+            Use(room, lever);
+            Assert.Equal(WallLever.WallLeverState.Pulling, lever.State);
+            Assert.False(GlobalShare.WorldSaveState.GetBoolValue("mines_gate"));
+            for (int i = 0; i < 40; i++)
+                room.Update(0.016f);
+            Assert.Equal(WallLever.WallLeverState.Pulled, lever.State);
+            Assert.True(GlobalShare.WorldSaveState.GetBoolValue("mines_gate"));
+
+            ScriptEngine.Reset();
+            lever = EnterRoom("Mines", new[] { template }).GetFirstProp<WallLever>();
+            Assert.Equal(WallLever.WallLeverState.Pulled, lever.State);
+            Assert.False(lever.CanActivate);
+        }
+
+        [Fact]
+        public void RingingTheSeededMelodyOpensTheKeepGate()
+        {
+            StartGame();
+            for (int i = 1; i <= 4; i++)
+                AddAnimation("prop_keep_bell" + i, 1);
+            AddAnimation("bg_keep_secretdoor", 1);
+            // The melody the world's seed chose: 2, 4, 1.
+            var save = GlobalShare.WorldSaveState;
+            save.SetVarible("keep_bell_rings", 3);
+            save.SetVarible("keep_bell_0", 2);
+            save.SetVarible("keep_bell_1", 4);
+            save.SetVarible("keep_bell_2", 1);
+            var props = new List<GenericProp> {
+                new VerticalDoor { Id = 20, IsAlive = true, Position = new Vector2(186, 100) },
+                new SecretDoor { Id = 21, IsAlive = true, Position = new Vector2(300, 100) },
+                new SoundProp { Id = 22, Sound = "audio/prop/keep/bells" },
+            };
+            for (int i = 1; i <= 4; i++)
+                props.Add(new Bell { Id = 10 + i, Value = i, Position = new Vector2(40 * i, 80) });
+            var room = EnterRoom("Keep", props, behavior: new KeepBelltowerRoom());
+            var bells = room.GetProps<Bell>();
+
+            foreach (int note in new[] { 2, 4, 2 })
+                Use(room, bells[note - 1]);
+            Assert.False(save.GetBoolValue("keep_maingate"));
+
+            foreach (int note in new[] { 4, 1 })
+                Use(room, bells[note - 1]);
+            Assert.True(save.GetBoolValue("keep_maingate"));
+            Assert.True(GlobalShare.IgnoreInput);
         }
 
         #endregion
