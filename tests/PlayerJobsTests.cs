@@ -91,6 +91,7 @@ namespace Tests
             typeof(World).GetField("_longRunningEvents", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, new List<LongRunningEvent>());
             GlobalShare.Camera = Camera2Dw = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
             CameraPosition = new CameraPosition();
+            GlobalShare.IsPaused = false;
 
             player = new Player();
             GlobalShare.LocalPlayer = player;
@@ -191,6 +192,7 @@ namespace Tests
         Player InWorld(string overworld = null)
         {
             GlobalShare.WorldSaveState = new WorldSaveState { Seed = 1234, OverworldFileName = overworld };
+            GlobalShare.PlayTime = 0;
             GlobalShare.Game.State = ChasmGame.GameState.Playing;
             typeof(ChasmGame).GetProperty("ElapsedTime").SetValue(null, 1 / 60f);
             new RoomWorld();
@@ -597,6 +599,75 @@ namespace Tests
             var x = player.PositionF.X;
             Run(0.5f, Keys.Left);
             Assert.True(player.PositionF.X < x);
+        }
+
+        [Fact]
+        public void TheFountainHealsAndCuresThenRechargesAfterAMinuteOfPlay()
+        {
+            var player = InWorld("overworld");
+            var fountain = GlobalShare.World.CurrentRoom.GetFirstProp<Fountain>();
+            Run(1f);
+            player.HPCurrent = 3;
+            player.MPCurrent = 1;
+            player.StatusEffects.Add(StatusEffectType.Poison);
+
+            StandBefore(fountain, 0);
+            Press(Keys.Up);
+
+            Assert.Equal(player.HPMax, player.HPCurrent);
+            Assert.Equal(player.MPMax, player.MPCurrent);
+            Assert.False(player.StatusEffects.Contains(StatusEffectType.Poison));
+            Assert.False(fountain.CanActivate);
+            Run(55f);
+            Assert.False(fountain.CanActivate);
+            Run(6f);
+            Assert.True(fountain.CanActivate);
+        }
+
+        [Fact]
+        public void TheHotSpringRestoresMPAndHPWhileThePlayerStandsInIt()
+        {
+            var player = InWorld("overworld");
+            var spring = GlobalShare.World.OverWorldManager.RoomInstances[25];
+            GlobalShare.World.ChangeRoomImmediate(spring, new Vector2(spring.GetFirstProp<HotSpring>().Bounds.Center.X, 100));
+            player.HPCurrent = 1;
+            player.MPCurrent = 0;
+
+            Run(2.45f);
+
+            // +1 MP every 0.6 s, +1 HP every 0.8 s.
+            Assert.Equal(4, player.MPCurrent);
+            Assert.Equal(4, player.HPCurrent);
+        }
+
+        [Fact]
+        public void ShrinesHealOrBuffOnceThenRechargeOrStaySpent()
+        {
+            var player = InWorld();
+            var room = GlobalShare.World.CurrentRoom;
+            var healing = new Shrine(ShrineType.Healing, 140, 192, 901) { IsAlive = true };
+            var fortune = new Shrine(ShrineType.FortuneBuff, 240, 192, 902) { IsAlive = true };
+            room.RandomProps.Add(healing);
+            room.RandomProps.Add(fortune);
+            GlobalShare.World.ChangeRoomImmediate(room, player.PositionF);
+            Run(1f);
+            player.HPCurrent = 2;
+
+            StandBefore(healing, 0);
+            Press(Keys.Up);
+            Assert.Equal(player.HPMax, player.HPCurrent);
+            Assert.False(healing.CanActivate);
+            StandBefore(fortune, 0);
+            Press(Keys.Up);
+            Assert.True(player.StatusEffects.Contains(StatusEffectType.Fortune));
+
+            // Two minutes on, the healing shrine is charged again; the fortune shrine stays spent,
+            // also when the room is loaded again.
+            Run(121f);
+            Assert.True(healing.CanActivate);
+            Assert.False(fortune.CanActivate);
+            fortune.Initialize();
+            Assert.False(fortune.CanActivate);
         }
 
         [Fact]
