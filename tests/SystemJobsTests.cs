@@ -91,6 +91,9 @@ namespace Tests
             GlobalShare.Godmode = false;
             GlobalShare.FreezeHazards = false;
             GlobalShare.IgnoreInput = false;
+            GlobalShare.SaveLock.Set();
+            SoundHelper.UserVolume = 1f;
+            Ghettoblaster.UserVolume = 1f;
             Directory.Delete(m_folder, true);
         }
 
@@ -278,6 +281,78 @@ namespace Tests
             music.PlaySong("altar");
             Assert.Equal("outpost", music.currentSong);
             Assert.Equal("altar", music.SavedSong);
+        }
+
+        /// <summary>
+        /// Sound content that lists what it loads and counts its unloads.
+        /// </summary>
+        sealed class CountingContent : SilentSoundContent
+        {
+            public readonly List<string> Loaded = new List<string>();
+            public int Unloads;
+
+            public override T Load<T>(string assetName)
+            {
+                Loaded.Add(assetName);
+                return base.Load<T>(assetName);
+            }
+
+            public override void Unload()
+            {
+                Unloads++;
+                base.Unload();
+            }
+        }
+
+        [Fact]
+        public void AnAreasSoundsComeFromTheAreaContentOnlyWhileInThatArea()
+        {
+            StartGame();
+            var shared = new CountingContent();
+            var area = new CountingContent();
+            GlobalShare.SharedContent = shared;
+            GlobalShare.AreaSoundContent = area;
+            SoundHelper.LoadContent();
+            const string minesSound = "audio/enemy/mines/silence";
+            Assert.DoesNotContain(minesSound, shared.Loaded);
+
+            EnterRoom("Outpost", new GenericProp[0]);
+            EnterRoom("Mines", new GenericProp[0]);
+            Assert.Equal(1, area.Loaded.Count(name => name == minesSound));
+            var sound = SoundHelper.GetSound(minesSound);
+            Assert.Same(sound, SoundHelper.GetSound(minesSound));
+
+            // Elsewhere the area's content is unloaded and the name is a shared sound.
+            EnterRoom("Catacombs", new GenericProp[0]);
+            Assert.Equal(3, area.Unloads);
+            Assert.NotSame(sound, SoundHelper.GetSound(minesSound));
+
+            // Back in the Mines it is loaded afresh.
+            EnterRoom("Mines", new GenericProp[0]);
+            Assert.Equal(2, area.Loaded.Count(name => name == minesSound));
+            Assert.NotSame(sound, SoundHelper.GetSound(minesSound));
+        }
+
+        [Fact]
+        public void ALoopingSoundFadesWithTheDistanceFromThePlayer()
+        {
+            StartGame();
+            EnterRoom("Mines", new GenericProp[0]);
+            GlobalShare.LocalPlayer.PositionF = new Vector2(100, 100);
+            // An elevator's clank: 0.8 at most, heard up to 400 px away.
+            var emitter = new SoundEmitter("audio/prop/mines/silence", 0.8f, 0f, true, true, 400f);
+            emitter.Loaded(true);
+
+            emitter.Update(0.016f, new Vector2(200, 100));
+            Assert.Equal(0.6f, emitter.Volume, 3);
+            emitter.Update(0.016f, new Vector2(600, 100));
+            Assert.Equal(0f, emitter.Volume);
+
+            SoundHelper.UserVolume = 0.5f;
+            emitter.Update(0.016f, new Vector2(200, 100));
+            Assert.Equal(0.3f, emitter.Volume, 3);
+            emitter.Stop();
+            Assert.False(emitter.IsPlaying);
         }
 
         #endregion
@@ -685,7 +760,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ARoomNoteGoesToTheServiceAndAFailedSendIsLogged()
+        public void RoomNotesAndTheBenchmarkGoToTheServiceAndAFailedSendIsLogged()
         {
             string netLog = Path.Combine(Utility.GetDirectory(), "netLog.txt");
             using (var service = new ReportService()) {
@@ -702,6 +777,26 @@ namespace Tests
                 Assert.Equal(900, note.Value.GetProperty("RoomId").GetInt32());
                 Assert.Equal("systemjobs_room", note.Value.GetProperty("RoomName").GetString());
                 Assert.Equal(Environment.MachineName + ":" + Environment.UserName, note.Value.GetProperty("Email").GetString());
+
+                // The benchmark payload goes on its own thread; zero counts are left out.
+                var state = GlobalShare.WorldSaveState;
+                state.PlayerSaveData.Stats.Kills = 3;
+                state.LastKnownArea = "Mines";
+                state.EnemiesKilled[typeof(Bat)] = new EnemyCounter { Current = 2 };
+                state.EnemiesKilled[typeof(Ghost)] = new EnemyCounter();
+                NetSystem.GeneratePayLoad(state);
+                for (int wait = 0; wait < 100 && service.Received.Count < 2; wait++)
+                    Thread.Sleep(50);
+                Assert.Equal("POST /Bugs/ChasmBenchmark", service.Received[1].Key);
+                var payload = service.Received[1].Value;
+                Assert.Equal("Anonymous", payload.GetProperty("PCName").GetString());
+                var ints = payload.GetProperty("IntData").EnumerateArray().ToDictionary(d => d.GetProperty("Column").GetString(), d => d.GetProperty("Value").GetInt32());
+                Assert.Equal(3, ints["player_stat_Kills"]);
+                Assert.Equal(2, ints["Enemy_Bat_KLD"]);
+                Assert.False(ints.ContainsKey("Enemy_Ghost_KLD"));
+                Assert.False(ints.ContainsKey("player_stat_Gold"));
+                Assert.Contains(payload.GetProperty("StringData").EnumerateArray(),
+                    d => d.GetProperty("Column").GetString() == "world_LastArea" && d.GetProperty("Value").GetString() == "Mines");
             }
             // The service is gone: the failure is written to netLog.txt beside the game.
             File.Delete(netLog);
