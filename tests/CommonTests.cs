@@ -385,6 +385,16 @@ namespace Tests
             for (int i = 0; i < 8; i++)
                 other.Add(Utility.RandomBetweenSeq(0, 1000));
             Assert.NotEqual(first, other);
+
+            // Nearby seeds part at once, high digits included (a new game's seed is such a draw).
+            var leads = new HashSet<int>();
+            for (int seed = 1; seed <= 16; seed++)
+            {
+                var random = new FastRandom(seed);
+                random.Next(1, int.MaxValue);
+                leads.Add(random.Next(1, int.MaxValue) >> 24);
+            }
+            Assert.True(leads.Count > 8);
         }
 
         [Fact]

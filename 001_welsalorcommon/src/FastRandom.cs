@@ -37,11 +37,12 @@ namespace welsalor.common
         /// </summary>
         public void Reinitialise(int seed)
         {
-            // The four words of state are spread from the seed; w must never be zero.
+            // Each of the four words of state is spread from the seed, so nearby seeds part at once;
+            // w must never be zero.
             _x = (uint)seed * 1431655781u + 1013904223u;
-            _y = 842502087u ^ _x;
-            _z = 3579807591u ^ (_x << 7);
-            _w = 273326509u;
+            _y = _x * 1664525u + 1013904223u;
+            _z = _y * 1664525u + 1013904223u;
+            _w = (_z * 1664525u + 1013904223u) | 1u;
         }
 
         private uint NextUInt()
