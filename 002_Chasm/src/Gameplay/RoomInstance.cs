@@ -306,7 +306,15 @@ namespace Chasm.Gameplay
 
             if (RoomBehavior != null)
             {
+                // Props the behaviour places (boss and trap room gates, reward chests) are set up
+                // like the others.
+                var placed = RandomProps.Count;
                 RoomBehavior.Intialize(this);
+                for (var i = placed; i < RandomProps.Count; i++)
+                {
+                    InitializeProp(RandomProps[i]);
+                    AddToLists(RandomProps[i]);
+                }
             }
         }
 
