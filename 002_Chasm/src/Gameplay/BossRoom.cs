@@ -311,7 +311,10 @@ namespace Chasm.Gameplay
                             this.step = EndSequenceStep.ChestAppear;
                         }
                         else
+                        {
+                            this.step = EndSequenceStep.None;
                             this.End();
+                        }
                     }
                     break;
                 case EndSequenceStep.ChestDrop:
