@@ -351,7 +351,7 @@ namespace Chasm.Gameplay
                         // removal, only the reference held by the list view is left to read it
                         // from.
                         int num = this.currentInventory.SelectedItem.Experience - this.currentInventory.SelectedItem.NextSpellLevelExp;
-                        GlobalShare.LocalPlayer.RemoveItemByString(this.currentInventory.SelectedItem.ID);
+                        GlobalShare.LocalPlayer.RemoveItem(this.currentInventory.SelectedItem);
                         // GetUpgradeItem works from the list view's selection, which is still the
                         // old spell here. It must run before RefreshItems clears that list. A
                         // default SpellType makes it return null, and Action1Action keeps level 2
