@@ -103,7 +103,7 @@ namespace WorldGen
 
 		/// <summary>
 		/// room|dungeon &lt;id&gt; &lt;map name, or - for a dungeon&gt; &lt;area&gt; &lt;x,y&gt; [start] [hub]
-		/// [rooms=tag] [caps=tag] [random=tag] [difficulty=f]
+		/// [dungeon=id] [rooms=tag] [caps=tag] [random=tag] [difficulty=f]
 		/// </summary>
 		void AddRoom(bool dungeon, string[] words)
 		{
@@ -120,6 +120,9 @@ namespace WorldGen
 			foreach (var pair in Values.Pairs(words)) {
 				var rules = definition.DungeonDefinition;
 				switch (pair.Key) {
+					case "dungeon":
+						definition.DungeonId = int.Parse(pair.Value);
+						break;
 					case "rooms":
 						rules.Tags.Add(new TagDefinition { Tag = pair.Value, Condition = TagCondition.MustHave });
 						break;
