@@ -62,52 +62,35 @@ namespace Tests
     }
 
     /// <summary>
-    /// A world of rooms with a floor on their last tile row, with the managers that World.LoadCore
-    /// and Initialize make, and the player entering room 1; or, for an overworld file, the world
-    /// built from it as a new game.
+    /// A world as World's constructor and Initialize make one (LoadCore, the music and camera, the
+    /// player's content), with the player in its first room: for an overworld file the world built
+    /// from it as a new game, else one room with a floor on its last tile row.
     /// </summary>
     public class RoomWorld : World
     {
-        public RoomWorld()
+        public RoomWorld(WorldSaveState state)
         {
-            GlobalShare.World = this;
-            welsalor.common.Scripting.ScriptEngine.Reset();
             GlobalShare.TileTextures = new DeviceContent();
             GlobalShare.AreaSoundContent = new SilentSoundContent();
-            OverWorldManager = new Chasm.Gameplay.OverWorld.OverWorldManager();
-            OverWorldManager.ResetCollections();
-
-            Pickups = new PickupManager();
-            ParticleManager = new ParticleManager();
-            ParticleManager.Intialize();
-            TrailManager = new TrailManager();
-            ExplosionManager = new ExplosionManager();
-            StrobeManager = new StrobeManager();
-            AnimatedEffectManager = new AnimatedEffectManager();
-            ProjectileManager = new ProjectileManager();
-            SpawnManager = new SpawnManager();
-            MessageDisplay = new MessageDisplayer();
+            // The world build logs to the game's console.
+            if (ChasmGame.Consoled == null)
+                typeof(ChasmGame).GetProperty("Consoled").SetValue(null, new ConsoleCommands(null));
+            LoadCore(state);
             MusicManager = Chasm.Audio.MusicManager.Load();
-            typeof(World).GetField("_longRunningEvents", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(this, new List<LongRunningEvent>());
             GlobalShare.Camera = Camera2Dw = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
             CameraPosition = new CameraPosition();
             GlobalShare.IsPaused = false;
+            LoadTextures();
 
-            player = new Player();
-            GlobalShare.LocalPlayer = player;
-            player.LoadContent();
-            if (GlobalShare.WorldSaveState.OverworldFileName == null)
+            if (state.OverworldFileName == null)
             {
+                OverWorldManager = new Chasm.Gameplay.OverWorld.OverWorldManager();
+                OverWorldManager.ResetCollections();
+                SpawnManager.LoadEnemies();
                 ChangeRoomImmediate(AddRoom(1, 1), new Vector2(100, 100));
                 return;
             }
-            // The shipped world, built as World's constructor and Initialize build it; the build
-            // logs to the game's console.
-            if (ChasmGame.Consoled == null)
-                typeof(ChasmGame).GetProperty("Consoled").SetValue(null, new ConsoleCommands(null));
-            Chasm.Gameplay.OverWorld.RoomManager.Load(Utility.GetDirectory() + "/Content/databases/roommanager.json");
-            WorldSaveState.IntializeWorldData(GlobalShare.WorldSaveState);
-            OverWorldManager = Chasm.Gameplay.OverWorld.OverWorldManager.Load(GlobalShare.WorldSaveState);
+            OverWorldManager = Chasm.Gameplay.OverWorld.OverWorldManager.Load(state);
             OverWorldManager.BuildWorld(false, false, () => { }, (text, percent) => { });
             ChangeRoomImmediate(OverWorldManager.StartingRoom, OverWorldManager.StartingRoom.Template.PlayerSpawnPoint);
         }
@@ -191,11 +174,10 @@ namespace Tests
         /// </summary>
         Player InWorld(string overworld = null)
         {
-            GlobalShare.WorldSaveState = new WorldSaveState { Seed = 1234, OverworldFileName = overworld };
             GlobalShare.PlayTime = 0;
             GlobalShare.Game.State = ChasmGame.GameState.Playing;
             typeof(ChasmGame).GetProperty("ElapsedTime").SetValue(null, 1 / 60f);
-            new RoomWorld();
+            new RoomWorld(new WorldSaveState { Seed = 1234, OverworldFileName = overworld });
             return GlobalShare.LocalPlayer;
         }
 
@@ -668,6 +650,66 @@ namespace Tests
             Assert.False(fortune.CanActivate);
             fortune.Initialize();
             Assert.False(fortune.CanActivate);
+        }
+
+        [Fact]
+        public void AWornFamiliarFetchesPickupsAndLevelsOnItsKills()
+        {
+            var player = InWorld();
+            player.AddItem("head_birdhat_blue", 1);
+            var hat = (FamiliarItem)player.GetOwnedItem("head_birdhat_blue");
+            player.EQHead = hat;
+            Run(1f);
+            Assert.InRange(Vector2.Distance(hat.Familiar.Position, player.PositionF), 0, 50);
+
+            // An apple out of the player's reach is fetched by the canary.
+            GlobalShare.World.Pickups.Drop("food_apple", new Vector2(300, 150), Vector2.Zero);
+            Run(5f);
+            Assert.True(player.IsItemOwned("food_apple"));
+
+            // A wounded enemy near by is attacked and killed; the kill's experience goes to the familiar.
+            GlobalShare.World.FreezeHazards(true);
+            var slime = GlobalShare.World.SpawnManager.Spawn(typeof(Slime), player.PositionF + new Vector2(30, 0));
+            slime.HP = 5;
+            for (int i = 0; i < 60 && slime.IsAlive; i++)
+            {
+                Run(1f);
+            }
+            Assert.False(slime.IsAlive);
+            Assert.True(hat.Familiar.Experience > 0);
+            Assert.Equal(0, player.Stats.Experience);
+        }
+
+        [Fact]
+        public void TheSummonScrollBringsAnArcherThatGoesForTheEnemy()
+        {
+            var player = InWorld();
+            player.AddItem("scroll_summon", 1);
+            Run(1f);
+            GlobalShare.World.FreezeHazards(true);
+            var slime = GlobalShare.World.SpawnManager.Spawn(typeof(Slime), player.PositionF + new Vector2(120, 0));
+
+            Press(Keys.Escape);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Press(Keys.Escape);
+            Press(Keys.Escape);
+            Assert.False(player.IsItemOwned("scroll_summon"));
+
+            // The archer runs among the world's long-running events, takes the enemy as its
+            // target and draws on it.
+            var events = (List<LongRunningEvent>)typeof(World).GetField("_longRunningEvents", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(GlobalShare.World);
+            var runner = Assert.IsType<AllieRunner<AlliedArcher>>(Assert.Single(events));
+            var archer = (AlliedArcher)runner.GetType().GetField("_allie", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(runner);
+            bool attacked = false;
+            for (int frame = 0; frame < 600 && !attacked; frame++)
+            {
+                Run(1 / 60f);
+                attacked = archer.State == EnemyState.Attack;
+            }
+            Assert.True(attacked);
+            Assert.Same(slime, archer.Target);
         }
 
         [Fact]
