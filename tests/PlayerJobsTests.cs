@@ -653,6 +653,42 @@ namespace Tests
         }
 
         [Fact]
+        public void ASpecialDropIsPickedUpOnceAndAnElixirRaisesTheMaximum()
+        {
+            var player = InWorld();
+            var room = GlobalShare.World.CurrentRoom;
+            var pedestal = new SpecialDrop { Id = 903, Position = new Vector2(200, 176) };
+            room.GenericProps.Add(pedestal);
+            pedestal.Initialize(room);
+            pedestal.SpawnItem("gem_topaz");
+            GlobalShare.World.ChangeRoomImmediate(room, player.PositionF);
+            Run(1f);
+
+            Run(1.5f, Keys.Right);
+            Run(1f);
+            Assert.Equal(1, player.GetOwnedItem("gem_topaz").Count);
+            // Back in the room, the gem is not there again.
+            GlobalShare.World.ChangeRoomImmediate(room, new Vector2(100, 100));
+            Run(1f);
+            Run(1.5f, Keys.Right);
+            Assert.Equal(1, player.GetOwnedItem("gem_topaz").Count);
+
+            int mp = player.MPMax;
+            player.MPCurrent = 0;
+            GlobalShare.World.Pickups.Drop("elixir_mana", player.PositionF, Vector2.Zero);
+            Run(1f);
+            Assert.Equal(mp + 2, player.MPMax);
+            Assert.Equal(player.MPMax, player.MPCurrent);
+            Assert.False(player.IsItemOwned("elixir_mana"));
+            // The player holds the elixir up, then moves on.
+            Assert.Equal(MovementState.OpenChest, player.Movement);
+            Run(1f);
+            var x = player.PositionF.X;
+            Run(0.5f, Keys.Left);
+            Assert.True(player.PositionF.X < x);
+        }
+
+        [Fact]
         public void AWornFamiliarFetchesPickupsAndLevelsOnItsKills()
         {
             var player = InWorld();
