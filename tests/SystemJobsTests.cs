@@ -18,6 +18,7 @@ using Chasm.Audio;
 using Chasm.Gameplay;
 using Chasm.Gameplay.OverWorld;
 using Chasm.Graphics;
+using Chasm.Menus;
 using Chasm.Platforms;
 using Chasm.Reporting;
 using Chasm.Scripting;
@@ -353,6 +354,98 @@ namespace Tests
             Assert.Equal(0.3f, emitter.Volume, 3);
             emitter.Stop();
             Assert.False(emitter.IsPlaying);
+        }
+
+        #endregion
+
+        #region Hazards
+
+        /// <summary>
+        /// What ChasmGame.LoadContent loads (the game's content on the tests' graphics device, the
+        /// Database and the menus, as PlayerJobsTests does), then a world whose current room holds
+        /// the props, with the player standing on its floor at the given point.
+        /// </summary>
+        Player InRoomWorld(Vector2 start, params GenericProp[] props)
+        {
+            File.Copy(Path.Combine(Utility.GetDirectory(), "config.ini"), Path.Combine(m_folder, "config.ini"));
+            ChasmGame.Platform = new FolderPlatform(m_folder);
+            ChasmGame.Platform.Initialize(null);
+            ConfigReader.LoadConfig();
+            GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
+            var content = new DeviceContent();
+            GlobalShare.SharedContent = content;
+            GlobalShare.WhitePixel = GraphicUtil.GeneratePixel(GlobalShare.GraphicsDevice, Color.White);
+            GlobalShare.BlackPixel = GraphicUtil.GeneratePixel(GlobalShare.GraphicsDevice, Color.Black);
+            GlobalShare.Font_Regular = content.Load<SpriteFont>("fonts/Font_Regular");
+            GlobalShare.Font_Regular_Bold = content.Load<SpriteFont>("fonts/Font_Regular_Bold");
+            GlobalShare.Font_Large = content.Load<SpriteFont>("fonts/Font_Large");
+            GlobalShare.Font_Large_Bold = content.Load<SpriteFont>("fonts/Font_Large_Bold");
+            GlobalShare.Font_Small = content.Load<SpriteFont>("fonts/Font_Small");
+            GlobalShare.Font_BubbleNames = content.Load<SpriteFont>("fonts/Font_BubbleNames");
+            GlobalShare.TileCollisionMasks = (bool[][,])typeof(ChasmGame).GetMethod("BuildCollisionMasks", BindingFlags.NonPublic | BindingFlags.Static)
+                .Invoke(null, new object[] { content.Load<Texture2D>("textures/collisionmasks"), GlobalShare.WorldTileSize });
+            GlobalShare.InputState = new InputState();
+            ChasmGame.GameTime = new GameTime();
+            Database.Load();
+            Database.BuildTextureSlices();
+            GlobalShare.UserInfo = new UserInfo();
+            GlobalShare.MusicPlayer = new Ghettoblaster();
+            GlobalShare.Menus = new MenuManager();
+            GlobalShare.Game.State = ChasmGame.GameState.Playing;
+            typeof(ChasmGame).GetProperty("ElapsedTime").SetValue(null, 1 / 60f);
+
+            var world = new RoomWorld(new WorldSaveState { Seed = 1234 });
+            var room = world.AddRoom(2, 1);
+            room.Template.ConstantTemplate = new SpawnTemplate { GenericProps = props.ToList(), Triggers = new List<Trigger>() };
+            room.Intialize();
+            world.ChangeRoomImmediate(room, start);
+            return GlobalShare.LocalPlayer;
+        }
+
+        /// <summary>
+        /// Frames of the game's loop with no key held: the menus, then the world.
+        /// </summary>
+        static void Run(float seconds)
+        {
+            for (float t = 0; t < seconds; t += 1 / 60f) {
+                ChasmGame.GameTime = new GameTime(ChasmGame.GameTime.TotalGameTime + TimeSpan.FromSeconds(1 / 60f), TimeSpan.FromSeconds(1 / 60f));
+                GlobalShare.Menus.Update(1 / 60f);
+                GlobalShare.World.Update();
+            }
+        }
+
+        [Fact]
+        public void AnArrowTrapShootsThePlayerWhileHazardsAreNotFrozen()
+        {
+            var trap = new Chasm.Gameplay.Props.Catacombs.ArrowTrap {
+                Id = 3, IsAlive = true, Facing = Direction.Right, FireRate = 1f, DisableSound = true, Position = new Vector2(16, 180),
+            };
+            var player = InRoomWorld(new Vector2(200, 150), trap);
+            Run(0.5f);
+            int hp = player.HPCurrent;
+
+            GlobalShare.World.FreezeHazards(true);
+            Run(3f);
+            Assert.Equal(hp, player.HPCurrent);
+
+            GlobalShare.World.FreezeHazards(false);
+            Run(3f);
+            Assert.True(player.HPCurrent < hp);
+        }
+
+        [Fact]
+        public void ABouncerKeepsThrowingThePlayerUp()
+        {
+            var player = InRoomWorld(new Vector2(200, 150), new Bouncer { Id = 4, IsAlive = true, Position = new Vector2(200, 176) });
+            var heights = new List<float>();
+            for (int frame = 0; frame < 120; frame++) {
+                Run(1 / 60f);
+                heights.Add(player.PositionF.Y);
+            }
+            // Standing on it at 168 the player is thrown some 150 px up, falls back and is thrown again.
+            Assert.Equal(168f, heights[0]);
+            Assert.True(heights.Min() < 20f);
+            Assert.True(heights.Skip(60).Min() < 40f);
         }
 
         #endregion
