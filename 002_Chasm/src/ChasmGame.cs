@@ -91,6 +91,7 @@ namespace Chasm
 			GlobalShare.ShowHUD = string.IsNullOrEmpty(ConfigReader.ReadString("ShowHUD")) ? GlobalShare.ShowHUD : ConfigReader.ReadBoolean("ShowHUD");
 			GlobalShare.ShowTimer = ConfigReader.ReadBoolean("ShowTimer");
 			GlobalShare.SendErrors = ConfigReader.ReadBoolean("SendErrors");
+			GlobalShare.DemoMode = ConfigReader.ReadBoolean("DemoMode");
 			if (ConfigReader.ReadInt("res_x") > 0 && ConfigReader.ReadInt("res_y") > 0) {
 				GlobalShare.DesktopResolution = new Point(ConfigReader.ReadInt("res_x"), ConfigReader.ReadInt("res_y"));
 			}
@@ -232,9 +233,9 @@ namespace Chasm
 			GlobalShare.Menus.Update(ElapsedTime);
 			if (GlobalShare.World != null) {
 				GlobalShare.World.Update();
+				// Checks the achievements that changed world variables queued.
+				GlobalShare.UserInfo.Update(ElapsedTime);
 			}
-			// Checks the achievements that changed world variables queued.
-			GlobalShare.UserInfo.Update(ElapsedTime);
 			GlobalShare.MusicPlayer.Update(gameTime);
 			RumbleManager.Update();
 		}
