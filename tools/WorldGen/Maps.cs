@@ -13,8 +13,7 @@ using welsalor.common;
 namespace WorldGen
 {
 	/// <summary>
-	/// One map: "map &lt;name&gt; &lt;id&gt; &lt;area&gt; [tags=a,b] [crates] [dark] [tiles=sheet]
-	/// [layers=-,#,...]", then its legend lines ("&lt;letter&gt; &lt;type&gt; [Field=value ...] [dx=]
+	/// One map: "map &lt;name&gt; &lt;id&gt; &lt;area&gt; [tags=a,b] [layers=-,#,...]", then its legend lines ("&lt;letter&gt; &lt;type&gt; [Field=value ...] [dx=]
 	/// [dy=]", or "&lt;letter&gt; enemy &lt;type&gt;") and its rows, one character a 16 px tile:
 	/// '#' solid, '-' one-way, '.' empty, '@' the player's spawn, a legend letter an empty tile
 	/// with that prop standing on the tile's floor (its bottom centre, moved by dx, dy). A screen
@@ -30,9 +29,7 @@ namespace WorldGen
 		readonly int m_id;
 		readonly string m_area;
 		readonly List<string> m_tags = new List<string>();
-		readonly bool m_crates;
-		readonly bool m_dark;
-		readonly string m_sheet = "placeholder";
+		const string Sheet = "placeholder";
 		readonly string[] m_layers = { "#" };
 		readonly Dictionary<char, string[]> m_legend = new Dictionary<char, string[]>();
 		readonly List<string> m_rows = new List<string>();
@@ -42,15 +39,10 @@ namespace WorldGen
 			Name = words[0];
 			m_id = int.Parse(words[1]);
 			m_area = words[2];
-			m_crates = words.Contains("crates");
-			m_dark = words.Contains("dark");
 			foreach (var pair in Values.Pairs(words)) {
 				switch (pair.Key) {
 					case "tags":
 						m_tags.AddRange(pair.Value.Split(','));
-						break;
-					case "tiles":
-						m_sheet = pair.Value;
 						break;
 					case "layers":
 						m_layers = pair.Value.Split(',');
@@ -86,8 +78,8 @@ namespace WorldGen
 				Tags = m_tags,
 				Width = Columns / ScreenColumns,
 				Height = m_rows.Count / ScreenRows,
-				NoCrates = !m_crates,
-				IsDarkRoom = m_dark,
+				// Crates stand where the map places them; no random ones.
+				NoCrates = true,
 				CollisionMapWidth = Columns,
 				CollisionMapHeight = m_rows.Count,
 				Bounds = new Rectangle(0, -4, Columns * World.TileSize, m_rows.Count * World.TileSize + 8),
@@ -147,7 +139,7 @@ namespace WorldGen
 
 		/// <summary>
 		/// The .map.tiles.bin: no foreground layers and one background TileLayer per entry of
-		/// layers ('#' the map's solid and one-way tiles from the tile sheet, '-' an empty layer
+		/// layers ('#' the map's solid and one-way tiles from textures/tiles/placeholder, '-' an empty layer
 		/// of the same size), in the order RoomTemplate.LoadLayers and TileLayer.Load read them.
 		/// </summary>
 		public void SaveLayers(BinaryWriter writer)
@@ -162,7 +154,7 @@ namespace WorldGen
 				writer.Write(Columns - 1);
 				writer.Write(m_rows.Count - 1);
 				writer.Write((short)1);
-				writer.Write(tiled ? m_sheet : string.Empty);
+				writer.Write(tiled ? Sheet : string.Empty);
 				for (var x = 0; x < Columns; x++) {
 					for (var y = 0; y < m_rows.Count; y++) {
 						if (!tiled || Shape(m_rows[y][x]) == TileShape.None) {
@@ -253,12 +245,6 @@ namespace WorldGen
 		{
 			var numbers = text.Split(',');
 			return new Point(int.Parse(numbers[0]), int.Parse(numbers[1]));
-		}
-
-		public static Color ParseColor(string hex)
-		{
-			var rgba = uint.Parse(hex, NumberStyles.HexNumber);
-			return new Color((byte)(rgba >> 24), (byte)(rgba >> 16), (byte)(rgba >> 8), (byte)rgba);
 		}
 	}
 }

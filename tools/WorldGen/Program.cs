@@ -14,7 +14,8 @@ namespace WorldGen
 	/// text description in world.txt:
 	/// <code>dotnet run --project tools/WorldGen -- tools/WorldGen/world.txt 002_Chasm/Content</code>
 	/// The game's own classes write what they can save (RoomTemplate, RoomDefinition, WorldSettings,
-	/// RoomManager); the formats the game only reads (tile layers, conversations) are written here in the order their Load methods read them.
+	/// RoomManager); the formats the game only reads (tile layers, conversations) are written here
+	/// in the order their Load methods read them.
 	/// </summary>
 	public static class Program
 	{
@@ -45,7 +46,6 @@ namespace WorldGen
 		readonly RoomManager m_tags = new RoomManager();
 		readonly WorldSettings m_settings = new WorldSettings();
 		readonly Dictionary<string, List<string[]>> m_talks = new Dictionary<string, List<string[]>>();
-		string m_overworld = "overworld";
 
 		public void Parse(string[] lines)
 		{
@@ -67,9 +67,6 @@ namespace WorldGen
 				var words = line.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
 				var rest = words.Skip(1).ToArray();
 				switch (words[0]) {
-					case "overworld":
-						m_overworld = rest[0];
-						break;
 					case "map":
 						map = new MapText(rest);
 						m_maps.Add(map);
@@ -102,8 +99,8 @@ namespace WorldGen
 		}
 
 		/// <summary>
-		/// room|dungeon &lt;id&gt; &lt;map name, or - for a dungeon&gt; &lt;area&gt; &lt;x,y&gt; [start] [hub]
-		/// [dungeon=id] [rooms=tag] [caps=tag] [random=tag] [difficulty=f]
+		/// room|dungeon &lt;id&gt; &lt;map name, or - for a dungeon&gt; &lt;area&gt; &lt;x,y&gt; [start]
+		/// [dungeon=id] [rooms=tag] [caps=tag]
 		/// </summary>
 		void AddRoom(bool dungeon, string[] words)
 		{
@@ -114,7 +111,6 @@ namespace WorldGen
 				EditorLocation = Values.ParsePoint(words[3]),
 				RoomDefinitionType = dungeon ? RoomDefinitionType.Dungeon : RoomDefinitionType.Room,
 				IsStartingRoom = words.Contains("start"),
-				IsHub = words.Contains("hub"),
 			};
 			definition.Initilaize();
 			foreach (var pair in Values.Pairs(words)) {
@@ -126,14 +122,8 @@ namespace WorldGen
 					case "rooms":
 						rules.Tags.Add(new TagDefinition { Tag = pair.Value, Condition = TagCondition.MustHave });
 						break;
-					case "random":
-						rules.RandomTags.Add(new TagDefinition { Tag = pair.Value, Condition = TagCondition.MustHave });
-						break;
 					case "caps":
 						rules.EndCapTags.Add(new TagDefinition { Tag = pair.Value, Condition = TagCondition.MustHave });
-						break;
-					case "difficulty":
-						rules.Difficulty = float.Parse(pair.Value, CultureInfo.InvariantCulture);
 						break;
 				}
 			}
@@ -183,7 +173,7 @@ namespace WorldGen
 			foreach (var link in m_links) {
 				AddLink(link);
 			}
-			File.WriteAllBytes(Path.Combine(databases, "overworld", m_overworld + ".json.bin"), Save(writer => {
+			File.WriteAllBytes(Path.Combine(databases, "overworld", "overworld.json.bin"), Save(writer => {
 				writer.Write(m_rooms.Count);
 				foreach (var room in m_rooms.Values) {
 					writer.Write(room.Id);
