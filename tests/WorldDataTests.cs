@@ -72,7 +72,7 @@ namespace Tests
         static string Describe(OverWorldManager manager)
         {
             return string.Join("\n", manager.RoomInstances.Values.OrderBy(r => r.Id).Select(r => string.Format("{0} {1} {2} ({3},{4}) {5}", r.Id, r.Template.Name, r.Area, r.X, r.Y,
-                string.Join(" ", r.LeftDoors.Concat(r.RightDoors).Select(d => d.Key + ">" + d.Value.DestinationRoomId + "@" + d.Value.SpawnPoint)))));
+                string.Join(" ", r.LeftDoors.Concat(r.RightDoors).Concat(r.CustomDoors).Select(d => d.Key + ">" + d.Value.DestinationRoomId + "@" + d.Value.SpawnPoint)))));
         }
 
         [Fact]
@@ -90,9 +90,9 @@ namespace Tests
             Assert.Contains("mines_hub", mines);
             Assert.Contains("mines_endcap", mines);
             Assert.Contains(mines, name => name.Contains("corridor"));
-            // Every door leads somewhere, and every NPC has its conversations.
+            // Every side door and door prop leads to a room, and every NPC has its conversations.
             foreach (var room in manager.RoomInstances.Values) {
-                Assert.All(room.LeftDoors.Values.Concat(room.RightDoors.Values), door => Assert.True(manager.RoomInstances.ContainsKey(door.DestinationRoomId), room.Template.Name));
+                Assert.All(room.LeftDoors.Values.Concat(room.RightDoors.Values).Concat(room.CustomDoors.Values), door => Assert.True(manager.RoomInstances.ContainsKey(door.DestinationRoomId), room.Template.Name));
             }
             var conversations = ConversationSystem.Load();
             foreach (var npc in manager.RoomInstances.Values.SelectMany(r => r.GenericProps).OfType<NPC>()) {

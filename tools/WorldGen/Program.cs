@@ -132,7 +132,8 @@ namespace WorldGen
 
 		/// <summary>
 		/// link &lt;room A&gt; R&lt;row&gt; &lt;room B&gt; L&lt;row&gt;: A's right door at that screen row leads
-		/// to B's left door, and back.
+		/// to B's left door, and back; link &lt;room A&gt; C&lt;prop id&gt; &lt;room B&gt; C&lt;prop id&gt;: A's door
+		/// prop leads to B's, and back.
 		/// </summary>
 		void AddLink(string[] words)
 		{
@@ -140,6 +141,11 @@ namespace WorldGen
 			var b = m_rooms[int.Parse(words[2])];
 			var doorA = int.Parse(words[1].Substring(1));
 			var doorB = int.Parse(words[3].Substring(1));
+			if (words[1][0] == 'C') {
+				a.CustomLinks.Add(new RoomLink { Id = doorA, DestinationRoomId = b.Id, DestinationLinkId = doorB, LinkDirection = LinkDirection.Custom });
+				b.CustomLinks.Add(new RoomLink { Id = doorB, DestinationRoomId = a.Id, DestinationLinkId = doorA, LinkDirection = LinkDirection.Custom });
+				return;
+			}
 			a.RightLinks.Add(new RoomLink { Id = doorA, DestinationRoomId = b.Id, DestinationLinkId = doorB, LinkDirection = LinkDirection.Right });
 			b.LeftLinks.Add(new RoomLink { Id = doorB, DestinationRoomId = a.Id, DestinationLinkId = doorA, LinkDirection = LinkDirection.Left });
 		}
