@@ -19,7 +19,6 @@ using Chasm.Gameplay;
 using Chasm.Gameplay.OverWorld;
 using Chasm.Graphics;
 using Chasm.Menus;
-using Chasm.Platforms;
 using Chasm.Reporting;
 using Chasm.Scripting;
 using Chasm.Util;
