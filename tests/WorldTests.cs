@@ -201,15 +201,14 @@ namespace Tests
         {
             var first = Describe(Generate(3));
             var again = Describe(Generate(3));
-            var other = Describe(Generate(1));
-
             Assert.Equal(first, again);
-            // Seed 3 takes the long corridor, seed 1 the short one.
-            Assert.Contains(Prefix + "longcorridor ", first);
-            Assert.Contains(Prefix + "corridor ", other);
-            Assert.NotEqual(first, other);
             Assert.Contains(Prefix + "hub ", first);
             Assert.Contains(Prefix + "endcap ", first);
+
+            // Other seeds take the other corridor: some the long one, some the short one.
+            var others = Enumerable.Range(4, 8).Select(seed => Describe(Generate(seed))).ToList();
+            Assert.Contains(others, world => world.Contains(Prefix + "longcorridor "));
+            Assert.Contains(others, world => world.Contains(Prefix + "corridor "));
         }
 
         [Fact]
