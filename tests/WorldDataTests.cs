@@ -40,6 +40,7 @@ namespace Tests
             GlobalShare.Font_Regular = GlobalShare.Font_Regular_Bold = new SpriteFont(null, glyphs, glyphs, chars, 9, 1, chars.Select(c => new Vector3(0, 5, 1)).ToList(), '?');
             Database.Load();
             GlobalShare.InputState = new InputState();
+            GlobalShare.UserInfo = new UserInfo();
             Loader.Templates = new Dictionary<string, RoomTemplate>();
         }
 

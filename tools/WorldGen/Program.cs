@@ -86,6 +86,9 @@ namespace WorldGen
 							Values.Set(m_settings, pair.Key, pair.Value);
 						}
 						break;
+					case "variable":
+						m_settings.OWVariableSettings.Add(new OWVariable { Variable = rest[0], Value = rest[1] });
+						break;
 					case "talk":
 						if (!m_talks.ContainsKey(rest[0])) {
 							m_talks.Add(rest[0], new List<string[]>());
