@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using Chasm;
+using Chasm.Gameplay;
+using Chasm.Menus;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using welsalor.common;
+using welsalor.common.CSVProcessor;
+using Xunit;
+
+namespace Tests
+{
+    /// <summary>
+    /// The shipped default settings and data tables, read by the game's own loaders.
+    /// </summary>
+    [Collection("Chasm statics")]
+    public class DataTests : IDisposable
+    {
+        readonly string m_folder = Path.Combine(Path.GetTempPath(), "chasm-data-" + Guid.NewGuid().ToString("N"));
+
+        /// <summary>
+        /// Textures and fonts without a graphics device: blank.
+        /// </summary>
+        class DeviceFreeContent : SilentSoundContent
+        {
+            public override T Load<T>(string assetName)
+            {
+                return typeof(T) == typeof(Texture2D) ? default(T) : base.Load<T>(assetName);
+            }
+        }
+
+        public DataTests()
+        {
+            Directory.CreateDirectory(m_folder);
+        }
+
+        public void Dispose()
+        {
+            GlobalShare.Game = null;
+            Directory.Delete(m_folder, true);
+        }
+
+        [Fact]
+        public void TheShippedConfigAndTablesStartTheFrontEnd()
+        {
+            // First start: the defaults beside the executable, no user file yet.
+            File.Copy(Path.Combine(Utility.GetDirectory(), "config.ini"), Path.Combine(m_folder, "config.ini"));
+            ChasmGame.Platform = new FolderPlatform(m_folder);
+            ChasmGame.Platform.Initialize(null);
+            Directory.CreateDirectory(ChasmGame.Platform.ChasmUserSaveDir);
+            ConfigReader.LoadConfig();
+            ConfigReader.LoadUserConfig();
+
+            var input = new InputState();
+            Assert.Equal(Keys.Z, input.GetKey(InputAction.Jump));
+            Assert.Equal(Keys.Escape, input.GetKey(InputAction.CharacterMenu));
+            Assert.Equal(Keys.D, input.GetKey(InputAction.BumperRight));
+            Assert.False(ConfigReader.ReadBoolean("SendErrors"));
+            Assert.StartsWith("http://127.0.0.1:", ConfigReader.ReadString("ServiceURL"));
+
+            GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
+            GlobalShare.SharedContent = new DeviceFreeContent();
+            var chars = Enumerable.Range(32, 95).Select(c => (char)c).ToList();
+            var glyphs = chars.Select(c => new Rectangle(0, 0, 5, 8)).ToList();
+            GlobalShare.Font_Regular = GlobalShare.Font_Regular_Bold = GlobalShare.Font_Large = GlobalShare.Font_Large_Bold =
+                GlobalShare.Font_Small = new SpriteFont(null, glyphs, glyphs, chars, 9, 1, chars.Select(c => new Vector3(0, 5, 1)).ToList(), '?');
+            Database.Load();
+            Assert.True(UserInfo.Load());
+
+            // What the main menu, its extras and the new-game wizard read.
+            Assert.Equal("Start Game", Database.GetString("mainmenu_startgame"));
+            Assert.Contains("ACH_KILL_100", GlobalShare.UserInfo.Achievements.Keys);
+            Assert.All(GlobalShare.UserInfo.Achievements.Values, a => Assert.True(Database.TextureAtlas.ContainsKey(a.TextureName)));
+            new ProfileIcon(ProfileIcon.GetIcon());
+            GlobalShare.InputState = input;
+            GlobalShare.MusicPlayer = new Ghettoblaster();
+            GlobalShare.Menus = new MenuManager();
+            Assert.Empty(CSVUtility.LoadCSVBinary(Utility.GetDirectory() + "/Content/databases/backerstome.ser").values);
+            Assert.Equal(Tier.None, Database.ValidateEmail("backer@example.com"));
+        }
+    }
+}
