@@ -454,9 +454,8 @@ namespace Tests
             // Talk, then Sell.
             Frame(Keys.Down);
             Frame(Keys.Z);
-            // Only the long sword is offered: food is not traded here, the smith takes nothing
-            // magical and the armour is worn. Moving down wraps back to it.
-            Frame(Keys.Down);
+            // Only the long sword is offered (the first entry): food is not traded here, the
+            // smith takes nothing magical and the armour is worn.
             Frame(Keys.Z);
             Frame(Keys.Z);
 
