@@ -251,6 +251,14 @@ namespace Tests
             Assert.True(GlobalShare.WorldSaveState.GetBoolValue("wynn_greeted"));
             Frame();
             Assert.Empty(GlobalShare.Menus.Menus);
+
+            // A room script's line of dialogue plays the same way and calls the script back.
+            Database.StringStores["script_line"] = Line(20);
+            GlobalShare.Menus.ShowDialogueLine(() => fired.Add("script"), "script_line", npc.Position);
+            Frame(Keys.Z);
+            Frame(Keys.Z);
+            Frame();
+            Assert.Equal(new[] { "pre", "post", "script" }, fired);
         }
 
 
@@ -334,6 +342,19 @@ namespace Tests
             // A tier with no stock listed adds nothing.
             innkeeper.UnlockTeir(Tier.Tier2);
             Assert.Equal(6, innkeeper.GetInventory().Count);
+
+            // The stock and the tiers still locked are kept with the game's save.
+            NPC.AddNpcTeirInventory("Innkeeper", Tier.Tier3, "food_potpie", 2);
+            var save = new MemoryStream();
+            NPC.SaveInventory(new BinaryWriter(save));
+            NPC.NPCInventory.Clear();
+            NPC.NPCShopTiers.Clear();
+            save.Position = 0;
+            NPC.LoadInventory(new BinaryReader(save), 1.79f);
+            Assert.Equal(3, Stock(innkeeper, "food_muffin"));
+            Assert.Equal(6, innkeeper.GetInventory().Count);
+            innkeeper.UnlockTeir(Tier.Tier3);
+            Assert.Equal(4, Stock(innkeeper, "food_potpie"));
         }
 
         [Fact]
