@@ -70,8 +70,6 @@ namespace Tests
     {
         public RoomWorld(WorldSaveState state)
         {
-            GlobalShare.TileTextures = new DeviceContent();
-            GlobalShare.AreaSoundContent = new SilentSoundContent();
             // The world build logs to the game's console.
             if (ChasmGame.Consoled == null)
                 typeof(ChasmGame).GetProperty("Consoled").SetValue(null, new ConsoleCommands(null));
@@ -113,16 +111,6 @@ namespace Tests
             OverWorldManager.RoomInstances.Add(id, room);
             return room;
         }
-
-        /// <summary>
-        /// The world's update, then the fade timer that World.Draw advances each frame.
-        /// </summary>
-        public override void Update()
-        {
-            base.Update();
-            UpdateFadeTime();
-        }
-
     }
 
     [Collection("Chasm statics")]
@@ -139,9 +127,11 @@ namespace Tests
             Directory.CreateDirectory(ChasmGame.Platform.ChasmUserSaveDir);
             ConfigReader.LoadConfig();
             GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
-            // What ChasmGame.LoadContent loads before the Database and the menus.
+            // What ChasmGame's Initialize and LoadContent load before the Database and the menus.
             var content = new DeviceContent();
             GlobalShare.SharedContent = content;
+            GlobalShare.TileTextures = new DeviceContent();
+            GlobalShare.AreaSoundContent = new SilentSoundContent();
             GlobalShare.WhitePixel = GraphicUtil.GeneratePixel(GlobalShare.GraphicsDevice, Color.White);
             GlobalShare.BlackPixel = GraphicUtil.GeneratePixel(GlobalShare.GraphicsDevice, Color.Black);
             GlobalShare.Font_Regular = content.Load<SpriteFont>("fonts/Font_Regular");
@@ -150,6 +140,10 @@ namespace Tests
             GlobalShare.Font_Large_Bold = content.Load<SpriteFont>("fonts/Font_Large_Bold");
             GlobalShare.Font_Small = content.Load<SpriteFont>("fonts/Font_Small");
             GlobalShare.Font_BubbleNames = content.Load<SpriteFont>("fonts/Font_BubbleNames");
+            foreach (var effect in new[] { "Dissolve", "Colorize", "Secret", "Outline", "Heat", "Lighting" })
+                typeof(GlobalShare).GetField(effect + "Effect").SetValue(null, content.Load<Effect>("effects/" + effect));
+            foreach (var target in new[] { "Scaling", "Scene", "Light", "Secret", "Layer" })
+                typeof(GlobalShare).GetField(target + "RenderTarget").SetValue(null, new RenderTarget2D(GlobalShare.GraphicsDevice, 384, 216));
             GlobalShare.TileCollisionMasks = (bool[][,])typeof(ChasmGame).GetMethod("BuildCollisionMasks", BindingFlags.NonPublic | BindingFlags.Static)
                 .Invoke(null, new object[] { content.Load<Texture2D>("textures/collisionmasks"), GlobalShare.WorldTileSize });
             GlobalShare.InputState = new InputState();
@@ -158,7 +152,14 @@ namespace Tests
             Database.BuildTextureSlices();
             GlobalShare.UserInfo = new UserInfo();
             GlobalShare.MusicPlayer = new Ghettoblaster();
+            // The menus' camera over the native screen, as ChasmGame.LoadContent makes it.
+            var menuCamera = new Camera2D(new Vector2(384, 216), new Vector2(192, 108), 0, 0, 1f, 0.5f, 0.5f, 1f, Rectangle.Empty, 0.3f);
+            menuCamera.ResetVeiwPort();
+            typeof(ChasmGame).GetField("m_menuCamera", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(GlobalShare.Game, menuCamera);
+            GlobalShare.Camera = menuCamera;
             GlobalShare.Menus = new MenuManager();
+            GlobalShare.Menus.LoadTextures();
+            s_spriteBatch = new SpriteBatch(GlobalShare.GraphicsDevice);
         }
 
         public void Dispose()
@@ -181,8 +182,11 @@ namespace Tests
             return GlobalShare.LocalPlayer;
         }
 
+        static SpriteBatch s_spriteBatch;
+
         /// <summary>
-        /// Frames of the game's loop: the keyboard held as given, the menus, then the world.
+        /// Frames of the game's loop: the keyboard held as given, the menus and the world updated,
+        /// then drawn as ChasmGame.Draw draws them.
         /// </summary>
         static void Run(float seconds, params Keys[] keys)
         {
@@ -196,6 +200,17 @@ namespace Tests
                 GlobalShare.Menus.Update(1 / 60f);
                 if (GlobalShare.World != null)
                     GlobalShare.World.Update();
+
+                if (GlobalShare.World != null && GlobalShare.World.CurrentRoom != null)
+                {
+                    GlobalShare.World.Draw(s_spriteBatch, ChasmGame.GameTime, GlobalShare.Camera.CameraMatrix);
+                }
+                else
+                {
+                    s_spriteBatch.Begin();
+                    GlobalShare.Menus.Draw(s_spriteBatch);
+                    s_spriteBatch.End();
+                }
             }
         }
 
