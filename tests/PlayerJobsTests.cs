@@ -388,6 +388,17 @@ namespace Tests
             Press(Keys.Down);
             Press(Keys.Enter);
             Assert.Same(Item.Empty, player.EQAcc2);
+
+            // The item hand lists the spells owned; the one picked goes into the hand.
+            player.AddItem("spell_Blades", 1);
+            player.AddItem("spell_Axes", 1);
+            Press(Keys.C);
+            Press(Keys.Down);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.Same(player.GetOwnedItem("spell_Axes"), player.ItemHand);
         }
 
         [Fact]
@@ -510,6 +521,18 @@ namespace Tests
             Run(1f);
             Press(Keys.Z);
             Assert.False(GlobalShare.Menus.IsActive);
+
+            // The artifacts page of the pause menu, browsed over every row.
+            Press(Keys.Escape);
+            for (int i = 0; i < 3; i++)
+                Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.IsType<AbilityMenuItem>(GlobalShare.Menus.PlayerMenuScreen.CurrentMenu);
+            for (int i = 0; i < 4; i++)
+            {
+                Press(Keys.Right);
+                Press(Keys.Down);
+            }
         }
 
         [Fact]
