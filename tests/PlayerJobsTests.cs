@@ -787,6 +787,24 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEndGameTriggerWalksThePlayerOnAndEndsTheGame()
+        {
+            var player = InWorld();
+            var room = GlobalShare.World.CurrentRoom;
+            var trigger = new EndGameTrigger { CollisionBox = new Rectangle(0, 0, 32, 216), Position = new Vector2(140, 0), PlayerPosition = new Vector2(220, 178), IsAlive = true };
+            trigger.Initialize();
+            room.GenericProps.Add(trigger);
+            Run(1f);
+
+            Run(1f, Keys.Right);
+            Run(2f);
+            Assert.InRange(player.PositionF.X, 212, 236);
+            Assert.True(GlobalShare.Menus.PausingWorld);
+            Run(7f);
+            Assert.Null(GlobalShare.World);
+        }
+
+        [Fact]
         public void ThePauseMenuPausesAndQuitsToTheMainMenu()
         {
             InWorld();
