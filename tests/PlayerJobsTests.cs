@@ -458,6 +458,19 @@ namespace Tests
             Assert.False(GlobalShare.IsPaused);
             Assert.False(GlobalShare.Menus.IsActive);
             Assert.True(GlobalShare.WorldSaveState.RoomMarks.ContainsKey(room.Id));
+
+            // The same map is a page of the pause menu, where X clears the marker.
+            Press(Keys.Escape);
+            for (int i = 0; i < 4; i++)
+                Press(Keys.Down);
+            Press(Keys.Enter);
+            Assert.IsType<MapMenuItem>(GlobalShare.Menus.PlayerMenuScreen.CurrentMenu);
+            Press(Keys.X);
+            Assert.False(GlobalShare.WorldSaveState.RoomMarks.ContainsKey(room.Id));
+            Press(Keys.C);
+            Press(Keys.Escape);
+            Run(1f);
+            Assert.False(GlobalShare.IsPaused);
         }
 
         /// <summary>
@@ -812,6 +825,7 @@ namespace Tests
             Assert.True(GlobalShare.IsPaused);
             Assert.True(GlobalShare.Menus.PausingWorld);
 
+            // Quit asks first; "yes" leaves the world for the main menu.
             for (int i = 0; i < 7; i++)
                 Press(Keys.Down);
             Press(Keys.Enter);
@@ -819,6 +833,7 @@ namespace Tests
             Press(Keys.Enter);
 
             Assert.Null(GlobalShare.World);
+            Assert.False(GlobalShare.IsPaused);
         }
     }
 }
