@@ -275,6 +275,38 @@ namespace Tests
         }
 
         [Fact]
+        public void AWallSlideNeedsTheWallJump()
+        {
+            var player = InWorld();
+            // A wall two tiles thick from x 160, four tiles up from the floor row.
+            var map = GlobalShare.World.CurrentRoom.Template.CollisionTileMap;
+            for (int y = 8; y < 13; y++)
+                map[10, y] = map[11, y] = new CollisionTile(TileShape.Solid, TileType.Normal);
+            Run(1f);
+
+            Run(1.5f, Keys.Right);
+            Run(0.3f, Keys.Right, Keys.Z);
+            for (int frame = 0; frame < 60; frame++)
+            {
+                Run(1 / 60f, Keys.Right);
+                Assert.NotEqual(MovementState.WallSlide, player.Movement);
+            }
+            Run(1f, Keys.Left);
+            Run(1f);
+
+            GlobalShare.WorldSaveState.SetVarible("pu_walljump", true);
+            bool slid = false;
+            Run(1.5f, Keys.Right);
+            Run(0.3f, Keys.Right, Keys.Z);
+            for (int frame = 0; frame < 60 && !slid; frame++)
+            {
+                Run(1 / 60f, Keys.Right);
+                slid = player.Movement == MovementState.WallSlide;
+            }
+            Assert.True(slid);
+        }
+
+        [Fact]
         public void AMortalDeathCountsLocksTheSaveAndEndsInTheMainMenu()
         {
             var player = InWorld();
