@@ -161,6 +161,7 @@ namespace Chasm.Gameplay
 			Console.WriteLine ("Initialize Delegates");
 			ScriptingUtil.IntializeDelegateLookUp (typeof (ScriptDelegates));
 // fix save data
+			OverWorldManager.FlipFix ();
 
 			if (!GlobalShare.WorldSaveState.IsNewGame && !OverWorldManager.RoomInstances.ContainsKey (GlobalShare.WorldSaveState.CurrentRoom.Id)) {
 				if (OverWorldManager.StartingRoom.Template.PlayerSpawnPoint != Vector2.Zero) {
