@@ -637,8 +637,7 @@ namespace Chasm.Gameplay
 		{
 			GlobalShare.UserInfo.NeedsSaved = false;
 			// The wait blocks until any earlier save has signalled, and Reset claims the lock for
-			// this save. The lock is set again only on the success path at line 624, so an
-			// exception inside the task leaves it unsignalled and the next save waits.
+			// this save. The task sets it again whether the save succeeded or failed.
 			GlobalShare.SaveLock.WaitOne();
 			GlobalShare.SaveLock.Reset();
 			var task = new Task(delegate ()
@@ -663,7 +662,6 @@ namespace Chasm.Gameplay
 					{
 						GlobalShare.Menus.ShowSavingGUI = false;
 					}
-					GlobalShare.SaveLock.Set();
 				}
 				catch (Exception arg)
 				{
@@ -671,6 +669,7 @@ namespace Chasm.Gameplay
 					Console.WriteLine("ERROR:" + arg.Message);
 					Console.WriteLine("**************");
 				}
+				GlobalShare.SaveLock.Set();
 				if (callback != null)
 				{
 					GlobalShare.Game.AddActionToQue(delegate
