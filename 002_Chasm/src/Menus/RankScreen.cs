@@ -108,16 +108,15 @@ namespace Chasm.Menus
 								{
 									// The saved world is rewritten to resume in the overworld at a
 									// fixed position in room instance 24 and is marked as not a
-									// new game. The save then runs, and only afterwards does the
-									// game quit to the menu.
+									// new game. The save then runs, and only once it has written
+									// the world does the game quit to the menu.
 									GlobalShare.WorldSaveState.SetVarible("ulak", false);
 									GlobalShare.WorldSaveState.OverworldFileName = "overworld";
 									GlobalShare.WorldSaveState.IsNewGame = false;
 									GlobalShare.LocalPlayer.SavePosition = new Vector2(878, 168);
 									GlobalShare.LocalPlayer.SaveRoomId = GlobalShare.World.OverWorldManager.RoomInstances[24].Id;
 									GlobalShare.UserInfo.IncrementStat("TimesSaved");
-									GlobalShare.WorldSaveState.SaveThread(null);
-									Quit();
+									GlobalShare.WorldSaveState.SaveThread(Quit);
 								}
 								catch (Exception ex)
 								{
