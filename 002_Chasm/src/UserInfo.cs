@@ -109,15 +109,15 @@ namespace Chasm
 	/// <summary>
 	/// Only keys added here survive a load, because Load ignores any stored stat that is not
 	/// already present. IncrementStat and SetStat(string, int) also only log unknown keys.
-	/// "EasyGamesWon" and "NightmareGamesWon" are not seeded, so GameWon only logs on those
-	/// difficulties.
 	/// </summary>
 	public UserInfo()
 	{
         UserStats.Add("GamesPlayed", 0);
         UserStats.Add("TreasureCollected", 0);
+        UserStats.Add("EasyGamesWon", 0);
         UserStats.Add("NormalGamesWon", 0);
         UserStats.Add("HardGamesWon", 0);
+        UserStats.Add("NightmareGamesWon", 0);
         UserStats.Add("MortalGamesWon", 0);
         UserStats.Add("GoldSpent", 0);
         UserStats.Add("EnemiesSlain", 0);
