@@ -70,6 +70,7 @@ namespace Tests
             MenuManager.Confirmation.Active = false;
             GlobalShare.ShowHUD = true;
             GlobalShare.DemoMode = false;
+            GlobalShare.ShowTimer = false;
             GlobalShare.IgnoreInput = false;
             GlobalShare.Game = null;
             GlobalShare.World = null;
@@ -233,7 +234,7 @@ namespace Tests
         }
 
         [Fact]
-        public void TheWorldLoopCountsPlayTimeAndRunsQueuedActionsOnlyWhileNothingPausesIt()
+        public void TheWorldLoopCountsPlayTimeAndRunsQueuedActionsOnlyWhileNothingPausesItAndShowsTheTimer()
         {
             var player = InWorld(null);
             var world = GlobalShare.World;
@@ -274,6 +275,20 @@ namespace Tests
             time = GlobalShare.PlayTime;
             Run(0.5f);
             Assert.Equal(time, GlobalShare.PlayTime);
+
+            // The speed-run timer is drawn under the screen's middle while ShowTimer is set.
+            foreach (var target in new[] { "Scaling", "Scene", "Light", "Secret", "Layer" })
+                typeof(GlobalShare).GetField(target + "RenderTarget").SetValue(null, new RenderTarget2D(GlobalShare.GraphicsDevice, 384, 216));
+            var batch = new SpriteBatch(GlobalShare.GraphicsDevice);
+            Func<bool, int> timerPixels = show =>
+            {
+                GlobalShare.ShowTimer = show;
+                world.Draw(batch, ChasmGame.GameTime, GlobalShare.Camera.CameraMatrix);
+                var pixels = new Color[384 * 16];
+                GlobalShare.ScalingRenderTarget.GetData(0, new Rectangle(0, 190, 384, 16), pixels, 0, pixels.Length);
+                return pixels.Count(c => c != pixels[0]);
+            };
+            Assert.True(timerPixels(true) > timerPixels(false));
         }
 
         /// <summary>
