@@ -49,6 +49,7 @@ namespace Tests
             GlobalShare.InputState = new InputState { InputType = InputType.Keyboard };
             GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
             GlobalShare.SharedContent = new BlankContent();
+            FrameworkDispatcher.Update();
             GlobalShare.Camera = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
             GlobalShare.Font_Regular = GlobalShare.Font_Regular_Bold = GlobalShare.Font_Large =
                 GlobalShare.Font_Large_Bold = GlobalShare.Font_Small = Font();
@@ -166,6 +167,8 @@ namespace Tests
         /// </summary>
         static void Frame(Keys? key = null, float elapsed = 0.05f)
         {
+            // The game's loop hands the sounds that have finished back to the audio device.
+            FrameworkDispatcher.Update();
             var input = GlobalShare.InputState;
             input.LastKeyboardState = new KeyboardState();
             input.CurrentKeyboardState = key.HasValue ? new KeyboardState(key.Value) : new KeyboardState();
@@ -741,6 +744,7 @@ namespace Tests
             Action frames = () => {
                 for (int i = 0; i < 60; i++)
                 {
+                    FrameworkDispatcher.Update();
                     room.Update(0.05f);
                     bossRunning = bossRunning && boss.Update(0.05f);
                 }
@@ -789,6 +793,7 @@ namespace Tests
             Action<Func<bool>> until = done => {
                 for (int i = 0; i < 400 && !done(); i++)
                 {
+                    FrameworkDispatcher.Update();
                     GlobalShare.Menus.Update(0.05f);
                     room.Update(0.05f);
                     spawns.Update(0.05f);
