@@ -429,10 +429,8 @@ namespace Chasm.Menus {
 			ConfigReader.WriteFloat("SoundVolume", SoundHelper.UserVolume);
 			ConfigReader.WriteFloat("MusicVolume", Ghettoblaster.UserVolume);
 
-			// Only the items currently in the list are checked. Key mappings are written only if
-			// the controls page was the last one opened.
-			for(int i = 0; i < Settings.Items.Count; i++) {
-				var setting = Settings.Items[i];
+			// The key mapping rows of the controls page, whichever page was opened last.
+			foreach (var setting in _settingsByCategory[controlsCategory]) {
 
 				if (setting is UIKeyBoardMap) {
 					var keyboardMap = setting as UIKeyBoardMap;
