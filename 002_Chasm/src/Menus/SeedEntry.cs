@@ -155,7 +155,10 @@ namespace Chasm.Menus
 
 		public override void Update(float elapsedTime, bool focused)
 		{
-			base.Update(elapsedTime, focused);
+			// Copy and paste go before the panel's buttons: C is also the cancel key, which would
+			// close the pad instead.
+			if (!GlobalShare.InputState.CopyButton && !GlobalShare.InputState.PasteButton)
+				base.Update(elapsedTime, focused);
 
 			if (Active && Enabled)
 			{
