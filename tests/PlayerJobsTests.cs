@@ -196,6 +196,8 @@ namespace Tests
                 input.InputType = InputType.Keyboard;
                 input.LastKeyboardState = input.CurrentKeyboardState;
                 input.CurrentKeyboardState = new KeyboardState(keys);
+                // Game.Tick's own first step: finished sounds go back to their pool.
+                FrameworkDispatcher.Update();
                 ChasmGame.GameTime = new GameTime(ChasmGame.GameTime.TotalGameTime + TimeSpan.FromSeconds(1 / 60f), TimeSpan.FromSeconds(1 / 60f));
                 GlobalShare.Menus.Update(1 / 60f);
                 if (GlobalShare.World != null)
