@@ -113,6 +113,11 @@ namespace Tests
         }
     }
 
+    /// <summary>
+    /// The player's jobs played through the game's own loop: settings from the shipped config.ini,
+    /// the content and Database as ChasmGame loads them, then keys pressed frame by frame while
+    /// the menus and the world update and draw.
+    /// </summary>
     [Collection("Chasm statics")]
     public class PlayerJobsTests : IDisposable
     {
