@@ -369,6 +369,15 @@ namespace Tests
             Press(Keys.Enter);
             Assert.Equal(14, player.HPCurrent);
             Assert.False(player.IsItemOwned("food_apple"));
+
+            // An antidote cures poison.
+            player.AddItem("potion_antidote", 1);
+            player.StatusEffects.Add(StatusEffectType.Poison);
+            Press(Keys.C);
+            Press(Keys.Enter);
+            Press(Keys.Enter);
+            Assert.False(player.StatusEffects.Contains(StatusEffectType.Poison));
+            Assert.False(player.IsItemOwned("potion_antidote"));
         }
 
         [Fact]
