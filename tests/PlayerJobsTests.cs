@@ -63,8 +63,9 @@ namespace Tests
 
     /// <summary>
     /// A world as World's constructor and Initialize make one (LoadCore, the music and camera, the
-    /// player's content), with the player in its first room: for an overworld file the world built
-    /// from it as a new game, else one room with a floor on its last tile row.
+    /// player's content, the conversations), with the player in a room: for an overworld file in the
+    /// town (room 24) of the world built from it as a new game, else in one room with a floor on its
+    /// last tile row.
     /// </summary>
     public class RoomWorld : World
     {
@@ -74,6 +75,7 @@ namespace Tests
             if (ChasmGame.Consoled == null)
                 typeof(ChasmGame).GetProperty("Consoled").SetValue(null, new ConsoleCommands(null));
             LoadCore(state);
+            ConversationSystem = ConversationSystem.Load();
             MusicManager = Chasm.Audio.MusicManager.Load();
             GlobalShare.Camera = Camera2Dw = new Camera2D(new Vector2(384, 216), null, null, null, null, null, null, null, null, 1f);
             CameraPosition = new CameraPosition();
@@ -90,7 +92,8 @@ namespace Tests
             }
             OverWorldManager = Chasm.Gameplay.OverWorld.OverWorldManager.Load(state);
             OverWorldManager.BuildWorld(false, false, () => { }, (text, percent) => { });
-            ChangeRoomImmediate(OverWorldManager.StartingRoom, OverWorldManager.StartingRoom.Template.PlayerSpawnPoint);
+            var town = OverWorldManager.RoomInstances[24];
+            ChangeRoomImmediate(town, town.Template.PlayerSpawnPoint);
         }
 
         /// <summary>

@@ -83,9 +83,11 @@ namespace Tests
             var world = Describe(manager);
             Assert.Equal(world, Describe(Generate(5)));
 
-            // The player starts in the town, which stays in its own area beside the dungeon.
-            Assert.Equal("surface_town", manager.StartingRoom.Template.Name);
-            Assert.Equal("Surface", manager.StartingRoom.Area);
+            // The player starts on the outpost's watchtower (the intro); the town stays in its own
+            // area beside the dungeon.
+            Assert.Equal("outpost_watchtower_top", manager.StartingRoom.Template.Name);
+            Assert.Equal("Outpost", manager.StartingRoom.Area);
+            Assert.Equal("Surface", manager.RoomInstances[24].Area);
             var mines = manager.RoomInstances.Values.Where(r => r.Area == "Mines").Select(r => r.Template.Name).ToList();
             Assert.Contains("mines_entrance", mines);
             Assert.Contains("mines_hub", mines);
@@ -99,7 +101,7 @@ namespace Tests
             foreach (var npc in manager.RoomInstances.Values.SelectMany(r => r.GenericProps).OfType<NPC>()) {
                 Assert.NotEmpty(conversations.ConversationsByNPC[npc.DialogueKey]);
             }
-            Assert.NotNull(manager.StartingRoom.GetFirstProp<Savepoint>());
+            Assert.NotNull(manager.RoomInstances[24].GetFirstProp<Savepoint>());
         }
 
         [Fact]

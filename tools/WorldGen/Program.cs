@@ -69,6 +69,10 @@ namespace WorldGen
 				switch (words[0]) {
 					case "map":
 						map = new MapText(rest);
+						// like=<map>: the rows and legend of a map above.
+						foreach (var like in Values.Pairs(rest).Where(p => p.Key == "like")) {
+							m_maps.Single(m => m.Name == like.Value).CopyTo(map);
+						}
 						m_maps.Add(map);
 						break;
 					case "room":
@@ -213,7 +217,7 @@ namespace WorldGen
 
 		/// <summary>
 		/// talk &lt;dialogue key&gt; &lt;name&gt; [init] [yes=name] [no=name] [next=name] [needs=var]
-		/// [not=var] [sets=var] : &lt;string store keys of the lines&gt;, written in the order
+		/// [not=var] [sets=var] [pre=|post=SpecialActionN] : &lt;string store keys of the lines&gt;, written in the order
 		/// Conversation.Load reads.
 		/// </summary>
 		void SaveConversations(BinaryWriter writer)
@@ -229,8 +233,8 @@ namespace WorldGen
 					Func<string, string> option = key => options.ContainsKey(key) ? options[key] : string.Empty;
 					writer.Write(head[0]);
 					writer.Write((int)(head.Contains("init") ? ConversationType.Intialization : ConversationType.None));
-					writer.Write((int)SpecialAction.None);
-					writer.Write((int)SpecialAction.None);
+					writer.Write((int)(options.ContainsKey("pre") ? Enum.Parse<SpecialAction>(options["pre"]) : SpecialAction.None));
+					writer.Write((int)(options.ContainsKey("post") ? Enum.Parse<SpecialAction>(options["post"]) : SpecialAction.None));
 					writer.Write(option("yes"));
 					writer.Write(option("no"));
 					writer.Write(option("next"));
