@@ -573,15 +573,25 @@ namespace Tests
         {
             var player = InWorld();
             GlobalShare.WorldSaveState.SaveSlot = 4;
-            // The journey's five scenes (their maps blank here).
-            for (int i = 1; i <= 5; i++)
-                Loader.Templates["travelscene_" + i] = new RoomTemplate(false) { Name = "travelscene_" + i };
-            var outpost = GlobalShare.World.OverWorldManager.RoomInstances[25];
-            Place(outpost, new OutpostExitDoor { CollisionBox = new Rectangle(-16, -400, 32, 800) }, 12, 100, 192);
-            GlobalShare.WorldSaveState.SetVarible("outpost_gateopened", true);
-            GlobalShare.World.ChangeRoomImmediate(outpost, new Vector2(100, 100));
+            // The shipped courtyard: the gate stays shut until the gatekeeper's talk has him pull its lever.
+            var courtyard = GlobalShare.World.OverWorldManager.RoomInstances[21];
+            GlobalShare.World.ChangeRoomImmediate(courtyard, new Vector2(150, 160));
             Run(1f);
-            StandAt(100);
+            StandAt(320);
+            Press(Keys.Up);
+            Assert.False(GlobalShare.Menus.IsActive);
+            StandAt(184);
+            Press(Keys.Up);
+            Press(Keys.Z);
+            Press(Keys.Z);
+            Assert.False(GlobalShare.Menus.IsActive);
+            // He pulls the lever, the gate rises for about 4 s, then he speaks again.
+            Run(5f);
+            Assert.True(GlobalShare.WorldSaveState.GetBoolValue("outpost_gateopened"));
+            Assert.IsType<DialogueMenu>(GlobalShare.Menus.Menus.Last());
+            Press(Keys.Z);
+            Press(Keys.Z);
+            StandAt(320);
 
             Press(Keys.Up);
             Run(1f);
