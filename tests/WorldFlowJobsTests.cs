@@ -81,7 +81,7 @@ namespace Tests
         /// A new game's world built from the shipped overworld (the player in the town, room 24),
         /// or with no overworld one flat room.
         /// </summary>
-        static Player InWorld(string overworld = "overworld")
+        internal static Player InWorld(string overworld = "overworld")
         {
             new RoomWorld(new WorldSaveState { Seed = 1234, OverworldFileName = overworld });
             return GlobalShare.LocalPlayer;
@@ -91,7 +91,7 @@ namespace Tests
         /// Frames of the game's loop: the actions queued for the game thread, the keyboard held as
         /// given, the menus, then the world and the fade timer that its Draw advances.
         /// </summary>
-        static void Run(float seconds, params Keys[] keys)
+        internal static void Run(float seconds, params Keys[] keys)
         {
             var input = GlobalShare.InputState;
             for (float t = 0; t < seconds; t += 1 / 60f)
@@ -115,7 +115,7 @@ namespace Tests
             }
         }
 
-        static void Press(Keys key)
+        internal static void Press(Keys key)
         {
             Run(1 / 60f, key);
             Run(1 / 60f);

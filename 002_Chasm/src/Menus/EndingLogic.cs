@@ -14,7 +14,7 @@ namespace Chasm.Menus
     public class EndingLogic
     {
         private SoundProp wind;
-        private PatternPhase CurrentState;
+        private PatternPhase CurrentState = PatternPhase.Phase1;
         private float alpha = 1f;
         private Vector2 playerPosition;
         private RoomInstance surface;
