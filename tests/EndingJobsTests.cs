@@ -3,6 +3,7 @@ using System.Linq;
 using Chasm;
 using Chasm.Gameplay;
 using Chasm.Menus;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using static Tests.WorldFlowJobsTests;
@@ -44,6 +45,34 @@ namespace Tests
             Press(Keys.Z);
             Assert.Equal("surfaceending", GlobalShare.World.CurrentRoom.Template.Name);
             Assert.Equal(MovementState.EndingLay, GlobalShare.LocalPlayer.Movement);
+            PlayToTheCredits();
+        }
+
+        [Fact]
+        public void UlaksDeathInHisRoomLeadsIntoTheEnding()
+        {
+            var player = InWorld();
+            // The Wendigo's room's door leads down to Ulak once the Wendigo is beaten; walking in wakes him.
+            GlobalShare.World.ChangeRoomImmediate(GlobalShare.World.OverWorldManager.RoomInstances[30], new Vector2(344, 160));
+            Run(1f);
+            Press(Keys.Up);
+            Run(2f);
+            Assert.Equal(30, GlobalShare.World.CurrentRoom.Id);
+            GlobalShare.WorldSaveState.SetVarible("wendigo_beaten", true);
+            Press(Keys.Up);
+            Run(2f);
+            Assert.Equal(32, GlobalShare.World.CurrentRoom.Id);
+            StandAt(150);
+            Run(10f);
+            var ulak = Assert.IsType<Ulak>(GlobalShare.CurrentBoss);
+            Assert.True(ulak.IntroFinished);
+
+            ulak.Hit(new DamageInfo(player, 9999, DamageType.Cut, ulak.Position));
+            // His head sinks, falling rocks knock the player out, the watcher's light, then the fade.
+            for (int i = 0; i < 120 && !GlobalShare.World.IsEnding; i++)
+                Run(1f);
+            Assert.True(GlobalShare.World.IsEnding);
+            Assert.Equal(1, GlobalShare.UserInfo.GetStat(GlobalShare.WorldSaveState.Difficulty + "GamesWon"));
             PlayToTheCredits();
         }
     }

@@ -376,7 +376,7 @@ namespace Tests
             return prop;
         }
 
-        static void StandAt(float x)
+        internal static void StandAt(float x)
         {
             GlobalShare.LocalPlayer.PositionF = new Vector2(x, GlobalShare.LocalPlayer.PositionF.Y);
             Run(0.5f);

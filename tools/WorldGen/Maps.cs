@@ -15,7 +15,7 @@ using welsalor.common.Scripting.ScriptEditor;
 namespace WorldGen
 {
 	/// <summary>
-	/// One map: "map &lt;name&gt; &lt;id&gt; &lt;area&gt; [tags=a,b] [layers=-,#,...] [fx=type] [like=map]", then its legend lines ("&lt;letter&gt; &lt;type&gt; [Field=value ...] [dx=]
+	/// One map: "map &lt;name&gt; &lt;id&gt; &lt;area&gt; [tags=a,b] [layers=-,#,...] [front=-,...] [fx=type] [like=map]", then its legend lines ("&lt;letter&gt; &lt;type&gt; [Field=value ...] [dx=]
 	/// [dy=]", or "&lt;letter&gt; enemy &lt;type&gt;") and its rows, one character a 16 px tile:
 	/// '#' solid, '-' one-way, '.' empty, '@' the player's spawn, a legend letter an empty tile
 	/// with that prop standing on the tile's floor (its bottom centre, moved by dx, dy). A screen
@@ -38,6 +38,7 @@ namespace WorldGen
 		readonly List<string> m_tags = new List<string>();
 		const string Sheet = "placeholder";
 		readonly string[] m_layers = { "#" };
+		readonly string[] m_front = { };
 		readonly Dictionary<char, string[]> m_legend = new Dictionary<char, string[]>();
 		readonly List<string> m_rows = new List<string>();
 		readonly List<string> m_scripts = new List<string>();
@@ -56,6 +57,9 @@ namespace WorldGen
 						break;
 					case "layers":
 						m_layers = pair.Value.Split(',');
+						break;
+					case "front":
+						m_front = pair.Value.Split(',');
 						break;
 					case "fx":
 						m_effect = pair.Value;
@@ -212,33 +216,37 @@ namespace WorldGen
 		}
 
 		/// <summary>
-		/// The .map.tiles.bin: a foreground effect layer if the map names one, then one background
-		/// TileLayer per entry of layers ('#' the map's solid and one-way tiles from
-		/// textures/tiles/placeholder, '-' an empty layer of the same size), then the tile props'
-		/// layers (filled with that tile), in the order RoomTemplate.LoadLayers and TileLayer.Load
-		/// read them.
+		/// The .map.tiles.bin: a foreground effect layer if the map names one and a foreground
+		/// TileLayer per entry of front, then one background TileLayer per entry of layers ('#' the
+		/// map's solid and one-way tiles from textures/tiles/placeholder, '-' an empty layer of the
+		/// same size), then the tile props' layers (filled with that tile), in the order
+		/// RoomTemplate.LoadLayers and TileLayer.Load read them.
 		/// </summary>
 		public void SaveLayers(BinaryWriter writer)
 		{
 			writer.Write("0.04");
+			writer.Write((m_effect != null ? 1 : 0) + m_front.Length);
 			if (m_effect != null) {
 				var effect = (ILayerEffect)Activator.CreateInstance(GameType(m_effect));
 				effect.Bounds = new Rectangle(0, 0, Columns * World.TileSize, m_rows.Count * World.TileSize);
-				writer.Write(1);
 				writer.Write(typeof(EffectLayer).FullName);
 				new EffectLayer { Name = "effects", Effects = { effect } }.Save(writer);
-			} else {
-				writer.Write(0);
 			}
+			WriteLayers(writer, m_front, "front");
 			writer.Write(m_layers.Length);
-			for (var i = 0; i < m_layers.Length; i++) {
-				var tiled = m_layers[i] == "#";
-				writer.Write(typeof(TileLayer).FullName);
-				WriteTiles(writer, new Rectangle(0, 0, Columns, m_rows.Count), (x, y) => tiled && Shape(m_rows[y][x]) != TileShape.None, "layer" + i, tiled ? Sheet : string.Empty);
-			}
+			WriteLayers(writer, m_layers, "layer");
 			writer.Write(m_tileProps.Count);
 			foreach (var area in m_tileProps) {
 				WriteTiles(writer, area, (x, y) => true, "tileprop", Sheet);
+			}
+		}
+
+		void WriteLayers(BinaryWriter writer, string[] layers, string name)
+		{
+			for (var i = 0; i < layers.Length; i++) {
+				var tiled = layers[i] == "#";
+				writer.Write(typeof(TileLayer).FullName);
+				WriteTiles(writer, new Rectangle(0, 0, Columns, m_rows.Count), (x, y) => tiled && Shape(m_rows[y][x]) != TileShape.None, name + i, tiled ? Sheet : string.Empty);
 			}
 		}
 
