@@ -102,6 +102,8 @@ namespace Tests
                     while (queue.Count > 0)
                         queue.Dequeue()();
                 }
+                // Game.Tick's own first step: finished sounds go back to their pool.
+                FrameworkDispatcher.Update();
                 input.InputType = InputType.Keyboard;
                 input.LastKeyboardState = input.CurrentKeyboardState;
                 input.CurrentKeyboardState = new KeyboardState(keys);
