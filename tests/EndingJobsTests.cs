@@ -11,8 +11,8 @@ using static Tests.WorldFlowJobsTests;
 namespace Tests
 {
     /// <summary>
-    /// The game's ending as the game starts it: the surface and the outpost's courtyard scenes of
-    /// the shipped world, then the credits.
+    /// The game's ending as the game starts it: Ulak's death in his room of the shipped world, the
+    /// surface and the outpost's courtyard scenes, then the credits.
     /// </summary>
     [Collection("Chasm statics")]
     public class EndingJobsTests : IDisposable
