@@ -4,7 +4,6 @@ using Chasm;
 using Chasm.Gameplay;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using welsalor.common.Scripting;
 using Xunit;
 using static Tests.WorldFlowJobsTests;
 
@@ -36,8 +35,6 @@ namespace Tests
         public void TheTownPadLeadsThroughTheTrapsAndTheLeversGateToTheWendigosSealedRoom()
         {
             var player = InWorld();
-            // World.Initialize binds the rooms' scripts once the world is built.
-            ScriptEngine.Load();
             StandAt(Room.GetPropById(902).Bounds.Center.X);
             Press(Keys.Up);
             Run(6f);

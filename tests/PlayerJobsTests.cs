@@ -63,9 +63,9 @@ namespace Tests
 
     /// <summary>
     /// A world as World's constructor and Initialize make one (LoadCore, the music and camera, the
-    /// player's content, the conversations), with the player in a room: for an overworld file in the
-    /// town (room 24) of the world built from it as a new game, else in one room with a floor on its
-    /// last tile row.
+    /// player's content, the conversations, the rooms' scripts), with the player in a room: for an
+    /// overworld file in the town (room 24) of the world built from it as a new game, else in one
+    /// room with a floor on its last tile row.
     /// </summary>
     public class RoomWorld : World
     {
@@ -92,6 +92,7 @@ namespace Tests
             }
             OverWorldManager = Chasm.Gameplay.OverWorld.OverWorldManager.Load(state);
             OverWorldManager.BuildWorld(false, false, () => { }, (text, percent) => { });
+            welsalor.common.Scripting.ScriptEngine.Load();
             var town = OverWorldManager.RoomInstances[24];
             ChangeRoomImmediate(town, town.Template.PlayerSpawnPoint);
         }
