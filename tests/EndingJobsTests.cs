@@ -25,29 +25,6 @@ namespace Tests
             m_flow.Dispose();
         }
 
-        /// <summary>
-        /// Frames with the talk key pressed (the ending's pair speak) until the credits show.
-        /// </summary>
-        static void PlayToTheCredits()
-        {
-            for (int i = 0; i < 3600 && !(GlobalShare.Menus.Menus.LastOrDefault() is CreditsScreen); i++)
-                Press(Keys.Z);
-            Assert.Equal("outpost_courtyard_end", GlobalShare.World.CurrentRoom.Template.Name);
-            Assert.IsType<CreditsScreen>(GlobalShare.Menus.Menus.Last());
-            Assert.False(GlobalShare.World.IsEnding);
-        }
-
-        [Fact]
-        public void TheEndingPlaysTheSurfaceAndTheCourtyardThenTheCredits()
-        {
-            InWorld();
-            GlobalShare.World.StartGameEnding();
-            Press(Keys.Z);
-            Assert.Equal("surfaceending", GlobalShare.World.CurrentRoom.Template.Name);
-            Assert.Equal(MovementState.EndingLay, GlobalShare.LocalPlayer.Movement);
-            PlayToTheCredits();
-        }
-
         [Fact]
         public void UlaksDeathInHisRoomLeadsIntoTheEnding()
         {
@@ -73,7 +50,16 @@ namespace Tests
                 Run(1f);
             Assert.True(GlobalShare.World.IsEnding);
             Assert.Equal(1, GlobalShare.UserInfo.GetStat(GlobalShare.WorldSaveState.Difficulty + "GamesWon"));
-            PlayToTheCredits();
+
+            // The surface scene, then the courtyard's; the talk key moves the ending's pair on.
+            Press(Keys.Z);
+            Assert.Equal("surfaceending", GlobalShare.World.CurrentRoom.Template.Name);
+            Assert.Equal(MovementState.EndingLay, GlobalShare.LocalPlayer.Movement);
+            for (int i = 0; i < 3600 && !(GlobalShare.Menus.Menus.LastOrDefault() is CreditsScreen); i++)
+                Press(Keys.Z);
+            Assert.Equal("outpost_courtyard_end", GlobalShare.World.CurrentRoom.Template.Name);
+            Assert.IsType<CreditsScreen>(GlobalShare.Menus.Menus.Last());
+            Assert.False(GlobalShare.World.IsEnding);
         }
     }
 }
