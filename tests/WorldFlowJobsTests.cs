@@ -573,7 +573,7 @@ namespace Tests
         [Fact]
         public void LeavingTheOutpostPlaysTheJourneyThenTheTownAndSaves()
         {
-            var player = InWorld();
+            InWorld();
             GlobalShare.WorldSaveState.SaveSlot = 4;
             // The shipped courtyard: the gate stays shut until the gatekeeper's talk has him pull its lever.
             var courtyard = GlobalShare.World.OverWorldManager.RoomInstances[21];
