@@ -66,7 +66,11 @@ namespace Chasm
 			m_graphics = new GraphicsDeviceManager(this);
 			Content.RootDirectory = "Content";
 
+#if STEAM
+			Platform = new Chasm.Platforms.Steam.SteamPlatform();
+#else
 			Platform = new PCPlatform();
+#endif
 			Platform.Initialize(m_graphics);
 
 			// Defaults first, then the user's file overrides them.
