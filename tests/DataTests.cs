@@ -79,7 +79,7 @@ namespace Tests
             GlobalShare.InputState = input;
             GlobalShare.MusicPlayer = new Ghettoblaster();
             GlobalShare.Menus = new MenuManager();
-            Assert.Empty(CSVUtility.LoadCSVBinary(Utility.GetDirectory() + "/Content/databases/backerstome.ser").values);
+            Assert.Contains("1st Placeholder Backer", CSVUtility.LoadCSVBinary(Utility.GetDirectory() + "/Content/databases/backerstome.ser").values.Select(v => v[0]));
             Assert.Equal(Tier.None, Database.ValidateEmail("backer@example.com"));
         }
     }

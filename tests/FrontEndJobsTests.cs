@@ -548,12 +548,18 @@ namespace Tests
             Assert.Equal("fan@example.com", saved.Email);
             Assert.Equal(Tier.None, saved.BackerTeir);
 
-            // The tome ships no names: a letter has nothing to browse, and back closes it.
+            // The tome's placeholder names: "#" (first) files the one that starts with a digit; Down
+            // picks A, whose names select browses; back returns to the letters, then closes it.
             Press(Keys.Escape);
             Run(0.1f);
             GlobalShare.Menus.ShowBackersTome();
+            var names = (Chasm.Menus.UI.UIListView<string>)typeof(BackersTome).GetField("_names", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Top);
+            Assert.Equal(new[] { "1st Placeholder Backer" }, names.Items);
+            Press(Keys.Down);
             Press(Keys.Z);
-            Press(Keys.Escape);
+            Assert.True(names.Enabled);
+            Assert.Equal(new[] { "A Placeholder Backer", "Another Placeholder Backer" }, names.Items);
+            Press(Keys.Escape, 2);
             Run(0.1f);
             Assert.IsType<MainMenu>(Top);
         }
