@@ -208,13 +208,17 @@ namespace welsalor.common
                 {
                     // collinear. Potentially infinite intersection points.
                     // Check and return one of them.
-                    if (AB.Start.X >= CD.Start.X && AB.Start.X <= CD.End.X)
+                    if (WithinBounds(AB.Start, CD))
                     {
                         return AB.Start;
                     }
-                    else if (CD.Start.X >= AB.Start.X && CD.Start.X <= AB.End.X)
+                    else if (WithinBounds(CD.Start, AB))
                     {
                         return CD.Start;
+                    }
+                    else if (WithinBounds(AB.End, CD))
+                    {
+                        return AB.End;
                     }
                     else
                     {
@@ -242,6 +246,12 @@ namespace welsalor.common
 
             // For AB from (0,0) to (4,0) and r = 0.5, the point is (2,0).
             return new Vector2((float)(AB.Start.X + r * deltaBAx), (float)(AB.Start.Y + r * deltaBAy));
+        }
+
+        private static bool WithinBounds(Vector2 p, Segment s)
+        {
+            return p.X >= Math.Min(s.Start.X, s.End.X) && p.X <= Math.Max(s.Start.X, s.End.X)
+                && p.Y >= Math.Min(s.Start.Y, s.End.Y) && p.Y <= Math.Max(s.Start.Y, s.End.Y);
         }
     }
 }
