@@ -83,11 +83,11 @@ namespace welsalor.common.Scripting.ScriptEditor
                 writer.Write(0);
             }
             writer.Write(ObjectId);
-            // BinaryWriter.Write(string) throws on null, so these fields must be set before
-            // saving.
-            writer.Write(ObjectType);
-            writer.Write(TypeName);
-            writer.Write(MethodName);
+            // BinaryWriter.Write(string) throws on null, so unset fields are written as empty
+            // strings.
+            writer.Write(ObjectType ?? string.Empty);
+            writer.Write(TypeName ?? string.Empty);
+            writer.Write(MethodName ?? string.Empty);
         }
 
         public void Load(BinaryReader reader)
