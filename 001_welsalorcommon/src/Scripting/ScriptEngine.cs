@@ -217,7 +217,7 @@ namespace welsalor.common.Scripting
                         }
 
                         // Triggers whose type or id was never registered are skipped silently.
-                        if (ScriptObjectsById.ContainsKey(objectLookup))
+                        if (objectLookup != null && ScriptObjectsById.ContainsKey(objectLookup))
                         {
                             if (ScriptObjectsById[objectLookup].ContainsKey(scriptEvent.ObjectId))
                             {
@@ -510,9 +510,9 @@ namespace welsalor.common.Scripting
                 }
                 else
                 {
-                    var methodInfo = ReflectionHelper.GetMethodInfoByName(typeLookup, scriptAction.MethodName);
+                    var methodInfo = typeLookup != null ? ReflectionHelper.GetMethodInfoByName(typeLookup, scriptAction.MethodName) : null;
 
-                    var delType = ScriptingUtil.GetDelgateType(methodInfo);
+                    var delType = typeLookup != null ? ScriptingUtil.GetDelgateType(methodInfo) : null;
 
                     Delegate scriptDelegate = null;
 
@@ -521,7 +521,7 @@ namespace welsalor.common.Scripting
                     // A registered type needs an instance under this exact id, or the indexer
                     // throws. A static method on an unregistered type is bound with no target.
                     // Otherwise the action is logged and left out of the series.
-                    if (ScriptObjectsById.ContainsKey(typeLookup))
+                    if (typeLookup != null && ScriptObjectsById.ContainsKey(typeLookup))
                     {
                         refObject = ScriptObjectsById[typeLookup][scriptAction.ObjectId];
                         scriptDelegate = Delegate.CreateDelegate(delType, refObject, methodInfo);
@@ -529,7 +529,7 @@ namespace welsalor.common.Scripting
 
                     if (refObject == null)
                     {
-                        if (methodInfo.IsStatic)
+                        if (typeLookup != null && methodInfo.IsStatic)
                         {
                             scriptDelegate = Delegate.CreateDelegate(delType, methodInfo);
                         }
@@ -713,6 +713,19 @@ namespace welsalor.common.Scripting
 
         internal bool Update(float elaspedTime)
         {
+            for (int i = 0; i < _asyncScriptsRunning.Count; i++)
+            {
+                var script = _asyncScriptsRunning[i];
+
+                script.Update(elaspedTime);
+
+                if (!script.IsRunning)
+                {
+                    _asyncScriptsRunning.RemoveAt(i);
+                    i--;
+                }
+            }
+
             // At most one task advances per call, so a series of instant tasks takes one frame per
             // task.
             if (CurrentTask < Scripts.Count)
@@ -749,22 +762,7 @@ namespace welsalor.common.Scripting
                 return false;
             }
 
-            for (int i = 0; i < _asyncScriptsRunning.Count; i++)
-            {
-                var script = _asyncScriptsRunning[i];
-
-                script.Update(elaspedTime);
-
-                if (!script.IsRunning)
-                {
-                    _asyncScriptsRunning.RemoveAt(i);
-                    i--;
-                }
-            }
-
-            // Returns false in the same call that the last async task finishes, but IsRunning and
-            // CurrentTask are left unchanged here.
-            return _asyncScriptsRunning.Count == 0;
+            return true;
         }
 
         internal void Reset()
