@@ -67,9 +67,8 @@ namespace Chasm
             sfxRunning.Loaded(false);
             sfxBroken.Loaded(false);
 
-            // Loaded always calls SetFixed, so every engine starts running with smoke whenever it
-            // loads.
-            SetFixed();
+            // Every engine starts broken with the steam loop until a script calls SetFixed.
+            sfxBroken.Play();
         }
 
         public override void Deactivate()
