@@ -43,6 +43,7 @@ namespace Chasm
                 // after entry.
                 if(!_active || PlayerPosition == Microsoft.Xna.Framework.Vector2.Zero)
                 {
+                    _active = false;
                     SoundHelper.Play(SoundNames.PICKUP_POWERUP, .5f, 0f);
                     GlobalShare.MusicPlayer.FadeOut(.3f);
                     GlobalShare.Menus.ShowDied(true);
