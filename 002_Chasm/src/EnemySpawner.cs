@@ -57,7 +57,7 @@ namespace Chasm
         {
             // The type is stored by name ahead of the base data, and Load must read in the same
             // order.
-            writer.Write(EnemyType.ToString());
+            writer.Write(EnemyType?.ToString() ?? string.Empty);
             base.Save(writer);
         }
 
