@@ -604,10 +604,8 @@ namespace Chasm.Gameplay
         {
             get
             {
-                // Positive X velocity checks the Left side, which is the reverse of the usual
-                // facing mapping. The summary explains this by the left-facing default of
-                // entities.
-                return IsBlockFalloff(Velocity.X > 0 ? Direction.Left : Direction.Right);
+                // Positive X velocity checks the Right side, matching the usual facing mapping.
+                return IsBlockFalloff(Velocity.X > 0 ? Direction.Right : Direction.Left);
             }
         }
 
