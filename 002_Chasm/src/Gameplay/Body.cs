@@ -431,7 +431,7 @@ namespace Chasm.Gameplay
 							Velocity.X *= steepFriction;
 						}
 						else if (underTileShape == TileShape.Ground22BottomLeft || underTileShape == TileShape.Ground22BottomRight ||
-						         underTileShape == TileShape.Ground22TopLeft || underTileShape == TileShape.Ceiling22TopRight)
+						         underTileShape == TileShape.Ground22TopLeft || underTileShape == TileShape.Ground22TopRight)
 						{
 							Velocity.X *= friction;
 						}
