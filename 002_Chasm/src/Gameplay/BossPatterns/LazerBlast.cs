@@ -614,6 +614,13 @@ namespace Chasm.Gameplay.BossPatterns
                     {
                         mX = (mouthPosition.X - currentLazer.Info.FrameSize.X);
                         flash.Draw(sb, new Vector2(mX, mouthPosition.Y), true, angle, Color.White);
+                        CheckLazerAnimation(currentLazer);
+                    }
+
+                    Animation2D stream = showFadeOut ? fadeOut : currentLazer;
+                    for (int i = 0; i <= spriteWidth; i++)
+                    {
+                        stream.Draw(sb, new Vector2(mX - (i * lazerWidth), mouthPosition.Y), true, angle, Color.White);
                     }
                 }
             }
