@@ -117,8 +117,8 @@ namespace Chasm.Gameplay {
                         this.IngredientsCount.Add(ingredient.IngredientType, ingredient.Count);
                     }
                     // Points the type at the player's own inventory stack, replacing the database
-                    // definition. UseItem then subtracts from a real stack. With several stacks of
-                    // one type, the last one seen wins, while IngredientsCount holds their sum.
+                    // definition. With several stacks of one type, the last one seen wins, while
+                    // IngredientsCount holds their sum; UseIngredient spends from all of them.
                     this.Ingredients_Item[ingredient.IngredientType] = item;
                 }
             }
@@ -195,6 +195,18 @@ namespace Chasm.Gameplay {
             }
         }
 
+        private void UseIngredient(IngredientType type, int count) {
+            List<Item> itemsInventory = GlobalShare.LocalPlayer.ItemsInventory;
+            for(int i = itemsInventory.Count - 1; i >= 0 && count > 0; i--) {
+                Ingredient ingredient = itemsInventory[i] as Ingredient;
+                if(ingredient != null && ingredient.IngredientType == type && ingredient.Count > 0) {
+                    int used = Math.Min(count, ingredient.Count);
+                    count -= used;
+                    this.UseItem(ingredient, used);
+                }
+            }
+        }
+
         private void CancelAction() {
             this.Active = false;
         }
@@ -214,7 +226,7 @@ namespace Chasm.Gameplay {
                     // Spending happens only after every requirement passed, so a failed craft
                     // never consumes part of the cost.
                     foreach(RecipeRequirements requirements2 in this.currentInventory.SelectedItem.Requirments) {
-                        this.UseItem(this.Ingredients_Item[requirements2.IngredientType], requirements2.Count);
+                        this.UseIngredient(requirements2.IngredientType, requirements2.Count);
                     }
                     Item item = Database.GetItem(this.currentInventory.SelectedItem.CraftingItemId, true);
                     GlobalShare.LocalPlayer.AddItem(item);
