@@ -305,10 +305,9 @@ namespace Chasm.Gameplay
 					}
 					else if (this.phase2)
 					{
-						// Only X less than or equal to target is checked, so a rightward sweep
-						// ends on the first frame that reaches this branch while Y is at or above
-						// 125.
-						if ((double)this.Position.X <= (double)this.TargetPosition.X && (double)this.Position.Y <= 125.0)
+						// The sweep ends once X reaches the target in the attack direction while Y
+						// is at or above 125.
+						if ((this.attackLeft ? ((double)this.Position.X <= (double)this.TargetPosition.X) : ((double)this.Position.X >= (double)this.TargetPosition.X)) && (double)this.Position.Y <= 125.0)
 						{
 							this.CurrentSpeed = this.Speed;
 							this.phase2 = false;
