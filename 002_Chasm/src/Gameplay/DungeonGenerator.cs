@@ -159,9 +159,9 @@ namespace Chasm.Gameplay
                 connections.Shuffle();
                 connections.Sort((a, b) => {
 
-                    // The first check uses b.IsEndCap, while the second uses IsEndCaper(b). The
-                    // two tests differ for a link that has doors on only one side.
-                    if (IsEndCaper(a, false) && !b.IsEndCap)
+                    // Both checks use IsEndCaper, so a link that has doors on only one side is
+                    // treated as end-cap-like on either side of the comparison.
+                    if (IsEndCaper(a, false) && !IsEndCaper(b, false))
                     {
                         return 1;
                     }
@@ -1460,10 +1460,9 @@ namespace Chasm.Gameplay
                                 Lists.doorsLeftTemp.Add(d - least);
                             }
                         }
-                        // Max on an empty list throws, so this only works when the room has used
-                        // doors on both sides.
-                        int mr = Lists.doorsRightTemp.Max();
-                        int ml = Lists.doorsLeftTemp.Max();
+                        // A side with no used doors counts as 0 here.
+                        int mr = Lists.doorsRightTemp.Count > 0 ? Lists.doorsRightTemp.Max() : 0;
+                        int ml = Lists.doorsLeftTemp.Count > 0 ? Lists.doorsLeftTemp.Max() : 0;
                         int width = 1;
                         int height = (mr > ml ? mr : ml) + 1;
                         int x = item.X;
@@ -1922,11 +1921,11 @@ namespace Chasm.Gameplay
                             }
                             // Runs even when a cap was chosen, so a bridge found here replaces the
                             // cap. The cap is still counted against maxCap.
-                            if (Lists.DungeonGrid[loc.X - 1, loc.Y] == null)
+                            if (loc.X < 1 || Lists.DungeonGrid[loc.X - 1, loc.Y] == null)
                             {
-                                if (Lists.DungeonGrid[loc.X - 2, loc.Y] == null)
+                                if (loc.X < 2 || Lists.DungeonGrid[loc.X - 2, loc.Y] == null)
                                 {
-                                    if (Lists.DungeonGrid[loc.X - 3, loc.Y] != null)
+                                    if (loc.X >= 3 && Lists.DungeonGrid[loc.X - 3, loc.Y] != null)
                                     {
                                         var itemdif = Lists.DungeonGrid[loc.X - 3, loc.Y];
                                         if (straightRoom3.Count > 0 &&
@@ -3239,7 +3238,7 @@ namespace Chasm.Gameplay
                             {
                                 int otherDoor = link.DestinationDoorId;
                                 if (!RecFits(parent, rm,
-                                    new Point(position.X + rm.Template.Width,
+                                    new Point(position.X + roomInstance.Template.Width,
                                     position.Y + (y - otherDoor)),
                                 currentDepth + 1))
                                 {
