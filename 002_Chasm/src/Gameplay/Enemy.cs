@@ -467,7 +467,7 @@ namespace Chasm.Gameplay
         {
             get
             {
-                return IsBlockFalloff((Velocity.X > 0) ? Direction.Left : Direction.Right);
+                return IsBlockFalloff((Velocity.X > 0) ? Direction.Right : Direction.Left);
             }
         }
 
