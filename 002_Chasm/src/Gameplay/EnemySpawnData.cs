@@ -200,6 +200,10 @@ namespace Chasm.Gameplay
 																		DeathFXRectangle.Width, DeathFXRectangle.Height);
 			values[enemyData.GetIndex("death_fx_count")] = DeathFXFlameCount.ToString();
 
+			values[enemyData.GetIndex("projectile1_dmg")] = ProjectileDamage1.ToString();
+			values[enemyData.GetIndex("projectile2_dmg")] = ProjectileDamage2.ToString();
+			values[enemyData.GetIndex("projectile3_dmg")] = ProjectileDamage3.ToString();
+
 			values[enemyData.GetIndex("unlock_maxkills")] = BestiaryUnlockMax.ToString();
 
 			values[enemyData.GetIndex("uncommon_drop")] = UncommonDrop;
