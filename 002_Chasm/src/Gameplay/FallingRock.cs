@@ -133,6 +133,7 @@ namespace Chasm.Gameplay
             FindEndPoint();
             _elapsedTime = 0f;
             _isCrushing = false;
+            _isBouncing = false;
             // Picks the sideways drift direction used while bouncing; RandomBetween(0, 2) yields 0
             // or 1, so each side gets roughly half the loads.
             if (Utility.RandomBetween(0, 2) > 0)
