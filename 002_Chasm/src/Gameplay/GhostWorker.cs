@@ -272,7 +272,7 @@ namespace Chasm.Gameplay
                     randX = Utility.RandomBetween((int)GlobalShare.LocalPlayer.Position.X + 10, (int)GlobalShare.LocalPlayer.Position.X + 50);
                 float randY;
                 if (Utility.RandomBetween(0, 2) == 0)
-                    randY = Utility.RandomBetween((int)GlobalShare.LocalPlayer.Position.Y - 50, (int)GlobalShare.LocalPlayer.Position.Y - 60);
+                    randY = Utility.RandomBetween((int)GlobalShare.LocalPlayer.Position.Y - 60, (int)GlobalShare.LocalPlayer.Position.Y - 50);
                 else
                     randY = Utility.RandomBetween((int)GlobalShare.LocalPlayer.Position.Y + 20, (int)GlobalShare.LocalPlayer.Position.Y + 60);
                 TargetPosition = new Vector2(randX, randY);
