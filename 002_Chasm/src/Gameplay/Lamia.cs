@@ -35,6 +35,7 @@ namespace Chasm.Gameplay
         private float dashTimeout;
         private float targetX;
         private float vel;
+        private float lastX;
 
         #endregion Fields
 
@@ -207,14 +208,20 @@ namespace Chasm.Gameplay
                         // A constant speed of 4 toward the target. The dash ends once Position.X
                         // passes targetX in the direction of travel.
                         vel = (targetX > Position.X) ? force : -force;
+                        lastX = float.NaN;
                     }
                     else if (CurrentAnimation == _dashAnimation)
                     {
                         // Velocity.X is set again every frame during the loop, so it overrides any
                         // friction or knockback applied elsewhere. Velocity.Y is left to gravity.
                         Velocity = new Vector2(vel, Velocity.Y);
-                        // There is no timeout here. If the archer is blocked before reaching
-                        // targetX, she stays in the dash loop until she passes it.
+                        // If the archer is blocked before reaching targetX, her X stops changing
+                        // between frames and the dash ends there.
+                        if (Position.X == lastX)
+                        {
+                            return EnemyState.Idle;
+                        }
+                        lastX = Position.X;
                         if ((vel > 0 && Position.X > targetX) || (vel < 0 && Position.X < targetX))
                         {
                             return EnemyState.Idle;
