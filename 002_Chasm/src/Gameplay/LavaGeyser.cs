@@ -220,7 +220,7 @@ namespace Chasm.Gameplay
                     opacity = 1.0f - (elapsed / spewMax);
 
                     // Particle system
-                    nextParticle += elapsed;
+                    nextParticle += elapsedTime;
                     if (nextParticle > 0.06f)
                     {
                         nextParticle = 0;
