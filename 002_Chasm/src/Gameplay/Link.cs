@@ -53,6 +53,8 @@ namespace Chasm.Gameplay
 
 		public void Draw (SpriteBatch sb)
 		{
+			if (!this.drawThis)
+				return;
 			sb.DrawPixelLine (new Point ((int)this.p1.x, (int)this.p1.y), new Point ((int)this.p2.x, (int)this.p2.y), new Color (86, 57, 65), 0);
 		}
 	}
