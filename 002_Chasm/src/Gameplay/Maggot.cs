@@ -410,9 +410,8 @@ namespace Chasm.Gameplay
                         if (_attackSpeedTimer > 0)
                         {
                             _currentSpeed = Speed * 1.5f;
-                            // Counts down by _elapsedTime, which was zeroed above unless a wait
-                            // just ended, so whether the boost ever expires depends on WaitTime.
-                            _attackSpeedTimer -= _elapsedTime;
+                            // Counts down by the time elapsed this update.
+                            _attackSpeedTimer -= elapsed;
                         }
                         else
                         {
@@ -434,9 +433,7 @@ namespace Chasm.Gameplay
                                         ? MovingDirection.Left
                                         : MovingDirection.Right;
                                     _feetFacing = FeetPosition.Top;
-                                    // A ceiling ends the search at once. A floor only sets the
-                                    // direction, and the climb goes on until a ceiling is found or
-                                    // the body leaves the world.
+                                    // A ceiling ends the search at once, as does a floor below.
                                     break;
                                 }
                                 var aboveCollision = GlobalShare.World.PointCheckSimple(new Vector2(Position.X, Position.Y + 1), false);
@@ -447,6 +444,7 @@ namespace Chasm.Gameplay
                                         ? MovingDirection.Left
                                         : MovingDirection.Right;
                                     _feetFacing = FeetPosition.Bottom;
+                                    break;
                                 }
 
                                 PositionF -= new Vector2(0f, 1f);
