@@ -139,7 +139,7 @@ namespace Chasm.Gameplay
             return;
 
          //draws the current one.
-         BossPattern pattern = Patterns[currentIndex];
+         BossPattern pattern = CurrentPattern;
          pattern.Draw(sb);
       }
    }
