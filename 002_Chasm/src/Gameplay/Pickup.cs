@@ -288,6 +288,10 @@ namespace Chasm.Gameplay
                         texture.SrcRect.X + Utility.RandomBetween(0, 11) * 16, texture.SrcRect.Y + 27 * 16, // x,y
                         16, 16);
 
+                    this.bounds = new Rectangle(
+                        -sourceRect.Width / 2, -sourceRect.Height / 2,
+                        sourceRect.Width, sourceRect.Height);
+
                     this.hasShadow = true;
                     this.origin = new Vector2(8, 13);
                     break;
@@ -561,9 +565,9 @@ namespace Chasm.Gameplay
         /// </summary>
         public void PlayerPickup()
         {
-            // Guards against double collection; it also blocks any pickup whose item is null,
-            // including typed pickups and ones already collected.
-            if (!Active || item == null)
+            // Guards against double collection; it also blocks an item or power-up pickup whose
+            // item is null, such as one already collected.
+            if (!Active || ((Type == PickupType.Item || Type == PickupType.PowerUp) && item == null))
             {
                 return;
             }
