@@ -241,9 +241,12 @@ namespace Chasm.Gameplay
             this.currentDirection = this.MovementDirection;
             this.IsActive = this.intialyActive;
             this.SwingAngle = _saveAngle;
-            Riders.Clear();
-            RidersToRemove.Clear();
-            RidersToRemoveCount.Clear();
+            if (Riders != null)
+            {
+                Riders.Clear();
+                RidersToRemove.Clear();
+                RidersToRemoveCount.Clear();
+            }
             omega = 0;
             Velocity = Vector2.Zero;
         }
@@ -754,7 +757,7 @@ namespace Chasm.Gameplay
         }
         public bool ContainsRider(Body body)
         {
-            return Riders.Contains(body);
+            return Riders != null && Riders.Contains(body);
         }
     }
 }
