@@ -546,7 +546,7 @@ namespace Chasm.Gameplay
 							{
 								var bounced = false;
 
-								if (Velocity.X != 0 && GlobalShare.World.PointCheckSimple(new Vector2(Position.X + pMove.X, Position.Y + pMove.Y), false, false, IgnorePlatforms, TileType.Lava))
+								if (Velocity.X != 0 && GlobalShare.World.PointCheckSimple(new Vector2(Position.X + pMove.X, Position.Y), false, false, IgnorePlatforms, TileType.Lava))
 								{
 									Velocity.X *= restitution;
 									bounced = true;
@@ -810,7 +810,7 @@ namespace Chasm.Gameplay
 							if (playerHit.WasHit && IsPoison)
 								GlobalShare.LocalPlayer.StatusEffects.Add(StatusEffectType.Poison, 120);							
 
-							if (KillOnCollision)
+							if (KillOnCollision && IsAlive)
 								Kill(false);
 						}
 
