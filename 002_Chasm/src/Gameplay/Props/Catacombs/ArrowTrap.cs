@@ -303,7 +303,7 @@ namespace Chasm.Gameplay.Props.Catacombs {
 
     /// <summary>
     /// The draw rotation and offsets are set separately from the Rotation chosen in Initialize;
-    /// Left uses a vertical flip instead of a 180-degree turn.
+    /// Left uses a horizontal flip instead of a 180-degree turn.
     /// </summary>
     public override void Draw( SpriteBatch sb ) {
       float rot = 0f;
@@ -319,7 +319,7 @@ namespace Chasm.Gameplay.Props.Catacombs {
           adj.Y = -1;
           break;
         case Direction.Left:
-          effect = SpriteEffects.FlipVertically;
+          effect = SpriteEffects.FlipHorizontally;
 
           adj.X = 1;
           adj.Y = -1;
