@@ -103,7 +103,7 @@ namespace Chasm.Gameplay.Props
 					// Mirrors each piece's X inside the background width when flipped; the
 					// constant 48 is part of that placement.
 					if (FlipTexture)
-						pos.X = BGSourceRect.Width - (pos.X - Position.X) + 48 - SourceRects[SelectedIndicies[i]][j].Width;
+						pos.X = Position.X + BGSourceRect.Width - (pos.X - Position.X) + 48 - SourceRects[SelectedIndicies[i]][j].Width;
 
 					pos += ElementsOffset;
 
