@@ -84,7 +84,7 @@ namespace Chasm.Gameplay.Props
         public override void Save(System.IO.BinaryWriter writer)
         {
             // Field order here must match Load exactly.
-            writer.Write(StringKey);
+            writer.Write(StringKey ?? string.Empty);
             writer.Write(IsLadorian);
             writer.Write((int)SignType);
 
