@@ -514,7 +514,7 @@ namespace Chasm.Gameplay
             writer.Write(IsUnique);
             writer.Write(Width);
             writer.Write(Height);
-            writer.Write(this.Area);
+            writer.Write(this.Area ?? string.Empty);
             if (ConstantTemplate != null)
             {
                 writer.Write(true);
@@ -560,8 +560,8 @@ namespace Chasm.Gameplay
                 }
             }else
             {
-                writer.Write(0);
-                writer.Write(0);
+                writer.Write(-1);
+                writer.Write(-1);
             }
 
             writer.Write(PlayerSpawnPoint);
