@@ -37,7 +37,7 @@ namespace Chasm.Gameplay
         /// </summary>
         public void Save(BinaryWriter writer)
         {
-            writer.Write(Name);
+            writer.Write(Name ?? string.Empty);
             writer.Write(Path.Count);
             foreach (var vector in Path)
                 writer.Write(vector);
