@@ -158,6 +158,8 @@ namespace Chasm.Gameplay {
 					TypeEntries.Add(info.EnemyType);
 
 				var newEnemy = Enemies[info.EnemyType].GetNextAvailable();
+				if (newEnemy == null)
+					return null;
 				newEnemy.Initialize(info, parent);
 				return newEnemy;
 			}
