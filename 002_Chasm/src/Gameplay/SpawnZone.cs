@@ -45,9 +45,17 @@ namespace Chasm.Gameplay
 
         public void Save(BinaryWriter writer)
         {
-            writer.Write(Enemies.Count);
+            int enemyCount = 0;
             foreach (var enemy in Enemies)
             {
+                if (enemy != null)
+                    enemyCount++;
+            }
+            writer.Write(enemyCount);
+            foreach (var enemy in Enemies)
+            {
+                if (enemy == null)
+                    continue;
                 writer.Write(enemy.ToString());
             }
             writer.Write(Bounds);
