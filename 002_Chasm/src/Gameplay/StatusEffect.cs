@@ -68,11 +68,11 @@ namespace Chasm.Gameplay
                     GlobalShare.World.ParticleManager.AddBloodEffect(GlobalShare.LocalPlayer.HitBox, 4, new Color(252, 252, 252), new Color(160, 150, 209), 1f);
                     break;
                 case StatusEffectType.Charmed:
+                    GlobalShare.LocalPlayer.LockControls();
                     if(Utility.RandomBetween(0, 2) == 0)
                         GlobalShare.LocalPlayer.Input.LeftStick = new Vector2(-1, 0);
                     else
                         GlobalShare.LocalPlayer.Input.LeftStick = new Vector2(1, 0);
-                    GlobalShare.LocalPlayer.UnlockControls();
                     // Charm pushes the stick left or right at random for a fixed 1 second.
                     this.Duration = 1;
                     index = 6;
