@@ -618,9 +618,10 @@ namespace Chasm.Gameplay
         private void ChangePhase(List<PatternCombo> nextPhase)
         {
             // This clears the callback on the pattern that called it, so the same pattern cannot
-            // run the phase change again when it finishes later. CurrentCombo and its
-            // CurrentPattern must not be null here.
-            this.CurrentCombo.CurrentPattern.FinishedCallBack = null;
+            // run the phase change again when it finishes later. With no active combo or pattern
+            // there is no callback to clear.
+            if (this.CurrentCombo != null && this.CurrentCombo.CurrentPattern != null)
+                this.CurrentCombo.CurrentPattern.FinishedCallBack = null;
             Patterns = nextPhase;
             CurrentCombo = GetNewPattern();
         }
