@@ -159,7 +159,7 @@ namespace Chasm.Gameplay
 
                     if (ElapsedStateTime > 1f)
                     {
-                        Facing = Facing == Direction.Left ? Direction.Left : Direction.Right;
+                        Facing = Facing == Direction.Left ? Direction.Right : Direction.Left;
                         return EnemyState.Patrol;
                     }
                     break;
