@@ -181,7 +181,8 @@ namespace Chasm.Gameplay
             // Switch-controlled doors keep their position and only flip the flag, since Update
             // moves them from the switch.
             if (String.IsNullOrEmpty(ControlSwitchId))
-                Position = Position + new Vector2(DistanceX, DistanceY);
+                Position = (_IsOpening ? _original : Position) + new Vector2(DistanceX, DistanceY);
+            if (IgnorePlayerInput && _IsOpening) GlobalShare.LocalPlayer.IgnoreUserInput(false);
             IsOpen = true;
             _IsOpening = false;
         }
@@ -192,9 +193,11 @@ namespace Chasm.Gameplay
             if (!IsOpen)
                 return;
 
-            Position = Position - new Vector2(DistanceX, DistanceY);
+            if (IgnorePlayerInput && (_IsOpening || _IsClosing)) GlobalShare.LocalPlayer.IgnoreUserInput(false);
+            Position = (_IsClosing ? _original : Position) - new Vector2(DistanceX, DistanceY);
             IsOpen = false;
             _IsOpening = false;
+            _IsClosing = false;
         }
 
         [ScriptMethod]
