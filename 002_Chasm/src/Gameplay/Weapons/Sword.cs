@@ -82,7 +82,7 @@ namespace Chasm.Gameplay.Weapons
 
             // Strike FX is optional. When the FX name is null or empty, no FX animation is
             // requested.
-            if ( !AnimationStrikeFX.IsNullOrEmpty() )
+            if ( !( downwards ? AnimationStrikeDownwardsFX : AnimationStrikeFX ).IsNullOrEmpty() )
             {
                 WeaponStrikeFX = Database.GetAnimationPooled( downwards ? AnimationStrikeDownwardsFX : AnimationStrikeFX );
             }
