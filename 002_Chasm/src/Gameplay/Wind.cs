@@ -72,6 +72,7 @@ namespace Chasm.Gameplay
         public void InitializeParticles(Vector2 position)
         {
             this._spawnPoint = position;
+            this.currentX = (int)position.X;
 
             foreach (Animation2D a in WindParticles)
             {
