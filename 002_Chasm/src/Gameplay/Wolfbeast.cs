@@ -163,13 +163,13 @@ namespace Chasm.Gameplay
                             }
 						}
 
-						// The beast backs away only if there is no wall on the player's side and
-						// no drop there. With Facing toward the player, Flee moves along that
-						// side, so these checks guard the backward step.
-						if ( DistanceToPlayerXY.X < 64f && !CheckForWallInPath( PlayerSide==Side.Left ? Direction.Left : Direction.Right ) )
+						// The beast backs away only if there is no wall on the side away from the
+						// player and no drop there. With Facing toward the player, Flee moves to
+						// that side, so these checks guard the backward step.
+						if ( DistanceToPlayerXY.X < 64f && !CheckForWallInPath( PlayerSide==Side.Left ? Direction.Right : Direction.Left ) )
 						{
 							// Back away
-							if ( !IsBlockFalloff( PlayerSide==Side.Left ? Direction.Left : Direction.Right ) )
+							if ( !IsBlockFalloff( PlayerSide==Side.Left ? Direction.Right : Direction.Left ) )
 							{
 								return EnemyState.Flee;
 							}
