@@ -713,8 +713,9 @@ namespace Chasm.Gameplay
 					if (CurrentTransition == TransitionAction.Callback && fadeCallback != null) {
 						CurrentTransition = TransitionAction.None;
 						FadeState = FadeState.None;
-						fadeCallback ();
+						var callback = fadeCallback;
 						fadeCallback = null;
+						callback ();
 						return;
 					}
 
