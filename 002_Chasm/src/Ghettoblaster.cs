@@ -161,8 +161,11 @@ namespace Chasm
         }
         public void Resume()
         {
-            playCue(SavedSong);
+            bool resumeMusic = _resumeMusic, pauseOnFade = _pauseOnFade;
+            _resumeMusic = true;
             FadeIn(1.0f);
+            _resumeMusic = resumeMusic;
+            _pauseOnFade = pauseOnFade;
         }
 
         [ScriptMethod("Play a song", welsalor.common.Scripting.Attributes.ParameterType.Id)]
