@@ -290,7 +290,7 @@ namespace Chasm.Graphics
             this.IsPlaying = true;
             this.IsNewFrame = true;
 
-            this.ElapsedTime = this.Info.TimePerFrame * frame;
+            this.ElapsedTime = 0f;
             this.DelayedStart = this.Info.DelayedStart;
             this.SetFrame(frame);
             this.TotalElapsedTime = 0f;
@@ -332,6 +332,12 @@ namespace Chasm.Graphics
                 // then remove the number of pixels that are present on lesser row indexes
                 this.SourceRect.X = this.Info.AtlasTexture.SrcRect.X + (frameX - row * this.Info.AtlasTexture.SrcRect.Width);
 
+                this.CurrentFrame = frame;
+            }
+            else
+            {
+                // single row atlas: frames run left to right within the AtlasTexture bounds
+                this.SourceRect.X = this.Info.AtlasTexture.SrcRect.X + frameX;
                 this.CurrentFrame = frame;
             }
         }
