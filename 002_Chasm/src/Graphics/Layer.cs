@@ -162,7 +162,7 @@ namespace Chasm.Graphics
         public override void Update(float elapsed)
         {
             base.Update(elapsed);
-            if (ShaderType == ShaderType.Heat)
+            if (ShaderType == ShaderType.Heat && currentEffect != null)
             {
                 currentEffect.Parameters["time"].SetValue((float) ChasmGame.GameTime.TotalGameTime.TotalSeconds*6.0f);
             }
