@@ -483,6 +483,10 @@ namespace Chasm.Graphics {
                 var maxx = Segments[s].MaxX;
                 var miny = Segments[s].MinY;
                 var maxy = Segments[s].MaxY;
+                if (maxx - minx >= MaxShardSize)
+                    maxx = minx + MaxShardSize - 1;
+                if (maxy - miny >= MaxShardSize)
+                    maxy = miny + MaxShardSize - 1;
 
                 for (var x = minx; x <= maxx; x++)
                 {
@@ -508,11 +512,9 @@ namespace Chasm.Graphics {
                 var offsety = ch;
 
                 //find bisect offset
-                if (ch >= MaxShardSize)
-                    ch = MaxShardSize - 1;
                 // Scans up from the bottom; the first row that is at least half opaque becomes the
                 // origin's Y. For example, a box 10 pixels wide needs 5 opaque pixels in that row.
-                for (var y = ch; y > -1; y--)
+                for (var y = ch - 1; y > -1; y--)
                 {
                     var count = 0;
                     for (var x = 0; x < cw; x++)
