@@ -626,8 +626,8 @@ namespace Chasm.Graphics
         /// <summary>
         /// Splits the sprite into pieces by nearest seed: each pixel joins the segment whose seed
         /// is closest by squared distance, and each segment records the bounding box of the pixels
-        /// it won. The sprite must fit the 512 by 512 segment map, and every segment's box must fit
-        /// one MaxShardSize square shard buffer.
+        /// it won. The sprite must fit the 512 by 512 segment map; a segment's box is cut to one
+        /// MaxShardSize square shard buffer.
         /// </summary>
         private void CreateSegments(Vector2 topLeft, int numberOfSegments, ref Color[,] texture_data, Color colorModifier, MassType massType, bool fromPlayer)
         {
@@ -675,6 +675,10 @@ namespace Chasm.Graphics
                 // Each segment takes one shard slot. When the shard pool is empty, slot 0 is
                 // returned untracked and its contents are overwritten.
                 int nextShardIndex = this.GetShard();
+                if (this.Segments[i].MaxX - this.Segments[i].MinX >= MaxShardSize)
+                    this.Segments[i].MaxX = this.Segments[i].MinX + MaxShardSize - 1;
+                if (this.Segments[i].MaxY - this.Segments[i].MinY >= MaxShardSize)
+                    this.Segments[i].MaxY = this.Segments[i].MinY + MaxShardSize - 1;
                 
                 for (int x = this.Segments[i].MinX; x <= this.Segments[i].MaxX; x++)
                 {
@@ -705,7 +709,7 @@ namespace Chasm.Graphics
 
                 // Scans rows upward from the bottom for the first row that is at least half
                 // opaque. That row is passed to the shard as newHeight.
-                for (int x = attachedHeight; x > -1; x--)
+                for (int x = attachedHeight - 1; x > -1; x--)
                 {
                     int rowSum = 0;
 
