@@ -156,7 +156,7 @@ namespace Chasm.Graphics
                     lastOffset -= Bounds.Width;
 
                 float dx = lastOffset;                
-                Rock r = new Rock() { Position = new Vector2(dx, Bounds.Y) };
+                Rock r = new Rock() { Position = new Vector2(Bounds.X + dx, Bounds.Y) };
 
                 //Get random index from weight
                 int index = Utility.RandomBetween(0, totalWeight);
