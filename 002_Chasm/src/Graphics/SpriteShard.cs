@@ -92,7 +92,7 @@ namespace Chasm.Graphics
                 {
                     // Once a shard has been in water and is now out of it, it only drifts and
                     // damps with no collision checks, then settles after 3 s of float time.
-                    if (_wasInWater)
+                    if (_wasInWater && !water)
                     {
                         _elapsedFloatTime += elapsedTime;
                         Velocity.Y *= restitution;
