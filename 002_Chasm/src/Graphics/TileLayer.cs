@@ -259,6 +259,8 @@ namespace Chasm.Graphics
 
                 foreach (var tileIndex in AnimatedTiles.Values)
                 {
+                    if (tileIndex.Animation == null)
+                        continue;
                     var draw = new Vector2(Offset.X + position.X, Offset.Y + position.Y);
                     var dest = tileIndex.Dest + draw;
                     var r = new Rectangle((int)dest.X, (int)dest.Y, tileIndex.Animation.Info.FrameSize.X, tileIndex.Animation.Info.FrameSize.Y);
@@ -318,6 +320,8 @@ namespace Chasm.Graphics
 
                     foreach (var tileIndex in AnimatedTiles.Values)
                     {
+                        if (tileIndex.Animation == null)
+                            continue;
                         var draw = new Vector2(Offset.X + parallaxX, Offset.Y + parallaxY);
                         var dest = tileIndex.Dest + draw;
                         var r = new Rectangle((int)dest.X, (int)dest.Y, tileIndex.Animation.Info.FrameSize.X, tileIndex.Animation.Info.FrameSize.Y);
@@ -350,12 +354,13 @@ namespace Chasm.Graphics
 
         public void Initialize()
         {
-            // Unknown or null keys leave _animation as it was, and Play is then called on it
-            // regardless.
+            // Unknown or null keys leave _animation as it was, and Play is called only when it
+            // is set.
             if (AnimationKey != null && Database.Animations.ContainsKey(AnimationKey))
                 _animation = Database.GetAnimation(AnimationKey);
 
-            _animation.Play();
+            if (_animation != null)
+                _animation.Play();
         }
 
         public void Update(float elapsedTime)
