@@ -220,13 +220,7 @@ namespace Chasm
         [ScriptMethod]
         public void Unlock()
         {
-            IsLocked = false;
-
-            // Save to world state if we are supposed to,
-            if (SaveLockState)
-            {
-                GlobalShare.WorldSaveState.SetVarible(_saveKey, true);
-            }
+            UnlockThisSide();
 
             // ... but we always need to unlock the door on the other side.
             var customDoor = GlobalShare.World.CurrentRoom.GetCustomDoor(Id);
@@ -237,8 +231,19 @@ namespace Chasm
                 {
                     LockableDoor door = room.GetPropById(customDoor.DestinationDoorId) as LockableDoor;
                     if(door != null)
-                        door.Unlock();
+                        door.UnlockThisSide();
                 }
+            }
+        }
+
+        private void UnlockThisSide()
+        {
+            IsLocked = false;
+
+            // Save to world state if we are supposed to,
+            if (SaveLockState)
+            {
+                GlobalShare.WorldSaveState.SetVarible(_saveKey, true);
             }
         }
 
