@@ -382,7 +382,7 @@ namespace Chasm
                     this.itemIndex = this.Inventory.Count - 1;
 
                 // Adjust line offset.
-                if (this.lockerLineOffset > 0)
+                if (this.lockerLineOffset > 0 && this.lockerLineOffset + LockerScreen.numRows > this.Inventory.Count)
                     this.lockerLineOffset--;
             }
             else
@@ -432,7 +432,7 @@ namespace Chasm
                     this.itemIndex = playersItems.Count - 1;
 
                 // Adjust line offset.
-                if (playerLineOffset > 0)
+                if (playerLineOffset > 0 && playerLineOffset + LockerScreen.numRows > playersItems.Count)
                     playerLineOffset--;
             }
             else
