@@ -138,6 +138,7 @@ namespace Chasm.Menus {
             if (enemyAnimation != null && !enemyAnimation.Disposed) {
                enemyAnimation.Dispose();
                }
+            enemyAnimation = null;
             if (!string.IsNullOrEmpty(bi.SpawnData.BestiaryAnimationKey))
                enemyAnimation = Database.GetAnimationPooled(bi.SpawnData.BestiaryAnimationKey, true);
             }
