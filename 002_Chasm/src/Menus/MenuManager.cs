@@ -369,7 +369,7 @@ namespace Chasm.Menus
 			_exitCallback = exitCallback;
 			PlayerMenuScreen.Loaded();
 			AddScreen(PlayerMenuScreen);
-			Fade(0, 1, 0.4f, null, false);
+			Fade(0, 1, 0.4f, exitCallback, false);
 		}
 
 		public void ShowPowerupMenu(Item powerup)
