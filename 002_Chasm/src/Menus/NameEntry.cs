@@ -205,7 +205,7 @@ namespace Chasm.Menus
 		protected virtual void ProcessKey(Keys key)
 		{
 			// Space is ignored while the text is empty, so the text cannot start with a space.
-			if (key == Keys.Space && NameEntryBuilder.Length > 0)
+			if (key == Keys.Space && NameEntryBuilder.Length > 0 && NameEntryBuilder.Length < nameEntryMaxChars)
 			{
 				NameEntryBuilder.Append(" ");
 				GlobalShare.InputState.Reset();
@@ -231,6 +231,11 @@ namespace Chasm.Menus
 				return;
 			}
 
+			if (NameEntryBuilder.Length >= nameEntryMaxChars)
+			{
+				GlobalShare.InputState.Reset();
+				return;
+			}
 			if (GlobalShare.InputState.CurrentKeyboardState.IsKeyDown(Keys.LeftShift) ||
 				GlobalShare.InputState.CurrentKeyboardState.IsKeyDown(Keys.RightShift))
 				NameEntryBuilder.Append(ChasmGame.Consoled.ShiftKeys[(int)key]);
@@ -441,7 +446,7 @@ namespace Chasm.Menus
 				int elapsedChars;
 				// Drops leading characters until the text fits the box width less a 10 px margin,
 				// so the end of long text stays visible.
-				for (elapsedChars = 0; GlobalShare.Font_Large_Bold.MeasureString(tempString).X > InputWidth - 10 && elapsedChars < tempString.Length; elapsedChars++, tempString = tempString.Substring(elapsedChars))
+				for (elapsedChars = 0; GlobalShare.Font_Large_Bold.MeasureString(tempString).X > InputWidth - 10 && tempString.Length > 0; elapsedChars++, tempString = tempString.Substring(1))
 				{ }
 				spriteBatch.DrawString(GlobalShare.Font_Large_Bold, tempString, new Vector2(xPos + 4, 41), Color.White * localOpacity, messageBoxColorDropShadow);
 
