@@ -419,6 +419,8 @@ namespace Chasm.Menus
                     var files = Directory.GetFiles(loadPath, "*.sav");
                     foreach (var file in files.Unique())
                     {
+                        try
+                        {
                         using (var worldDataStream = File.OpenRead(file))
                         {
                             var state = WorldSaveState.Load(new BinaryReader(worldDataStream));
@@ -462,6 +464,11 @@ namespace Chasm.Menus
                                 File.Move(file, oldFile);
                                 Console.WriteLine("Moved :"+file);
                             }
+                        }
+                        }
+                        catch (Exception e)
+                        {
+                            Console.WriteLine(e);
                         }
                     }
                 }
