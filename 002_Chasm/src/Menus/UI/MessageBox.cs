@@ -127,6 +127,7 @@ namespace Chasm.Menus.UI
             Active = true;
 
             RelativePosition = new Vector2(RelativePosition.X, GlobalShare.NativeResolution.Y / 2f - _height);
+            ShowButtons = true;
             UpdateLogic = null;
             _selectedIndex = 0;
         }
