@@ -300,7 +300,7 @@ namespace Chasm.Menus.UI
         {
             base.Draw(spriteBatch, opacity);
 
-            SpriteFont font = _message.CustomInfo.Font != null ? GlobalShare.Font_Regular : _message.CustomInfo.Font;
+            SpriteFont font = _message.CustomInfo.Font == null ? GlobalShare.Font_Regular : _message.CustomInfo.Font;
 
             Vector2 position = Vector2.Round(RelativePosition);
             Vector2 fudge = Vector2.Zero;
@@ -395,7 +395,7 @@ namespace Chasm.Menus.UI
 
                         int lastInlineStart = lastInline.Offset;
 
-                        int textEnd = lastInlineStart + (int)_message.CustomInfo.Font.MeasureString(lastInline.Text).X;
+                        int textEnd = lastInlineStart + (int)font.MeasureString(lastInline.Text).X;
 
                         int x = (int)(GlobalShare.NativeResolution.X / 2f - textEnd / 2f);
 
