@@ -111,8 +111,8 @@ public class UIListView<T> : UIPanel
 	public void AddItem(T item, int height)
 	{
 		_items.Add(item);
-		// The key is the index of the item just added; Clear is the only method here that removes
-		// these entries.
+		// The key is the index of the item just added; Clear and Remove are the methods here that
+		// remove or shift these entries.
 		RowHeights.Add(_items.Count - 1, height);
 		_needsRefreshed = true;
 	}
@@ -183,7 +183,7 @@ public class UIListView<T> : UIPanel
 	public void Refresh()
 	{
 		// An out-of-range selection resets both selection and scroll to the top.
-		if (this.SelectedIndex == -1 || this.SelectedIndex > this._items.Count)
+		if (this.SelectedIndex == -1 || this.SelectedIndex >= this._items.Count)
 		{
 			this.InventoryLineOffset = 0;
 			this.SelectedIndex = 0;
@@ -213,7 +213,18 @@ public class UIListView<T> : UIPanel
 
 	public void Remove(T item)
 	{
-		this.Items.Remove(item);
+		int index = this.Items.IndexOf(item);
+		if (this.Items.Remove(item))
+		{
+			List<KeyValuePair<int, int>> entries = this.RowHeights.ToList();
+			this.RowHeights.Clear();
+			foreach (KeyValuePair<int, int> pair in entries)
+			{
+				if (pair.Key != index)
+					this.RowHeights.Add(pair.Key > index ? pair.Key - 1 : pair.Key, pair.Value);
+			}
+		}
+		this._needsRefreshed = true;
 	}
 
 	public delegate void ListViewDrawMethod(UIListView<T> listview, int index, SpriteBatch sb, T type, Vector2 position, int column, bool isDetail, float alpha);
