@@ -75,9 +75,8 @@ namespace Chasm.Menus.UI
         {
             RefreshRowHeight();
 
-            // Resets to the first item when nothing is selected or the index points past the list;
-            // an index equal to Count is left as it is.
-            if (SelectedIndex == -1 || SelectedIndex > _items.Count)
+            // Resets to the first item when nothing is selected or the index points past the list.
+            if (SelectedIndex == -1 || SelectedIndex >= _items.Count)
             {
                 SelectedIndex = 0;
                 if (SelectionChanged != null)
