@@ -147,10 +147,10 @@ namespace Chasm {
             // top-right, bottom-right, bottom-left, before the polygon is initialised.
             polygon = new Polygon();
             Rectangle h = HitBox;
-            polygon.Points.Add(new Vector2(Position.X - h.X, Position.Y - h.Y));
-            polygon.Points.Add(new Vector2(Position.X - h.Right, Position.Y - h.Y));
-            polygon.Points.Add(new Vector2(Position.X - h.Right, Position.Y - h.Bottom));
-            polygon.Points.Add(new Vector2(Position.X - h.X, Position.Y - h.Bottom));
+            polygon.Points.Add(new Vector2(h.X - Position.X, h.Y - Position.Y));
+            polygon.Points.Add(new Vector2(h.Right - Position.X, h.Y - Position.Y));
+            polygon.Points.Add(new Vector2(h.Right - Position.X, h.Bottom - Position.Y));
+            polygon.Points.Add(new Vector2(h.X - Position.X, h.Bottom - Position.Y));
             polygon.Intialize();
         }
 
