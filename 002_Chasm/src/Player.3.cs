@@ -427,11 +427,6 @@ namespace Chasm
                     {
                         quicksandPosition.Y += 8;
                     }
-
-                    if (GlobalShare.World.GetTileShape(y.Add(0, 1)) == TileShape.GroundHalfSolid)
-                    {
-                        quicksandPosition.Y += 8;
-                    }
                 }
 
                 // under them feet
