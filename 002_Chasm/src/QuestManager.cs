@@ -388,6 +388,7 @@ namespace Chasm
                 if (ActiveQuests[i].IsPassed)
                 {
                     CompletedQuests.Add(ActiveQuests[i]);
+                    m_CompletedQuests.Add(ActiveQuests[i].Name);
                     ActiveQuests.RemoveAt(i);
                 }
             }
