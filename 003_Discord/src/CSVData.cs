@@ -36,7 +36,7 @@ public class CSVData
         }
         else
         {
-            return (T)Convert.ChangeType(value, typeof(T));
+            return (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 
