@@ -142,13 +142,21 @@ namespace Discord
 			{
 				if (numerator == 0.0)
 				{
-					if ((double)AB.Start.X >= (double)CD.Start.X && (double)AB.Start.X <= (double)CD.End.X)
+					if (Collisions.WithinBounds(AB.Start, CD))
 					{
 						return new Vector2?(AB.Start);
 					}
-					if ((double)CD.Start.X >= (double)AB.Start.X && (double)CD.Start.X <= (double)AB.End.X)
+					if (Collisions.WithinBounds(CD.Start, AB))
 					{
 						return new Vector2?(CD.Start);
+					}
+					if (Collisions.WithinBounds(AB.End, CD))
+					{
+						return new Vector2?(AB.End);
+					}
+					if (Collisions.WithinBounds(CD.End, AB))
+					{
+						return new Vector2?(CD.End);
 					}
 				}
 				return default(Vector2?);
@@ -164,6 +172,11 @@ namespace Discord
 				return default(Vector2?);
 			}
 			return new Vector2?(new Vector2((float)((double)AB.Start.X + r * abDeltaX), (float)((double)AB.Start.Y + r * abDeltaY)));
+		}
+
+		private static bool WithinBounds(Vector2 p, Collisions.Segment s)
+		{
+			return p.X >= Math.Min(s.Start.X, s.End.X) && p.X <= Math.Max(s.Start.X, s.End.X) && p.Y >= Math.Min(s.Start.Y, s.End.Y) && p.Y <= Math.Max(s.Start.Y, s.End.Y);
 		}
 
 		private static Polygon rectTest;
