@@ -250,8 +250,12 @@ namespace Discord.Graphics
         public void ComputeZoom()
         {
             _zoom = _targetZoom;
-            _zoomMatrix = Matrix.CreateScale((float) (int) _zoom, (float) (int) _zoom, 1.0f);
+            _zoomMatrix = Matrix.CreateScale(_zoom, _zoom, 1.0f);
             AdjustSize();
+            _curSize = Vector2.Multiply(_size, 1/_zoom);
+            _halfCameraSizeX = _curSize.X/2f;
+            _halfCameraSizeY = _curSize.Y/2f;
+            UpdateWorldbounds(_worldBounds);
         }
 
         private float _tweenDuration;
@@ -351,7 +355,7 @@ namespace Discord.Graphics
         /// </summary>
         public virtual void Update(GameTime gameTime, float elapsed)
         {
-            if ((int) Math.Round(_zoom, 2) != (int) _targetZoom)
+            if (Math.Round(_zoom, 2) != Math.Round(_targetZoom, 2))
             {
                 _zoomChanged = true;
                 ComputeZoom();
@@ -417,23 +421,23 @@ namespace Discord.Graphics
                     // threshold ends the move instead of jittering around the destination.
                     if (Vector2.Distance(_moveDest, Position) > 2f)
                     {
-                        Vector2 direction = _moveDest - Position;
+                        Vector2 direction = _moveDest - _comparer;
                         direction.Normalize();
-                        Vector2 resutl = (Position + (direction*_moveSpeed));
+                        Vector2 resutl = (_comparer + (direction*_moveSpeed));
                         _comparer = Vector2.Clamp(new Vector2(resutl.X, resutl.Y), Min, Max);
                     }
                     else
                     {
-                        // This callback runs before the mode is set to None below, so a mode
-                        // started inside the callback does not survive.
-                        if (_scriptCallback != null)
-                        {
-                            _scriptCallback();
-                        }
                         _targetPosition = _comparer;
                         _position = _comparer;
                         CameraMode = CameraEffectMode.None;
                         UseTracking = false;
+                        // This callback runs after the mode is set to None, so a mode
+                        // started inside the callback survives.
+                        if (_scriptCallback != null)
+                        {
+                            _scriptCallback();
+                        }
                     }
                 }
                     break;
