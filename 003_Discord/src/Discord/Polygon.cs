@@ -90,7 +90,11 @@ namespace Discord
 			{
 				if (this.Transform.Flip)
 				{
-					return this.Points[index] * this.Transform.Scale - this.Transform.Position;
+					if (!this.centered)
+					{
+						this.SetCenter();
+					}
+					return this.RotatePoint(this.Points[index], this.Center, 0.0, true, this.Transform.Scale) + this.Transform.Position;
 				}
 				return this.Points[index] * this.Transform.Scale + this.Transform.Position;
 			}
@@ -111,7 +115,7 @@ namespace Discord
 			{
 				this.Transform.Scale = 1f;
 			}
-			if (this.Transform.Rotation == 0f)
+			if (this.Transform.Rotation == 0f && !this.Transform.Flip)
 			{
 				return this.Edges[index] * this.Transform.Scale;
 			}
