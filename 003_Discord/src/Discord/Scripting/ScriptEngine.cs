@@ -179,7 +179,7 @@ namespace Discord.Scripting
 
                     // The trigger is skipped when its object was not registered through AddObject
                     // before Load.
-                    if (!ScriptObjectsById.ContainsKey(scriptObjectType) ||
+                    if (scriptObjectType == null || !ScriptObjectsById.ContainsKey(scriptObjectType) ||
                         !ScriptObjectsById[scriptObjectType].ContainsKey(scriptEvent.ObjectId))
                     {
                         continue;
@@ -430,15 +430,15 @@ namespace Discord.Scripting
                 }
                 else
                 {
-                    MethodInfo method = actionObjectType.GetMethodInfoByName(scriptAction.MethodName);
-                    Type methodDelegate = method.GetDelgateType();
+                    MethodInfo method = actionObjectType != null ? actionObjectType.GetMethodInfoByName(scriptAction.MethodName) : null;
+                    Type methodDelegate = actionObjectType != null ? method.GetDelgateType() : null;
 
                     Delegate methodDelegateType = null;
 
                     object invokeType = null;
                     // Assumes the ID exists once the type is registered; a missing ID throws
                     // KeyNotFoundException.
-                    if (ScriptObjectsById.ContainsKey(actionObjectType))
+                    if (actionObjectType != null && ScriptObjectsById.ContainsKey(actionObjectType))
                     {
                         invokeType = ScriptObjectsById[actionObjectType][scriptAction.ObjectId];
                         methodDelegateType =
@@ -449,7 +449,7 @@ namespace Discord.Scripting
                     // instance methods are logged and the action is left out.
                     if (invokeType == null)
                     {
-                        if (method.IsStatic)
+                        if (actionObjectType != null && method.IsStatic)
                         {
                             methodDelegateType = (Delegate) Delegate.CreateDelegate(methodDelegate, method);
                         }
@@ -603,9 +603,8 @@ namespace Discord.Scripting
 
         public static void StopScripts()
         {
-            // Also returns once it removes the first node, so a single call stops only the head.
-            // Later series stay running.
-            for (LinkedListNode<ScriptSeries> task = TasksRunning.First; task != null; task = task.Next)
+            // Keeps removing the head node until no series is left running.
+            for (LinkedListNode<ScriptSeries> task = TasksRunning.First; task != null; task = TasksRunning.First)
             {
                 ScriptSeries scriptList = task.Value;
                 scriptList.Reset();
@@ -614,7 +613,7 @@ namespace Discord.Scripting
                 task = oldTask;
                 if (task == null)
                 {
-                    return;
+                    continue;
                 }
             }
         }
