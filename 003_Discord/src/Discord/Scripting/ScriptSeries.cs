@@ -28,6 +28,23 @@ namespace Discord.Scripting
         /// </summary>
         internal bool Update(float elaspedTime)
         {
+            // The same removal loop as in ScriptEngine.Update: removing the head stops this pass
+            // early, and the rest update next frame.
+            for (LinkedListNode<IScriptTask> task = _asyncScriptsRunning.First; task != null; task = task.Next)
+            {
+                task.Value.Update(elaspedTime);
+                if (!task.Value.IsRunning)
+                {
+                    LinkedListNode<IScriptTask> oldTask = task.Previous;
+                    _asyncScriptsRunning.Remove(task);
+                    task = oldTask;
+                    if (task == null)
+                    {
+                        break;
+                    }
+                }
+            }
+
             if (CurrentTask < Scripts.Count)
             {
                 LinkedListNode<IScriptTask> task = Scripts[CurrentTask];
@@ -62,28 +79,11 @@ namespace Discord.Scripting
                 return false;
             }
 
-            // The same removal loop as in ScriptEngine.Update: removing the head stops this pass
-            // early, and the rest update next frame.
-            for (LinkedListNode<IScriptTask> task = _asyncScriptsRunning.First; task != null; task = task.Next)
-            {
-                task.Value.Update(elaspedTime);
-                if (!task.Value.IsRunning)
-                {
-                    LinkedListNode<IScriptTask> oldTask = task.Previous;
-                    _asyncScriptsRunning.Remove(task);
-                    task = oldTask;
-                    if (task == null)
-                    {
-                        break;
-                    }
-                }
-            }
-
-            return _asyncScriptsRunning.Count == 0;
+            return true;
         }
 
         /// <summary>
-        /// Also stops after removing the first async node, so any others stay in the list.
+        /// Also resets and removes every async node in the list.
         /// </summary>
         internal void Reset()
         {
@@ -91,7 +91,7 @@ namespace Discord.Scripting
             CurrentTask = 0;
             LastTask = -1;
 
-            for (LinkedListNode<IScriptTask> task = _asyncScriptsRunning.First; task != null; task = task.Next)
+            for (LinkedListNode<IScriptTask> task = _asyncScriptsRunning.First; task != null; task = task == null ? _asyncScriptsRunning.First : task.Next)
             {
                 task.Value.Reset();
                 LinkedListNode<IScriptTask> oldTask = task.Previous;
@@ -99,7 +99,7 @@ namespace Discord.Scripting
                 task = oldTask;
                 if (task == null)
                 {
-                    return;
+                    continue;
                 }
             }
         }
