@@ -85,8 +85,8 @@ namespace Discord.Scripting
                     {
                         keyFname.Value.Intialize();
                         // Frames with zero duration get only Intialize. Longer ones are added to
-                        // the active list and updated every frame, and nothing here ever removes
-                        // them.
+                        // the active list and updated every frame until their Update returns
+                        // true.
                         if (keyFname.Value.Duration > 0)
                         {
                             _activeKeyFrames.AddLast(keyFname);
@@ -96,9 +96,15 @@ namespace Discord.Scripting
             }
             _lastSecond = CurrentSecond;
 
-            foreach (IKeyFrame keyframe in _activeKeyFrames)
+            LinkedListNode<IKeyFrame> node = _activeKeyFrames.First;
+            while (node != null)
             {
-                keyframe.Update(elapsedTime);
+                LinkedListNode<IKeyFrame> next = node.Next;
+                if (node.Value.Update(elapsedTime))
+                {
+                    _activeKeyFrames.Remove(node);
+                }
+                node = next;
             }
         }
     }
