@@ -62,13 +62,13 @@ namespace SteamManager
 
 		public void Update()
 		{
-			// The flag is cleared whatever StoreStats returns. The stored result arrives later in
+			// The flag stays set when StoreStats fails, so the next Update retries. The stored result arrives later in
 			// OnUserStatsStored.
 			if(m_bStoreStats)
 			{
 				// Store stats in the Steam database
 				bool bSuccess = Steamworks.SteamUserStats.StoreStats();
-				m_bStoreStats = false;
+				m_bStoreStats = !bSuccess;
 			}
 		}
 
