@@ -175,13 +175,9 @@ namespace welsalor.common
             if (Transform.Scale == 0)
                 Transform.Scale = 1.0f;
 
-            if (Transform.Rotation == 0)
+            if (Transform.Rotation == 0 && !Transform.Flip)
             {
-                // With Flip and no rotation the position is subtracted rather than added.
-                if (Transform.Flip)
-                    return Points[index] * Transform.Scale - Transform.Position;
-                else
-                    return Points[index] * Transform.Scale + Transform.Position;
+                return Points[index] * Transform.Scale + Transform.Position;
             }
             // The center is computed once and cached, so it does not follow later point edits.
             if (!centered)
@@ -198,7 +194,7 @@ namespace welsalor.common
             if (Transform.Scale == 0)
                 Transform.Scale = 1.0f;
 
-            if (Transform.Rotation == 0)
+            if (Transform.Rotation == 0 && !Transform.Flip)
             {
                 return Edges[index] * Transform.Scale;
             }
