@@ -45,7 +45,7 @@ namespace welsalor.common.CSVProcessor
                 return (T)Enum.Parse(typeof(T), value);
             }
 
-            return (T)Convert.ChangeType(value, typeof(T));
+            return (T)Convert.ChangeType(value, typeof(T), System.Globalization.CultureInfo.InvariantCulture);
         }
         public T GetData<T>(int row, string column)
         {
