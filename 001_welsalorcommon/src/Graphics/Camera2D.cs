@@ -254,10 +254,13 @@ namespace welsalor.common.Graphics
         public void ComputeZoom()
         {
             _zoom = _targetZoom;
-            // The scale is truncated to an integer, so a zoom of 1.5 draws at scale 1 while _zoom
-            // still holds 1.5.
-            _zoomMatrix = Matrix.CreateScale((int)_zoom, (int)_zoom, 1f);
+            _zoomMatrix = Matrix.CreateScale(_zoom, _zoom, 1f);
             AdjustSize();
+            _curSize = Vector2.Multiply(_size, 1f / _zoom);
+            _halfCameraSizeX = _curSize.X / 2f;
+            _halfCameraSizeY = _curSize.Y / 2f;
+            Min = new Vector2(_worldBounds.X + _halfCameraSizeX, _worldBounds.Y + _halfCameraSizeY);
+            Max = new Vector2(_worldBounds.Right - _halfCameraSizeX, _worldBounds.Bottom - _halfCameraSizeY);
         }
 
         /// <summary>
@@ -380,9 +383,7 @@ namespace welsalor.common.Graphics
 
         public virtual void Update(GameTime gameTime, float elapsed)
         {
-            // The zoom check compares truncated integers, so moving between 1.0 and 1.5 does not
-            // count as a change.
-            if ((int)Math.Round(_zoom, 2) != (int)_targetZoom)
+            if (Math.Round(_zoom, 2) != Math.Round(_targetZoom, 2))
             {
                 _zoomChanged = true;
                 ComputeZoom();
@@ -464,14 +465,13 @@ namespace welsalor.common.Graphics
                     }
                     else
                     {
-                        // The callback runs before the final position is stored, so a callback
-                        // that reads Position still sees the previous frame.
-                        if (_scriptCallback != null)
-                            _scriptCallback();
                         _targetPosition = _comparer;
                         _position = _comparer;
                         CameraMode = CameraEffectMode.None;
                         UseTracking = false;
+                        // The mode is already None here, so the callback may start a new effect.
+                        if (_scriptCallback != null)
+                            _scriptCallback();
                     }
                     break;
                 case CameraEffectMode.TweenToTracking:
