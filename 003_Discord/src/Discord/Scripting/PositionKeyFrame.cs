@@ -51,7 +51,7 @@ namespace Discord.Scripting
             // throws.
             Positional.Position = new Vector2(x, y);
             
-            return true;
+            return _currentTime >= Duration;
         }
 
 
