@@ -59,8 +59,7 @@ namespace Chasm.Platforms.Steam {
 		{
 			if(m_bStoreStats)
 			{
-				SteamUserStats.StoreStats();
-				m_bStoreStats = false;
+				m_bStoreStats = !SteamUserStats.StoreStats();
 			}
 		}
 
