@@ -301,6 +301,26 @@ namespace Tests
             Assert.Contains("must return a boolean", e.Message);
         }
 
+        [Fact]
+        public void ScriptEngineSkipsTriggersAndActionsWhoseTypeIsGone()
+        {
+            // A room's script that still names a prop class the game no longer has, as a trigger
+            // and as the first action; the rest of the script keeps working.
+            var door = new ScriptDoor();
+            ScriptEngine.AddObject(door, 3);
+            var script = SavedAndLoaded("IsUnlocked", true);
+            script.Triggers[0].Conditions[0].Actions.Insert(0, new ScriptAction { ObjectId = 4, ObjectType = "Tests.RemovedProp", TypeName = "RemovedProp", MethodName = "Ring", Parameters = new object[0] });
+            var removed = new ScriptEvent { ObjectId = 4, ObjectType = "Tests.RemovedProp", TypeName = "RemovedProp", MethodName = "Opened" };
+            removed.Conditions.Add(new ScriptConditions());
+            script.Triggers.Insert(0, removed);
+            ScriptEngine.ScriptObjects.Add(script);
+            ScriptEngine.Load();
+
+            door.Unlocked = true;
+            door.Open();
+            Assert.Equal(1, door.Rang);
+        }
+
         #endregion
 
         #region Camera
