@@ -162,8 +162,8 @@ namespace Chasm.Gameplay
 						else if (this.CanAttack)
 							return NextAttack;
 
-						else if (this.DistanceToPlayerXY.X < 40 && !CheckForWallInPath(PlayerSide == Side.Left ? Direction.Left : Direction.Right)
-							&& !IsBlockFalloff(PlayerSide == Side.Left ? Direction.Left : Direction.Right)) {
+						else if (this.DistanceToPlayerXY.X < 40 && !CheckForWallInPath(PlayerSide == Side.Left ? Direction.Right : Direction.Left)
+							&& !IsBlockFalloff(PlayerSide == Side.Left ? Direction.Right : Direction.Left)) {
 							return EnemyState.Flee;
 						}
 						else if (CanAttackNew || this.DistanceToPlayerXY.X > 64) {
@@ -213,8 +213,8 @@ namespace Chasm.Gameplay
                     if (CanAttack)
                         return NextAttack;
                     //lets avoid falling in every way!
-                    if (IsBlockFalloff(this.Facing == Direction.Left ? Direction.Left : Direction.Right)
-                        || CheckForWallInPath(PlayerSide == Side.Left ? Direction.Left : Direction.Right))
+                    if (IsBlockFalloff(this.Facing == Direction.Left ? Direction.Right : Direction.Left)
+                        || CheckForWallInPath(PlayerSide == Side.Left ? Direction.Right : Direction.Left))
                         return EnemyState.Idle;
 
                     // Fleeing lasts at most one second, then it goes back to Idle to reconsider.
