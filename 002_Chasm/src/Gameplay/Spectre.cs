@@ -201,9 +201,7 @@ namespace Chasm.Gameplay
                 float y;
                 if (Utility.RandomBetween(0, 2) == 0)
                 {
-                    // The range is written from -50 to -60, reversed compared with the other
-                    // ranges.
-                    y = Utility.RandomBetween((int)GlobalShare.LocalPlayer.Position.Y - 50, (int)GlobalShare.LocalPlayer.Position.Y - 60);
+                    y = Utility.RandomBetween((int)GlobalShare.LocalPlayer.Position.Y - 60, (int)GlobalShare.LocalPlayer.Position.Y - 50);
                 }
                 else
                 {
