@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
 using Chasm;
@@ -220,6 +221,47 @@ namespace Tests
 
             taunt.Exit();
             Assert.Same(trell.IdleAnimation, trell.CurrentAnimation);
+        }
+
+        [Fact]
+        public void ABossDashBlockedByAWallEndsInsteadOfRunningOn()
+        {
+            // A one-screen room: a floor on its bottom row and a wall at column 8 between the
+            // player and the boss.
+            var template = new RoomTemplate(false);
+            var tiles = template.CollisionTileMap;
+            for (int x = 0; x < template.CollisionMapWidth; x++)
+                tiles[x, template.CollisionMapHeight - 1] = new CollisionTile(TileShape.Solid, TileType.Normal);
+            for (int y = 0; y < template.CollisionMapHeight - 1; y++)
+                tiles[8, y] = new CollisionTile(TileShape.Solid, TileType.Normal);
+            var solid = new bool[16, 16];
+            for (int i = 0; i < 256; i++)
+                solid[i % 16, i / 16] = true;
+            GlobalShare.TileCollisionMasks = Enumerable.Range(0, 256).Select(shape => shape == (int)TileShape.Solid ? solid : new bool[16, 16]).ToArray();
+            GlobalShare.World.CurrentRoom = new RoomInstance(template);
+
+            AddEnemyData(typeof(Lamia), 100, 50, 5);
+            foreach (string key in new[] { "miniboss_lamia_death", "miniboss_lamia_idle", "miniboss_lamia_shootarc_tell",
+                "miniboss_lamia_shootarc", "miniboss_lamia_shootarc_recover", "miniboss_lamia_dash_loop",
+                "miniboss_lamia_dash_transition", "miniboss_lamia_dash_tell", "miniboss_lamia_shoot_tell",
+                "miniboss_lamia_shoot", "miniboss_lamia_shoot_recover" })
+                AddAnimation(key, 2);
+
+            // The player stands 60 units away on the far side of the wall, close enough for a dash.
+            GlobalShare.LocalPlayer.PositionF = new Vector2(100, 168);
+            var lamia = new Lamia();
+            lamia.Initialize(new EnemyInfo { EnemyType = typeof(Lamia), SpawnPosition = new Vector2(160, 168) });
+
+            var states = new List<EnemyState>();
+            for (int frame = 0; frame < 300 && !(states.Contains(EnemyState.Attack2) && lamia.State == EnemyState.Idle); frame++)
+            {
+                lamia.Update(1 / 60f);
+                states.Add(lamia.State);
+            }
+
+            Assert.Contains(EnemyState.Attack2, states);
+            Assert.Equal(EnemyState.Idle, lamia.State);
+            Assert.True(lamia.Position.X > 144);
         }
     }
 }
