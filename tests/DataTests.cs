@@ -82,5 +82,36 @@ namespace Tests
             Assert.Contains("1st Placeholder Backer", CSVUtility.LoadCSVBinary(Utility.GetDirectory() + "/Content/databases/backerstome.ser").values.Select(v => v[0]));
             Assert.Equal(Tier.None, Database.ValidateEmail("backer@example.com"));
         }
+
+        [Fact]
+        public void TheEnemyTableSavedAgainLoadsWithItsProjectileDamage()
+        {
+            File.Copy(Path.Combine(Utility.GetDirectory(), "config.ini"), Path.Combine(m_folder, "config.ini"));
+            ChasmGame.Platform = new FolderPlatform(m_folder);
+            ChasmGame.Platform.Initialize(null);
+            ConfigReader.LoadConfig();
+            GlobalShare.Game = (ChasmGame)RuntimeHelpers.GetUninitializedObject(typeof(ChasmGame));
+            GlobalShare.SharedContent = new DeviceFreeContent();
+            var chars = Enumerable.Range(32, 95).Select(c => (char)c).ToList();
+            var glyphs = chars.Select(c => new Rectangle(0, 0, 5, 8)).ToList();
+            GlobalShare.Font_Regular = GlobalShare.Font_Regular_Bold = new SpriteFont(null, glyphs, glyphs, chars, 9, 1, chars.Select(c => new Vector3(0, 5, 1)).ToList(), '?');
+            Database.Load();
+
+            // The enemy spreadsheet written back row by row under the shipped headers, then read again.
+            var path = Path.Combine(m_folder, "enemies.ser");
+            var table = CSVUtility.LoadCSVBinary(Utility.GetDirectory() + "/Content/databases/enemies.ser");
+            table.values.Clear();
+            foreach (var type in Database.EnemyTypeList)
+                Database.EnemySpawnInfo[type].SaveCSV(table);
+            Utility.SaveBinary(path, table);
+            var saved = CSVUtility.LoadCSVBinary(path);
+            for (int row = 0; row < saved.values.Count; row++)
+            {
+                var data = new EnemySpawnData { EnemyType = Database.EnemyTypeList[row] };
+                data.LoadCSV(saved, row);
+                Assert.Equal(Database.EnemySpawnInfo[data.EnemyType].ProjectileDamage1, data.ProjectileDamage1);
+                Assert.Equal(Database.EnemySpawnInfo[data.EnemyType].ProjectileDamage3, data.ProjectileDamage3);
+            }
+        }
     }
 }
