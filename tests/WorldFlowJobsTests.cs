@@ -482,6 +482,55 @@ namespace Tests
     
 
         [Fact]
+        public void AStationaryPlatformLoadsWithItsRoomAndThePlayerJumpsOffIt()
+        {
+            // A platform left Stationary (the default) moves no riders and has no lists of them.
+            var next = TwoRooms();
+            var room = GlobalShare.World.CurrentRoom;
+            var player = GlobalShare.LocalPlayer;
+            var platform = new Platform { Id = 12, Position = new Vector2(100, 160), CollisionBox = new Rectangle(-24, -4, 48, 8), IsCollidable = true, IsActive = true, IsAlive = true };
+            platform.Initialize();
+            room.GenericProps.Add(platform);
+            room.Collidables.Add(platform);
+            GlobalShare.World.ChangeRoomImmediate(room, new Vector2(100, 100));
+            player.PositionF = new Vector2(100, 120);
+            Run(1f);
+            Assert.True(player.IsOnGround);
+            Assert.True(player.PositionF.Y < 156);
+
+            Run(0.2f, Keys.Z);
+            Assert.False(player.IsOnGround);
+            for (int i = 0; i < 300 && GlobalShare.World.CurrentRoom != next; i++)
+                Run(1 / 60f, Keys.Right);
+            Assert.Same(next, GlobalShare.World.CurrentRoom);
+        }
+
+        [Fact]
+        public void AGateOpenedAtOnceWhileItsOpeningHoldsThePlayerEndsOpenAndFreesThePlayer()
+        {
+            InWorld(null);
+            var room = GlobalShare.World.CurrentRoom;
+            var player = GlobalShare.LocalPlayer;
+            var gate = new VerticalDoor { Id = 13, CollisionBox = new Rectangle(0, 0, 16, 64), Position = new Vector2(300, 128), DistanceY = -48, Duration = 1f, IgnorePlayerInput = true, IsCollidable = true, IsAlive = true };
+            gate.Initialize();
+            room.GenericProps.Add(gate);
+            GlobalShare.World.ChangeRoomImmediate(room, player.PositionF);
+            Run(1f);
+
+            gate.Open();
+            Run(0.5f);
+            Assert.True(GlobalShare.IgnoreInput);
+            gate.SetOpen();
+            Run(0.5f);
+            Assert.True(gate.IsOpen);
+            Assert.Equal(80, gate.Position.Y);
+            Assert.False(GlobalShare.IgnoreInput);
+            var x = player.PositionF.X;
+            Run(0.5f, Keys.Right);
+            Assert.True(player.PositionF.X > x + 20);
+        }
+
+        [Fact]
         public void ASavePointOnNightmareOnlyCuresAndWithoutTheHudOrInTheDemoOffersNoSave()
         {
             var player = InWorld();
