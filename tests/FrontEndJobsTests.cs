@@ -398,6 +398,30 @@ namespace Tests
         }
 
         [Fact]
+        public void ASaveThatCannotBeOpenedHidesNoOtherSave()
+        {
+            StartMenus();
+            SaveGame(0, "ANA");
+            SaveGame(1, "BEA");
+
+            // Each file in turn is held by another program while the grid loads; the other is
+            // still listed, and the held one is left where it is.
+            foreach (var held in new[] { 0, 1 }) {
+                string file = Path.Combine(ChasmGame.Platform.ChasmUserSaveDir, "slot" + held + ".sav");
+                using (File.Open(file, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                    GlobalShare.Menus.ShowSaveSlot(true);
+                var screen = Assert.IsType<SaveSlotScreen>(Top);
+                var names = new List<string>();
+                for (int slot = 0; slot < 2; slot++) {
+                    names.Add(screen.SelectedWorldState == null ? null : screen.SelectedWorldState.PlayerSaveData.Name);
+                    Press(Keys.Right);
+                }
+                Assert.Equal(held == 0 ? new[] { null, "BEA" } : new[] { "ANA", null }, names);
+                Assert.Equal(held == 0 ? "ANA" : "BEA", SavedName("slot" + held + ".sav"));
+            }
+        }
+
+        [Fact]
         public void ManagingASlotDeletesOnlyWhenConfirmedAndCopiesOnlyToAnEmptySlot()
         {
             StartMenus();
