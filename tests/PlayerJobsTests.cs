@@ -687,6 +687,18 @@ namespace Tests
         }
 
         [Fact]
+        public void AHealthPickupAtThePlayersFeetHealsAndGoesAway()
+        {
+            var player = InWorld("overworld");
+            Run(1f);
+            player.HPCurrent = 3;
+            var pickup = GlobalShare.World.Pickups.Drop(PickupType.HealthSmall, player.PositionF, Vector2.Zero);
+            Run(2f);
+            Assert.True(player.HPCurrent > 3);
+            Assert.False(pickup.Active);
+        }
+
+        [Fact]
         public void TheFountainHealsAndCuresThenRechargesAfterAMinuteOfPlay()
         {
             var player = InWorld("overworld");
