@@ -156,15 +156,15 @@ namespace Chasm {
 
         #region FUNCTIONS
 
-        public void Grab(Enemy mrBananaGrabber) {
+        public void Grab(Enemy grabber) {
             // Faces the grabber so the grab animation lines up with it.
-            Facing = mrBananaGrabber.Position.X < Position.X ? Direction.Left : Direction.Right;
+            Facing = grabber.Position.X < Position.X ? Direction.Left : Direction.Right;
 
             //Go into grabbed state.
             ChangeState(MovementState.Grabbed);
         }
 
-        public void Ungrab(Enemy mrBananaGrabber) {
+        public void Ungrab(Enemy grabber) {
             //Set that we're in the air.
             IsOnGround = false;
 
@@ -172,14 +172,14 @@ namespace Chasm {
             knockbackAirborne = true;
 
             //Make the player face the direction we got yanked.
-            knockbackLeft = mrBananaGrabber.Position.X > Position.X;
+            knockbackLeft = grabber.Position.X > Position.X;
 
             //Force the player into knockback state.
             ChangeState(MovementState.KnockedBack);
         }
 
         /// <summary>
-        /// Called when the player is taking damage from Mr-Banana gut suck.
+        /// Called when the player is taking damage from a drain, such as poison.
         /// Bypasses defence.
         /// </summary>
         /// <returns>True if the damage was applied.</returns>

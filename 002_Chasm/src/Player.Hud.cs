@@ -83,9 +83,9 @@ namespace Chasm
 					{
 						// The pulse starts once the HP ratio is at or below
 						// Player.groundHitMinWait.
-						bool isBelowHalfHealth=((float)HPCurrent/(float)HPMax)<=Player.groundHitMinWait;
+						bool isLowHealth=((float)HPCurrent/(float)HPMax)<=Player.groundHitMinWait;
 
-						if(isBelowHalfHealth || statBarHealthFlashTime>0)
+						if(isLowHealth || statBarHealthFlashTime>0)
 						{
 							var color=hudColor;
 							float blue=1;
@@ -102,7 +102,7 @@ namespace Chasm
 							sb.Begin(SpriteSortMode.Deferred,BlendState.AlphaBlend,SamplerState.PointClamp,null,null,GlobalShare.ColorizeEffect);
 						}
 						hudHealth.Draw(sb,new Vector2(healthStartX+1,healthStartY+1),false,0,hudColor);
-						if(isBelowHalfHealth || statBarHealthFlashTime>0)
+						if(isLowHealth || statBarHealthFlashTime>0)
 						{
 							// Restarts without the effect so the text and icons drawn after it are
 							// not tinted.

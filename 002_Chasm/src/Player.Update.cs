@@ -333,10 +333,10 @@ namespace Chasm
                     IsInSludge = false;
 
                 // oil
-                var IsInOi = GlobalShare.World.RectOverlapsType(BoundingBox, TileType.Oil);
+                var overlapsOil = GlobalShare.World.RectOverlapsType(BoundingBox, TileType.Oil);
 
                 WasInOil = IsInOil;
-                if (IsInOi)
+                if (overlapsOil)
                 {
                     IsInOil = true;
 
@@ -356,21 +356,21 @@ namespace Chasm
                     IsInOil = false;
 
                 // lava
-                var IsInLav = GlobalShare.World.RectOverlapsType(BoundingBox, TileType.Lava);
+                var overlapsLava = GlobalShare.World.RectOverlapsType(BoundingBox, TileType.Lava);
 
-                if (IsInLav)
+                if (overlapsLava)
                 {
                     // Lava only counts when the overlap reaches the point HalfHeight below
                     // Position as well. Touching lava with just the top or side of the box does no
                     // harm.
                     if (GlobalShare.World.PointCheckSimple(Position.Add(0, HalfHeight), true, true, true, TileType.Lava))
-                        IsInLav = true;
+                        overlapsLava = true;
                     else
-                        IsInLav = false;
+                        overlapsLava = false;
                 }
 
                 WasInLava = IsInLava;
-                if (IsInLav)
+                if (overlapsLava)
                 {
                     IsInLava = true;
 
