@@ -223,8 +223,8 @@ namespace Chasm {
             knockbackLeft = Facing == Direction.Right;
 
             //Play low-health sound.
-            if ((float)originalHp / HPMax > groundHitMinWait && (float)HPCurrent / HPMax <= groundHitMinWait) {
-                SoundHelper.Play(SoundNames.LOWHEALTH, 0.7f, groundHitMinWait);
+            if ((float)originalHp / HPMax > 0.3f && (float)HPCurrent / HPMax <= 0.3f) {
+                SoundHelper.Play(SoundNames.LOWHEALTH, 0.7f, 0.3f);
             }
 
             GlobalShare.World.MessageDisplay.AddDamageMessage(-atk, new Vector2(Position.X, Position.Y - 28), DamageType.None, true);
@@ -241,7 +241,7 @@ namespace Chasm {
             else {
                 GlobalShare.Camera.CameraShake(0.1f, 40, 2);
 
-                SoundHelper.Play(SoundNames.HIT_VOICE, 0.35f, groundHitMinWait);
+                SoundHelper.Play(SoundNames.HIT_VOICE, 0.35f, 0.3f);
             }
 
             statBarHealthFlashTime = 0.18f;
@@ -310,8 +310,8 @@ namespace Chasm {
                 Stats.DamageTaken += (uint)(originalHp - HPCurrent);
 
                 //Play low-health sound.
-                if ((float)originalHp / HPMax > groundHitMinWait && (float)HPCurrent / HPMax <= groundHitMinWait) {
-                    SoundHelper.Play(SoundNames.LOWHEALTH, 0.65f, groundHitMinWait);
+                if ((float)originalHp / HPMax > 0.3f && (float)HPCurrent / HPMax <= 0.3f) {
+                    SoundHelper.Play(SoundNames.LOWHEALTH, 0.65f, 0.3f);
                 }
 
                 GlobalShare.World.MessageDisplay.AddDamageMessage(HPCurrent - originalHp, this.Position + new Vector2(10, -18), type, true);

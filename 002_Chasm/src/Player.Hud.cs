@@ -81,9 +81,9 @@ namespace Chasm
 					// Frame 9 is the empty bar, so nothing is drawn for it.
 					if(hudHealth.CurrentFrame<9)
 					{
-						// The pulse starts once the HP ratio is at or below
-						// Player.groundHitMinWait.
-						bool isLowHealth=((float)HPCurrent/(float)HPMax)<=Player.groundHitMinWait;
+						// The pulse starts once the HP ratio is at or below 0.3,
+						// that is at 30% of HPMax or less.
+						bool isLowHealth=((float)HPCurrent/(float)HPMax)<=0.3f;
 
 						if(isLowHealth || statBarHealthFlashTime>0)
 						{

@@ -298,7 +298,7 @@ namespace Chasm
 			}
 			else if (StatusEffects.Contains(StatusEffectType.Speed))
 			{
-				hs *= InvincibleMaxTime;
+				hs *= 1.3f;
 			}
 			else if (EQHead.ID == "head_foxmask")
 			{
@@ -575,7 +575,7 @@ namespace Chasm
 			
 			if (hitOccurred)
 			{
-				SoundHelper.Play(SoundNames.LEDGEGRAB, groundHitMinWait, Utility.RandomBetween(0.2f, 0.4f));
+				SoundHelper.Play(SoundNames.LEDGEGRAB, 0.3f, Utility.RandomBetween(0.2f, 0.4f));
 			}
 			
 			return hitOccurred;

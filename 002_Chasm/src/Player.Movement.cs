@@ -271,9 +271,9 @@ namespace Chasm
                     if(IsOnGround) {
                         return MovementState.Standing;
                     }
-                    // Downward speed is GameSettings.Gravity scaled by InvincibleMaxTime, applied
+                    // Downward speed is GameSettings.Gravity scaled by 1.3, applied
                     // as a constant each frame with no build-up.
-                    float fallGravity = GameSettings.Gravity * InvincibleMaxTime;
+                    float fallGravity = GameSettings.Gravity * 1.3f;
                     if(!diveKickStraight) {
                         int fallVelX = Facing == Direction.Left ? -1 : 1;
                         // A diagonal dive probes 6 px ahead, at the centre and 6 px lower. Hitting
@@ -512,11 +512,11 @@ namespace Chasm
                         }
                     }
                     
-                    // In thick ground a jump lasts only InteractDisplayMax seconds before it drops
+                    // In thick ground a jump lasts only 0.25 seconds before it drops
                     // back to Standing. Later in the frame the whole velocity is scaled down by
                     // the same value.
                     if(IsInSand || IsInSludge || IsInOil || IsInLava || IsInBlood) {
-                        if(jumpTime > InteractDisplayMax) {
+                        if(jumpTime > 0.25f) {
                             return MovementState.Standing;
                         }
                     }
@@ -573,7 +573,7 @@ namespace Chasm
                     Velocity.Y += JumpVelocityY;
                     
                     if(IsInSand || IsInSludge || IsInOil || IsInLava || IsInBlood) {
-                        Velocity *= InteractDisplayMax;
+                        Velocity *= 0.25f;
                     }
                     
                     break;
@@ -999,7 +999,7 @@ namespace Chasm
                                     }
                                     strokeVelocity = 4.4f;
                                     PlayAnimation(animation_swim_stroke, false);
-                                    SoundHelper.Play(SoundNames.SWIM_KICK, InteractDisplayMax, Utility.RandomBetween(-0.4f, -0.2f));
+                                    SoundHelper.Play(SoundNames.SWIM_KICK, 0.25f, Utility.RandomBetween(-0.4f, -0.2f));
                                 } else {
                                     attemptedVelocity.Y += 1.1f;
                                 }
@@ -1120,14 +1120,14 @@ namespace Chasm
                        (CurrentAnimation.CurrentFrame == 11 && CurrentAnimation.IsNewFrame)
                     ) {
                         if(GlobalShare.World.CurrentRoom.Template.Id == 15 || GlobalShare.World.CurrentRoom.Template.Id == 700166) {
-                            SoundHelper.Play(SoundNames.SNOWSTEP_01, 0.06f, Utility.RandomBetween(groundHitMinWait, 0.65f));
+                            SoundHelper.Play(SoundNames.SNOWSTEP_01, 0.06f, Utility.RandomBetween(0.3f, 0.65f));
                         }
                     } else if(
                         (CurrentAnimation.CurrentFrame == 7 && CurrentAnimation.IsNewFrame) ||
                         (CurrentAnimation.CurrentFrame == 15 && CurrentAnimation.IsNewFrame)
                     ) {
                         if(GlobalShare.World.CurrentRoom.Template.Id == 15 || GlobalShare.World.CurrentRoom.Template.Id == 700166) {
-                            SoundHelper.Play(SoundNames.SNOWSTEP_02, 0.06f, Utility.RandomBetween(groundHitMinWait, 0.65f));
+                            SoundHelper.Play(SoundNames.SNOWSTEP_02, 0.06f, Utility.RandomBetween(0.3f, 0.65f));
                         }
                     }
                     
@@ -1211,8 +1211,8 @@ namespace Chasm
                         }
                     }
 
-                    // Slide speed down the wall is set straight from InvincibleMaxTime each frame.
-                    Velocity.Y = InvincibleMaxTime;
+                    // Slide speed down the wall is set straight to 1.3 each frame.
+                    Velocity.Y = 1.3f;
                     
                     // Dust spawns every 3 px of downward travel on the wall side, jittered by up
                     // to 2 px. lastSlideFXpos stores a Y value here but an X value in the slide
@@ -1221,7 +1221,7 @@ namespace Chasm
                         lastSlideFXpos = (int)Position.Y;
                         int fx = (int)Position.X + (Facing == Direction.Left ? 5 : -3);
                         fx += Facing == Direction.Left ? Utility.RandomBetween(0, 2) : Utility.RandomBetween(-2, 0);
-                        GlobalShare.World.AnimatedEffectManager.Add(AnimatedEffectType.Wallslide, new Vector2(fx, Position.Y + idleLongWaitMax));
+                        GlobalShare.World.AnimatedEffectManager.Add(AnimatedEffectType.Wallslide, new Vector2(fx, Position.Y + 10f));
                     }
                     
                     break;
@@ -1257,7 +1257,7 @@ namespace Chasm
                         return MovementState.Falling;
                     }
                   
-                    if(JumpDecrementY > groundHitMinWait) {
+                    if(JumpDecrementY > 0.3f) {
                         JumpDecrementY -= 0.01f;
                     }
                     

@@ -73,7 +73,7 @@ namespace Chasm
 					
 					if (this.IsOnGround)
 					{
-						SoundHelper.Play(SoundNames.JUMP, groundHitMinWait, welsalor.common.Utility.RandomBetween(0.3f, 0.5f));
+						SoundHelper.Play(SoundNames.JUMP, 0.3f, welsalor.common.Utility.RandomBetween(0.3f, 0.5f));
 						
 						// No jump dust is spawned while sunk in sand, sludge, oil, lava or blood.
 						if (!this.IsInSand
@@ -277,12 +277,12 @@ namespace Chasm
 						this.CanDoubleJump = false;
 						this.JumpVelocityY = -3.75f;
 						this.JumpDecrementY = 0.27f;
-						SoundHelper.Play(SoundNames.JUMP, groundHitMinWait, welsalor.common.Utility.RandomBetween(0.6f,0.8f));
+						SoundHelper.Play(SoundNames.JUMP, 0.3f, welsalor.common.Utility.RandomBetween(0.6f,0.8f));
 					}
 					else if (this.Movement == MovementState.Jumping)
 					{
 						this.PlayAnimation(this.horzJump ? this.animation_jump_horz : this.animation_jump, false);
-						SoundHelper.Play(SoundNames.JUMP, groundHitMinWait, welsalor.common.Utility.RandomBetween(groundHitMinWait, 0.5f));
+						SoundHelper.Play(SoundNames.JUMP, 0.3f, welsalor.common.Utility.RandomBetween(0.3f, 0.5f));
 						
 						if (this.IsOnGround)
 						{
@@ -419,7 +419,7 @@ namespace Chasm
 						GlobalShare.World.ParticleManager.AddSplashEffect(new Vector2(this.Position.X, (int)this.Position.Y / 16 * 16), welsalor.common.Utility.RandomBetween(5,10));
 					}
 					
-					SoundHelper.Play(SoundNames.SWIM_DIVE, groundHitMinWait, groundHitMinWait);
+					SoundHelper.Play(SoundNames.SWIM_DIVE, 0.3f, 0.3f);
 
 					this.Velocity = this.LastVelocity;
 					// Entry speed is cut to 30%, so a fast fall into water slows sharply.
@@ -559,7 +559,7 @@ namespace Chasm
 					{
 						GlobalShare.World.AnimatedEffectManager.Add(AnimatedEffectType.WatersplashOut, new Vector2(this.Position.X, (int)this.Position.Y / 16 * 16));
 						GlobalShare.World.ParticleManager.AddSplashEffect(new Vector2(this.Position.X, (int)this.Position.Y / 16 * 16),welsalor.common.Utility.RandomBetween(2,4));	
-						SoundHelper.Play(SoundNames.SWIM_DIVE, groundHitMinWait, 0.6f);
+						SoundHelper.Play(SoundNames.SWIM_DIVE, 0.3f, 0.6f);
 						
 					}
 					break;
