@@ -215,8 +215,8 @@ namespace Chasm.Gameplay
                     break;
 
                 case EnemyState.Attack:
-                    // Pitch is random between -0.1 and knockbackTime, which is 0.2.
-                    SoundHelper.PlayPositional(SoundNames.DIRERAT_SQUEAK, Position, 0.6f, Utility.RandomBetween(-0.1f, knockbackTime), 400);
+                    // Pitch is random between -0.1 and 0.2.
+                    SoundHelper.PlayPositional(SoundNames.DIRERAT_SQUEAK, Position, 0.6f, Utility.RandomBetween(-0.1f, 0.2f), 400);
                     PlayAnimation(NewIdleAnimation);
                     IgnoreGravity = true;
                     doneHop = false;
