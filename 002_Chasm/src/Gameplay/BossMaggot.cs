@@ -192,8 +192,8 @@ namespace Chasm.Gameplay
             ResetBody();
             updatePosition = true;
             CurrentSpeed = 4;
-            // Turnspeed is set to maxFlameTime (0.3), overriding the 0.08 field default.
-            Turnspeed = maxFlameTime;
+            // Turnspeed is set to 0.3, overriding the 0.08 field default.
+            Turnspeed = 0.3f;
             PlayAnimation(Head);
             moving = false;
             // Contact damage is captured from hitbox type 0 at initialize time.
