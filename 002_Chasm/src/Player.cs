@@ -403,8 +403,8 @@ namespace Chasm
                         // centre. The tile lookup divides by 16, so x = 100 falls in tile column
                         // 6.
                         var test = new Vector2(Position.X - HalfWidth - 3, Position.Y - 5);
-                        var v = GlobalShare.World.GetTileShape(new Point((int)(test.X / 16), (int)(test.Y / 16)));
-                        TileType theType = GlobalShare.World.GetTileType(new Point((int)(test.X / 16), (int)(test.Y / 16)));
+                        var v = GlobalShare.World.GetTileShape(new Point((int)(test.X / Globals.TileSize), (int)(test.Y / Globals.TileSize)));
+                        TileType theType = GlobalShare.World.GetTileType(new Point((int)(test.X / Globals.TileSize), (int)(test.Y / Globals.TileSize)));
                         // A 45-degree ceiling tile of Normal type also counts as a wall, because
                         // the point probe alone may miss its slanted shape.
                         var isWallTile = (v == TileShape.Ceiling45Left || v == TileShape.Ceiling45Right) && theType == TileType.Normal;
@@ -425,8 +425,8 @@ namespace Chasm
                         // Mirror of the left-side probe: 3 pixels past the right edge, 5 pixels
                         // above centre.
                         var test = new Vector2(Position.X + HalfWidth + 3, Position.Y - 5);
-                        var v = GlobalShare.World.GetTileShape(new Point((int)(test.X / 16), (int)(test.Y / 16)));
-                        TileType theType = GlobalShare.World.GetTileType(new Point((int)(test.X / 16), (int)(test.Y / 16)));
+                        var v = GlobalShare.World.GetTileShape(new Point((int)(test.X / Globals.TileSize), (int)(test.Y / Globals.TileSize)));
+                        TileType theType = GlobalShare.World.GetTileType(new Point((int)(test.X / Globals.TileSize), (int)(test.Y / Globals.TileSize)));
                         var isWallTile = (v == TileShape.Ceiling45Left || v == TileShape.Ceiling45Right) && theType == TileType.Normal;
                         var collide = GlobalShare.World.PointCheckSimpleResult(test, true, true, false, TileType.Normal);
                         if (isWallTile || (collide.Hit && !(collide.IsProp && collide.Prop is Chasm.Gameplay.Props.PushableProp)))
@@ -454,9 +454,9 @@ namespace Chasm
                 }
                 else if (Movement == MovementState.Sliding)
                 {
-                    // While sliding the box is shifted 5 pixels in the facing direction (facing 0
-                    // goes left), so the hurt area leads the slide.
-                    return new Microsoft.Xna.Framework.Rectangle((int)Position.X + Bounds.X + ((int)Facing == 0 ? -5 : 5),
+                    // While sliding the box is shifted 5 pixels against Facing (facing Right
+                    // goes left), the way the slide moves, so the hurt area leads the slide.
+                    return new Microsoft.Xna.Framework.Rectangle((int)Position.X + Bounds.X + (Facing == Direction.Right ? -5 : 5),
                        (int)Position.Y + Bounds.Y - 1, Bounds.Width, Bounds.Height + 1);
                 }
                 else if (Movement == MovementState.Jumping)
