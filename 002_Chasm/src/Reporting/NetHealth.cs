@@ -168,11 +168,11 @@ namespace Chasm.Reporting
 
             /* fill up the results */
 
-            Type ccc = state.PlayerSaveData.Stats.GetType();
+            Type statsType = state.PlayerSaveData.Stats.GetType();
 
             // Every public instance field of the stats object becomes a "player_stat_" column. A
             // field of a type AddValue does not accept throws here.
-            foreach (FieldInfo fieldInfo in ccc.GetFields())
+            foreach (FieldInfo fieldInfo in statsType.GetFields())
             {
                 if (!fieldInfo.IsStatic)
                 {
@@ -180,18 +180,18 @@ namespace Chasm.Reporting
                 }
             }
 
-            Type zzz = GlobalShare.LocalPlayer.GetType();
+            Type playerType = GlobalShare.LocalPlayer.GetType();
 
             // Iterates the stats fields again, not the player's, and reads a same-named property
             // from the local player if one exists. Read failures and unsupported types are
             // swallowed per field.
-            foreach (FieldInfo fieldInfo in ccc.GetFields())
+            foreach (FieldInfo fieldInfo in statsType.GetFields())
             {
                 if (!fieldInfo.IsStatic)
                 {
                     try
                     {
-                        var pp = zzz.GetProperty(fieldInfo.Name);
+                        var pp = playerType.GetProperty(fieldInfo.Name);
 
                         if (pp != null)
                         {
@@ -514,10 +514,10 @@ namespace Chasm.Reporting
                                   (int) response.StatusCode, response.StatusDescription);
                 if (response.ContentLength > 0)
                 {
-                    var xcvb = new StreamReader(response.GetResponseStream()).ReadToEnd();
+                    var responseText = new StreamReader(response.GetResponseStream()).ReadToEnd();
                     // The response body is parsed as a count; non-numeric text leaves it at 0.
-                    int.TryParse(xcvb, out bugCount);
-                    Console.WriteLine(xcvb);
+                    int.TryParse(responseText, out bugCount);
+                    Console.WriteLine(responseText);
                 }
                 response.Close();
 
