@@ -597,8 +597,8 @@ namespace Chasm.Menus
             
             if (numPossibles > 1)
             {
-                int widhhhh = (int)GlobalShare.Font_Large_Bold.MeasureString(title).X;
-                int offy = widhhhh / 2 + 18;
+                int titleWidth = (int)GlobalShare.Font_Large_Bold.MeasureString(title).X;
+                int offy = titleWidth / 2 + 18;
                 int Yheight = 20;
 
                 #region LeftArrow
