@@ -1257,8 +1257,8 @@ namespace Chasm.Menus
                                     // Ease from the Y captured at selection change to the new
                                     // row's Y over 0.18 seconds. _arrowElapsedMove is reset in
                                     // SelectionChanged and advanced in Update.
-                                    var yyyy = Quadratic.EaseInOut(_arrowElapsedMove, _arrowYStart, vec.Y - _arrowYStart, animationTime);
-                                    _selectionPosition = new Vector2(vec.X, yyyy);
+                                    var easedY = Quadratic.EaseInOut(_arrowElapsedMove, _arrowYStart, vec.Y - _arrowYStart, animationTime);
+                                    _selectionPosition = new Vector2(vec.X, easedY);
                                 }
                             }
                             else
