@@ -170,12 +170,12 @@ namespace Chasm
                     // 40px in 2 secs
 
                     // Create lerp
-                    var lefl = waitTime / 2f;
-                    var ogDoor = revealDoorOffset;
-                    revealDoorOffset = (int)(40f * lefl);
+                    var progress = waitTime / 2f;
+                    var previousOffset = revealDoorOffset;
+                    revealDoorOffset = (int)(40f * progress);
 
                     // dust effect
-                    if (ogDoor != revealDoorOffset)
+                    if (previousOffset != revealDoorOffset)
                     {
                         GlobalShare.World.AnimatedEffectManager.Add(AnimatedEffectType.Wallslide, new Vector2(Position.X + Utility.RandomBetween(-4, 17), Position.Y + 40));
                     }
