@@ -606,14 +606,14 @@ public class Weapon : Item
             CheckAnimationPlayerHit( PlayerCooldownAnimation, groundpos );
 
             bool useleft = GlobalShare.LocalPlayer.Input.IsUsingLeftHand;
-            var llai = GlobalShare.LocalPlayer.LastInput.IsUsingLeftHand;
+            var wasUsingLeft = GlobalShare.LocalPlayer.LastInput.IsUsingLeftHand;
 
             // During cooldown, a left-hand press on this frame (not held from the last frame)
             // restarts the attack. This is allowed only once the cooldown has reached
             // ShortcircuitAttack frames.
             if ( CanShortcircuitAttack )
             {
-                if ( !llai && useleft ) // if now using left hand
+                if ( !wasUsingLeft && useleft ) // if now using left hand
                 {
                     Exit();
                     PerformAction( true );
