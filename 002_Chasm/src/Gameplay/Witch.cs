@@ -415,10 +415,10 @@ namespace Chasm.Gameplay
                 TargetPosition = Utility.RandomPointAroundPoint(GlobalShare.LocalPlayer.LastGroundPosition, 45, 80, MathHelper.Pi + halfarc, MathHelper.Pi*2 - halfarc);
                 if (!GlobalShare.World.PointCheckSimple(TargetPosition))
                 {
-                    Vector2 refo = attackLoopAnimation.GetReference(TargetPosition, "Beam", Facing == Direction.Right);
+                    Vector2 beamOrigin = attackLoopAnimation.GetReference(TargetPosition, "Beam", Facing == Direction.Right);
                     // A candidate also needs a clear beam origin and must be more than 64 units
                     // from the player.
-                    if (!GlobalShare.World.PointCheckSimple(refo) && Vector2.Distance(GlobalShare.LocalPlayer.Position, TargetPosition) > 64)
+                    if (!GlobalShare.World.PointCheckSimple(beamOrigin) && Vector2.Distance(GlobalShare.LocalPlayer.Position, TargetPosition) > 64)
                         break;
                 }
             }
