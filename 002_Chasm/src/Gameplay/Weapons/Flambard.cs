@@ -80,14 +80,14 @@ namespace Chasm.Gameplay.Weapons
         /// </summary>
         public class FlambardFlameEffect : LongRunningEvent
         {
-            struct MyStruct
+            struct Fireball
             {
                 public float offsetY;
             }
             private bool _isLeft;
             private Weapon _parentWeapon;
             private Vector2 _startPosition;
-            private List<MyStruct> fireballs = new List<MyStruct>();
+            private List<Fireball> fireballs = new List<Fireball>();
             private readonly int offsetMax = 128;
             private Animation2D _currentAnimation;
             private float xOffset;
@@ -111,7 +111,7 @@ namespace Chasm.Gameplay.Weapons
                     fireballs.Clear();
                     for (int i = 0; i < 7; i++)
                     {
-                        fireballs.Add(new MyStruct {});
+                        fireballs.Add(new Fireball {});
                     }
                 }
             }
@@ -151,7 +151,7 @@ namespace Chasm.Gameplay.Weapons
                     }
                     _parentWeapon.CheckAnimationPlayerHit(_currentAnimation,_startPosition.Add(xOffset, m.offsetY));
 
-                    // MyStruct is a value type, so the modified copy must be written back to the
+                    // Fireball is a value type, so the modified copy must be written back to the
                     // list.
                     fireballs[i] = m;
                 }
