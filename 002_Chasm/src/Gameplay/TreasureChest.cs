@@ -333,13 +333,13 @@ namespace Chasm.Gameplay
 		{
 			// A hidden chest is drawn, additively, only while the player has Sight. Otherwise it
 			// is not drawn at all.
-			bool adddititve = IsMagicallyHidden;
+			bool hidden = IsMagicallyHidden;
 			if(IsMagicallyHidden)
 			{
-				adddititve = !GlobalShare.LocalPlayer.StatusEffects.Contains(StatusEffectType.Sight);
+				hidden = !GlobalShare.LocalPlayer.StatusEffects.Contains(StatusEffectType.Sight);
 			}
 
-			if(!adddititve)
+			if(!hidden)
 			{
 				if(IsMagicallyHidden)
 					spriteBatch.StartAdditive(null);
