@@ -29,7 +29,7 @@ public class DemoScreen : MenuScreen
 
     private float _elapsedTime;
 
-    private bool _exitro;
+    private bool _exiting;
     private float _preorderTran;
 
     private string _roomsExplored;
@@ -85,7 +85,7 @@ public class DemoScreen : MenuScreen
     public void Update(float elapsedTime, bool focused)
     {
         // Do the fadeout
-        if (_exitro)
+        if (_exiting)
         {
             // Stays false once the text fade has reached zero, which triggers the quit on that
             // frame.
@@ -175,10 +175,10 @@ public class DemoScreen : MenuScreen
                         // Text stays up 5 seconds after a demo win and 2 after a death.
                         int time = _wonDemo ? 5 : 2;
 
-                        if (_elapsedTime > time && !_exitro)
+                        if (_elapsedTime > time && !_exiting)
                         {
                             GlobalShare.MusicPlayer.FadeOut(1.5f);
-                            _exitro = true;
+                            _exiting = true;
                             // Returning skips the time increment; the fade-out branch takes over
                             // next frame.
                             return;
