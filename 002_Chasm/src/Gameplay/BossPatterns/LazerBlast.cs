@@ -273,7 +273,7 @@ namespace Chasm.Gameplay.BossPatterns
                             // Starts the recoil: the boss is pushed 13 units right of where it
                             // stood when firing, then drifts back.
                             backfire = true;
-                            _currentp = Position;
+                            _firingPosition = Position;
                             GlobalShare.World.ParticleManager.AddPinkParticles(Position, 5);
 
                             GlobalShare.World.ParticleManager.AddEffect(mouthPosition.ToPoint(),
@@ -290,7 +290,7 @@ namespace Chasm.Gameplay.BossPatterns
                     {
                         if (backfire)
                         {
-                            Vector2 target = _currentp + new Vector2(13, 0);
+                            Vector2 target = _firingPosition + new Vector2(13, 0);
                             this.Position = Utility.HeadToPosition(Position, target, 3);
                             // Exact equality works because HeadToPosition is expected to land on
                             // the target. If it never lands exactly, backfire never clears.
@@ -301,10 +301,10 @@ namespace Chasm.Gameplay.BossPatterns
                         }
                         else
                         {
-                            if (this.Position != _currentp)
+                            if (this.Position != _firingPosition)
                             {
                                 // A slow 0.1 step back to the firing spot after the recoil.
-                                this.Position = Utility.HeadToPosition(Position, _currentp, 0.1f);
+                                this.Position = Utility.HeadToPosition(Position, _firingPosition, 0.1f);
                             }
                         }
 
@@ -488,7 +488,7 @@ namespace Chasm.Gameplay.BossPatterns
         bool backfire;
         public bool showBlast;
         float size;
-        Vector2 _currentp;
+        Vector2 _firingPosition;
         /// <summary>
         /// Called each time the pattern starts. It resets every phase flag and the positions,
         /// because the instance is reused. The boss starts 200 units right of the room and glides
