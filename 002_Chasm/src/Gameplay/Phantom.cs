@@ -139,23 +139,23 @@ namespace Chasm.Gameplay
             base.ExitState();
         }
         private Vector2 moveForce;
-        private Projectile p;
+        private Projectile projectile;
 
         public void Fire()
         {
             float angle = Utility.AngleBetweenVectors(ProjectilePos, GlobalShare.LocalPlayer.Position);
             // Target point is 100 units along the aim line from the muzzle toward the player.
             var first = ProjectilePos + Utility.RadiansToVector2(angle) * 100f;
-            p = GlobalShare.World.ProjectileManager.GetProjectile(ProjectileCategory.Enemy,
+            projectile = GlobalShare.World.ProjectileManager.GetProjectile(ProjectileCategory.Enemy,
             Database.GetAnimationPooled("phantom_projectile", false),
             first, ProjectilePos, SpawnData.ProjectileDamage1, 65, 0f, false, null, 0f, true);
             // -1 tags this shot as the phantom's own aimed blast; DrawLightSource only lights a
             // live projectile carrying this id.
-            p.Id = -1;
-            p.DmgType = DamageType.Hit;
-            p.DisposeAnimation = true;
-            p.MaxBounceCount = 0;
-            p.KillOnCollision = true;
+            projectile.Id = -1;
+            projectile.DmgType = DamageType.Hit;
+            projectile.DisposeAnimation = true;
+            projectile.MaxBounceCount = 0;
+            projectile.KillOnCollision = true;
             SoundHelper.PlayPositional(SoundNames.PHANTOM_BLAST, Position, 0.9f, 0.1f, 400);
         }
         protected override EnemyState UpdateState(float elapsed)
@@ -256,9 +256,9 @@ namespace Chasm.Gameplay
             {
                 lightSourceAnimation.Draw(spriteBatch, ProjectilePos, false, 0, Color.White, .4f);
             }
-            else if (p != null && p.IsAlive && p.Id == -1)
+            else if (projectile != null && projectile.IsAlive && projectile.Id == -1)
             {
-                lightSourceAnimation.Draw(spriteBatch, Vector2.Round(p.Position), false, 0, Color.White, .6f);
+                lightSourceAnimation.Draw(spriteBatch, Vector2.Round(projectile.Position), false, 0, Color.White, .6f);
             }
         }
         public override void DrawDebug(SpriteBatch spriteBatch)
