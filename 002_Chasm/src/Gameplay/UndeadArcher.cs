@@ -75,10 +75,10 @@ namespace Chasm.Gameplay
                 Rectangle r = Rectangle.Empty;
                 // While rising, the hit area is the part of the idle frame already out of the
                 // ground: frame width by the current grow height, anchored at the ground.
-                Rectangle stuff = new Rectangle((int)(GroundPosition.X - IdleAnimation.Info.Origin.X), (int)(GroundPosition.Y - _currentGrowHeight), _idleSrcRect.Width, (int)_currentGrowHeight);
+                Rectangle hitArea = new Rectangle((int)(GroundPosition.X - IdleAnimation.Info.Origin.X), (int)(GroundPosition.Y - _currentGrowHeight), _idleSrcRect.Width, (int)_currentGrowHeight);
                 // HitInfo must have entries; the stat used is the type of the first hitbox on the
                 // idle animation's first frame.
-                if (Utility.RectangleIntersect(GlobalShare.LocalPlayer.HitBox, stuff, out r) && HitInfo.Count > 0)
+                if (Utility.RectangleIntersect(GlobalShare.LocalPlayer.HitBox, hitArea, out r) && HitInfo.Count > 0)
                 {
                     HitboxStats hitInfo = HitInfo[IdleAnimation.Info.Hitboxes[0][0].Type];
                     HitPlayer(hitInfo, r.Center);
