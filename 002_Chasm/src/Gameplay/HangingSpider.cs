@@ -79,12 +79,12 @@ namespace Chasm.Gameplay
             spawnPosition = PositionF;
 
             // find ceiling Y
-            int xThing = (int)Position.X / 16;
-            int yThing = (int)Position.Y / 16;
-            int ceilY = yThing;
-            for (int i = yThing; i > -1; i--)
+            int tileX = (int)Position.X / 16;
+            int tileY = (int)Position.Y / 16;
+            int ceilY = tileY;
+            for (int i = tileY; i > -1; i--)
             {
-                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[xThing, i].CollisionShape != TileShape.None)
+                if (GlobalShare.World.CurrentRoom.Template.CollisionTileMap[tileX, i].CollisionShape != TileShape.None)
                     break;
                 ceilY = i;
             }
