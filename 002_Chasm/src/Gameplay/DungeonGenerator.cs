@@ -1610,13 +1610,13 @@ namespace Chasm.Gameplay
             {
                 if (TemplateCount.ContainsKey(y))
                 {
-                    int uxx = TemplateCount[x];
-                    int uxy = TemplateCount[y];
-                    if (uxx > uxy)
+                    int countX = TemplateCount[x];
+                    int countY = TemplateCount[y];
+                    if (countX > countY)
                     {
                         return 1;
                     }
-                    else if (uxx < uxy)
+                    else if (countX < countY)
                     {
                         return -1;
                     }
