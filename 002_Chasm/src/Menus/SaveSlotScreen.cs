@@ -810,47 +810,47 @@ namespace Chasm.Menus
                     }
                     else
                     {
-                        var rytpos = rectY + 50;
+                        var rowY = rectY + 50;
                         var startLeftX = rectX + 18;
                         var startRightX = startLeftX + 145;
                         var grayColor = ColorPalette.UILightBlueText*totalOpacity;
 
                         spriteBatch.DrawString(GlobalShare.Font_Regular, Database.GetString("pausemenu_time"),
-                                               new Vector2(startLeftX, rytpos), grayColor, ColorPalette.TextShadowColor);
+                                               new Vector2(startLeftX, rowY), grayColor, ColorPalette.TextShadowColor);
                         DrawStringHelper.DrawRightAligned(spriteBatch, GlobalShare.Font_Regular,
                                                           Utility.ConvertSecondstoDisplay(
                                                               (float) SelectedWorldState.PlayerSaveData.TimePlayed.
-                                                                         TotalSeconds), new Vector2(startRightX, rytpos),
+                                                                         TotalSeconds), new Vector2(startRightX, rowY),
                                                           texColor, ColorPalette.TextShadowColor);
 
-                        rytpos += 12;
+                        rowY += 12;
 
                         spriteBatch.DrawString(GlobalShare.Font_Regular, Database.GetString("saveload_explored"),
-                                               new Vector2(startLeftX, rytpos), grayColor, ColorPalette.TextShadowColor);
+                                               new Vector2(startLeftX, rowY), grayColor, ColorPalette.TextShadowColor);
                         DrawStringHelper.DrawRightAligned(spriteBatch, GlobalShare.Font_Regular,
                                                           SelectedWorldState.PlayerSaveData.Explored,
-                                                          new Vector2(startRightX, rytpos), texColor,
+                                                          new Vector2(startRightX, rowY), texColor,
                                                           ColorPalette.TextShadowColor);
-                        rytpos += 12;
+                        rowY += 12;
 
                         spriteBatch.DrawString(GlobalShare.Font_Regular, Database.GetString("pausemenu_kills"),
-                                               new Vector2(startLeftX, rytpos), grayColor, ColorPalette.TextShadowColor);
+                                               new Vector2(startLeftX, rowY), grayColor, ColorPalette.TextShadowColor);
                         DrawStringHelper.DrawRightAligned(spriteBatch, GlobalShare.Font_Regular,
                                                           ((int) SelectedWorldState.PlayerSaveData.Stats.Kills).ToStringBuilder
-                            (), new Vector2(startRightX, rytpos), texColor, ColorPalette.TextShadowColor);
-                        rytpos += 12;
+                            (), new Vector2(startRightX, rowY), texColor, ColorPalette.TextShadowColor);
+                        rowY += 12;
 
 
                         spriteBatch.DrawString(GlobalShare.Font_Regular, Database.GetString("label_seed"),
-                                               new Vector2(startLeftX, rytpos), grayColor, ColorPalette.TextShadowColor);
+                                               new Vector2(startLeftX, rowY), grayColor, ColorPalette.TextShadowColor);
                         DrawStringHelper.DrawRightAligned(spriteBatch, GlobalShare.Font_Regular, _selectedHex,
-                                                          new Vector2(startRightX, rytpos), texColor,
+                                                          new Vector2(startRightX, rowY), texColor,
                                                           ColorPalette.TextShadowColor);
-                        rytpos += 12;
+                        rowY += 12;
 
 
                         spriteBatch.DrawString(GlobalShare.Font_Regular, Database.GetString("newgame_difficulty"),
-                                               new Vector2(startLeftX, rytpos), grayColor, ColorPalette.TextShadowColor);
+                                               new Vector2(startLeftX, rowY), grayColor, ColorPalette.TextShadowColor);
                         int offset = 0;
                         if (SelectedWorldState.IsMortal)
                         {
@@ -865,7 +865,7 @@ namespace Chasm.Menus
                         }
                         DrawStringHelper.DrawRightAligned(spriteBatch, GlobalShare.Font_Regular,
                                                           SelectedWorldState.DifficultyString,
-                                                          new Vector2(startRightX - offset, rytpos), texColor,
+                                                          new Vector2(startRightX - offset, rowY), texColor,
                                                           ColorPalette.TextShadowColor);
 
 
@@ -911,7 +911,7 @@ namespace Chasm.Menus
                         if (SelectedWorldState.IsMortal && SelectedWorldState.Died)
                         {
                             spriteBatch.DrawString(GlobalShare.Font_Large_Bold, "D E A D",
-                                new Vector2(startLeftX + 20, rytpos - 40), Color.Red, -0.5f, Vector2.Zero, 3, SpriteEffects.None, 1f);
+                                new Vector2(startLeftX + 20, rowY - 40), Color.Red, -0.5f, Vector2.Zero, 3, SpriteEffects.None, 1f);
                         }
                         
                     }
