@@ -25,9 +25,9 @@ namespace welsalor.common
         #region varriables
         public static float Radians11 = 0.1919862177193763f;
         public static float Radians22 = 0.38397244f;
-        public static float Radians45 = 0.7853982f;
+        public static float Radians45 = MathHelper.PiOver4;
         public static float Radians60 = MathHelper.ToRadians(60f);
-        public static float Radians90 = 1.5707964f;
+        public static float Radians90 = MathHelper.PiOver2;
         public static float Radians120 = MathHelper.ToRadians(120f);
         public static float Radians135 = MathHelper.ToRadians(135f);
         public static float Radians160 = MathHelper.ToRadians(160f);

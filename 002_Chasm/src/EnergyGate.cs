@@ -87,7 +87,7 @@ namespace Chasm
 		{
 			// The emitter is drawn twice: once rotated by pi at the top, and once at the bottom
 			// edge.
-			this.Animation.Draw(sb, this.Position + new Vector2(16f, 1f), this.FlipTexture, 3.14159274f, Color.White);
+			this.Animation.Draw(sb, this.Position + new Vector2(16f, 1f), this.FlipTexture, MathHelper.Pi, Color.White);
 			this.Animation.Draw(sb, new Vector2(this.Position.X, this.Position.Y + (float)this.BoundingBox.Height - 1f), this.FlipTexture, 0f, Color.White);
 			// Beam segments keep drawing after the gate is disabled until the off animation ends,
 			// so the beam fades out instead of vanishing.

@@ -193,13 +193,13 @@ namespace Chasm.Gameplay
             axRotation += Facing == Direction.Left ? axSpinSpeed : -axSpinSpeed;
             if (Facing == Direction.Right)
             {
-                if (axRotation <= -6.2831855f)
+                if (axRotation <= -MathHelper.TwoPi)
                 {
                     axRotation = 0;
                     SoundHelper.PlayPositional(SoundNames.CHAIN_SWING, Position, Utility.RandomBetween(0.3f, 0.4f), Utility.RandomBetween(0, 0.1f));
                 }
             }
-            else if (axRotation >= 6.2831855f)
+            else if (axRotation >= MathHelper.TwoPi)
             {
                 axRotation = 0;
                 SoundHelper.PlayPositional(SoundNames.CHAIN_SWING, Position, Utility.RandomBetween(0.3f, 0.4f), Utility.RandomBetween(0, 0.1f));
@@ -346,14 +346,14 @@ namespace Chasm.Gameplay
                                     vec.X = -vec.X;
                                 }
                                 axPosition += vec;
-                                axRotation = Utility.TurnToFace(Facing == Direction.Left ? 3.1415927f : 0f, axRotation, 0.1f);
+                                axRotation = Utility.TurnToFace(Facing == Direction.Left ? MathHelper.Pi : 0f, axRotation, 0.1f);
                                 if (Vector2.Distance(axPosition, Position) >= 128f)
                                 {
                                     // State time is reset so the fall and return phases can time
                                     // themselves from this point.
                                     ElapsedStateTime = 0f;
                                     axFallspeed = 0f;
-                                    axRotation = (Facing == Direction.Left ? 3.1415927f : 0f);
+                                    axRotation = (Facing == Direction.Left ? MathHelper.Pi : 0f);
                                     axState = AxState.Fall;
                                 }
                                 break;

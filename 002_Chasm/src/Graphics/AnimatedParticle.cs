@@ -312,9 +312,9 @@ namespace Chasm.Graphics
 					}
 					// The angle is kept within -pi..pi; it only wraps on positive overflow, so a
 					// negative RotationSpeed is not wrapped.
-					if (this.Rotation > 3.14159274f)
+					if (this.Rotation > MathHelper.Pi)
 					{
-						this.Rotation = -3.14159274f;
+						this.Rotation = -MathHelper.Pi;
 					}
 					this.Distance += this.DistanceSpeed;
 					return true;
