@@ -180,9 +180,9 @@ namespace Chasm
                     // Fixed step per frame, not scaled by elapsed time: from 1.0 to 0.75 takes
                     // about 15 frames.
                     darkness -= 0.017f;
-                    if (darkness <= 0.75f)
+                    if (darkness <= openedDarkness)
                     {
-                        darkness = 0.75f;
+                        darkness = openedDarkness;
                         state = MagmaGateState.PreRollWait;
                         elapsedState = 0f;
                         break;
@@ -205,9 +205,9 @@ namespace Chasm
                     // depends on frame rate.
                     doorPosition = new Vector2(doorPosition.X - 0.25f, doorPosition.Y);
                     Rotation -= 0.008f;
-                    if (doorPosition.X < 146f)
+                    if (doorPosition.X < openedXPos)
                     {
-                        doorPosition = new Vector2(146f, doorPosition.Y);
+                        doorPosition = new Vector2(openedXPos, doorPosition.Y);
                         state = MagmaGateState.Opened;
                         isOpened = true;
                         GlobalShare.Camera.StopCameraShake();

@@ -347,7 +347,7 @@ namespace Chasm.Gameplay
                                 }
                                 axPosition += vec;
                                 axRotation = Utility.TurnToFace(Facing == Direction.Left ? MathHelper.Pi : 0f, axRotation, 0.1f);
-                                if (Vector2.Distance(axPosition, Position) >= 128f)
+                                if (Vector2.Distance(axPosition, Position) >= ChainLengthExtended)
                                 {
                                     // State time is reset so the fall and return phases can time
                                     // themselves from this point.
