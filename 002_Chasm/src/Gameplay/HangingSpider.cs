@@ -91,7 +91,7 @@ namespace Chasm.Gameplay
             ceilingTileY = ceilY;
             // Puts the spider at the centre of that tile. Example: tile row 3 gives 3 * 16 + 8 =
             // 56.
-            ceilingY = (ceilY * 16) + 8;
+            ceilingY = (ceilY * Globals.TileSize) + 8;
             PositionF = new Vector2(Position.X, ceilingY);
             webCooldown = 0f;
         }
@@ -105,7 +105,7 @@ namespace Chasm.Gameplay
         private void FindFloor()
         {
             int maxFloor = 0;
-            int x = (int)Position.X / 16;
+            int x = (int)Position.X / Globals.TileSize;
             // The scan stops before the last row, because GetUpperBound(1) is used as an exclusive
             // limit.
             for (int y = ceilingTileY + 1; y < GlobalShare.World.CurrentRoom.Template.CollisionTileMap.GetUpperBound(1); y++)
@@ -116,7 +116,7 @@ namespace Chasm.Gameplay
             }
             // floorY is the top edge of the first tile below the run of empty tiles. Example: if
             // the last empty row is 9, floorY is 160.
-            floorY = (maxFloor + 1) * 16;
+            floorY = (maxFloor + 1) * Globals.TileSize;
         }
 
         public override void Pause(bool paused)
@@ -305,7 +305,7 @@ namespace Chasm.Gameplay
             {
                 // The thread runs from the top edge of the ceiling tile down to the top of the
                 // body.
-                int ryGo = ceilingTileY * 16;
+                int ryGo = ceilingTileY * Globals.TileSize;
                 spriteBatch.Draw(GlobalShare.WhitePixel, new Rectangle((int)Position.X, ryGo, 1, 1 + (int)Position.Y - HalfHeight - ryGo), new Color(172, 172, 185) * 0.6f * Opacity);
             }
 

@@ -1451,8 +1451,8 @@ namespace Chasm.Gameplay
 			int max = 0, bool ignoreOneWay = true, bool ignoreSlopes = true,
 			bool requiresSpace = false)
 		{
-			var x = (int)(start.X / 16);
-			var y = (int)(start.Y / 16);
+			var x = (int)(start.X / TileSize);
+			var y = (int)(start.Y / TileSize);
 
 			var offset = 0;
 			var result = FindCollision (instance, new Point (x, y), direction, max, ignoreOneWay, ignoreSlopes, requiresSpace, out offset);
@@ -1596,8 +1596,8 @@ namespace Chasm.Gameplay
 
 		public Vector2? FindSpawn (RoomInstance instance, Vector2 start, Direction direction, int max = 0, bool ignoreProps = false)
 		{
-			var x = (int)(start.X / 16);
-			var y = (int)(start.Y / 16);
+			var x = (int)(start.X / TileSize);
+			var y = (int)(start.Y / TileSize);
 
 			var result = FindSpawn (instance, new Point (x, y), direction, max, ignoreProps);
 			if (result != null) {
