@@ -82,8 +82,8 @@ namespace Chasm.Gameplay {
 				if (this.IsPlayerInRangeNew && (this.IsFacingPlayer || (double)this.AlertTime > 0.0) && this.CanPath && GlobalShare.LocalPlayer.Movement != MovementState.Climbing)
 					return EnemyState.Seek;
 				Vector2 zero = Vector2.Zero;
-				Vector2 vector2 = new Vector2 ((int)this.Facing == 0 ? this.SpawnPosition.X + (float)this.PatrolDistance : this.SpawnPosition.X - (float)this.PatrolDistance, Position.Y);
-				if ((int)this.Facing == 0) {
+				Vector2 vector2 = new Vector2 (this.Facing == Direction.Right ? this.SpawnPosition.X + (float)this.PatrolDistance : this.SpawnPosition.X - (float)this.PatrolDistance, Position.Y);
+				if (this.Facing == Direction.Right) {
 					if (this.PatrolDistance > 0 && (double)Position.X >= (double)vector2.X || (this.IsWallInPath || this.IsOnEdgeOfMap || this.IsNextBlockFalloff))
 						return EnemyState.Idle;
 					zero.X = 1f;
@@ -105,7 +105,7 @@ namespace Chasm.Gameplay {
 					this.PlayAnimation (this.newPatrolAnimation);
 				// Returns to a short idle once it has passed the player, which then turns it to
 				// face again.
-				if (this.Facing == Direction.Left && (double)Position.X < (double)GlobalShare.LocalPlayer.Position.X || (int)this.Facing == 0 && (double)Position.X > (double)GlobalShare.LocalPlayer.Position.X) {
+				if (this.Facing == Direction.Left && (double)Position.X < (double)GlobalShare.LocalPlayer.Position.X || this.Facing == Direction.Right && (double)Position.X > (double)GlobalShare.LocalPlayer.Position.X) {
 					this.IdleTimeNext = 0.5f;
 					return EnemyState.Idle;
 				}

@@ -89,8 +89,8 @@ namespace Chasm.Gameplay {
 				Vector2 zero = Vector2.Zero;
 				// Facing 0 is treated as right here: the patrol end is spawn X plus
 				// PatrolDistance.
-				Vector2 vector2 = new Vector2 ((int)this.Facing == 0 ? this.SpawnPosition.X + (float)this.PatrolDistance : this.SpawnPosition.X - (float)this.PatrolDistance, Position.Y);
-				if ((int)this.Facing == 0) {
+				Vector2 vector2 = new Vector2 (this.Facing == Direction.Right ? this.SpawnPosition.X + (float)this.PatrolDistance : this.SpawnPosition.X - (float)this.PatrolDistance, Position.Y);
+				if (this.Facing == Direction.Right) {
 					// Stops at the patrol end (only if PatrolDistance is positive) or at a wall,
 					// map edge or drop.
 					if (this.PatrolDistance > 0 && (double)Position.X >= (double)vector2.X || (this.IsWallInPath || this.IsOnEdgeOfMap || this.IsNextBlockFalloff))

@@ -302,7 +302,7 @@ namespace Chasm.Gameplay
 
 						if ( !IsNextBlockFalloff )
 						{
-							Velocity.X += dashForce * ( (int)Facing == 0 ? 1 : -1 );
+							Velocity.X += dashForce * ( Facing == Direction.Right ? 1 : -1 );
 						}
 
 						// Slide dust is spawned at most once per 4 pixels of travel, and only
@@ -352,7 +352,7 @@ namespace Chasm.Gameplay
 
                         if (!IsNextBlockFalloff)
                         {
-                            Velocity.X += dashForce * ((int)Facing == 0 ? 1 : -1);
+                            Velocity.X += dashForce * (Facing == Direction.Right ? 1 : -1);
                         }
 
                         if (dashForce > 0f && Math.Abs(Position.X - lastSlideFXpos) > 4f && IsOnGround)

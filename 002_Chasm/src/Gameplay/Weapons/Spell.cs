@@ -319,7 +319,7 @@ namespace Chasm.Gameplay.Weapons
 
                         // Molotov and axe spawn 100 units in front of the player; Facing cast to
                         // int 0 is treated as facing right here.
-                        Vector2 pos = new Vector2(GlobalShare.LocalPlayer.Position.X + ((int)GlobalShare.LocalPlayer.Facing == 0 ? 100 : -100), y);
+                        Vector2 pos = new Vector2(GlobalShare.LocalPlayer.Position.X + (GlobalShare.LocalPlayer.Facing == Direction.Right ? 100 : -100), y);
 
                         Projectile p = GlobalShare.World.ProjectileManager.GetProjectile();
                         p.Initialize(
@@ -525,7 +525,7 @@ namespace Chasm.Gameplay.Weapons
                         // sound.
                         ProjectileDescription description = Database.ProjectileDescriptions["knife"];
 
-                        Vector2 pos = new Vector2(GlobalShare.LocalPlayer.Position.X + ((int)GlobalShare.LocalPlayer.Facing == 0 ? 9 : -9), y + 1);
+                        Vector2 pos = new Vector2(GlobalShare.LocalPlayer.Position.X + (GlobalShare.LocalPlayer.Facing == Direction.Right ? 9 : -9), y + 1);
 
                         for (int i = 0; i < count; i++)
                         {
@@ -610,7 +610,7 @@ namespace Chasm.Gameplay.Weapons
                                 ProjectileCategory.Player,
                                 fAnim,
                                 new Vector2(
-                                    GlobalShare.LocalPlayer.Position.X + ((int)GlobalShare.LocalPlayer.Facing == 0 ? 10 : -10),
+                                    GlobalShare.LocalPlayer.Position.X + (GlobalShare.LocalPlayer.Facing == Direction.Right ? 10 : -10),
                                     y - start + (i * 6)),
                                 new Vector2((GlobalShare.LocalPlayer.Facing == Direction.Left ? -1 : 1) * 65, 0),
                                 null);
@@ -651,7 +651,7 @@ namespace Chasm.Gameplay.Weapons
 
                         float vel = 11;
 
-                        Vector2 pos = new Vector2(GlobalShare.LocalPlayer.Position.X + ((int)GlobalShare.LocalPlayer.Facing == 0 ? 100 : -100), y);
+                        Vector2 pos = new Vector2(GlobalShare.LocalPlayer.Position.X + (GlobalShare.LocalPlayer.Facing == Direction.Right ? 100 : -100), y);
 
                         Projectile p = GlobalShare.World.ProjectileManager.GetProjectile();
                         p.Initialize(
