@@ -47,10 +47,10 @@ namespace Chasm
 		static string KeyLabel(Keys key)
 		{
 			if (key >= Keys.D0 && key <= Keys.D9) {
-				return ((int)(key - Keys.D0)).ToString();
+				return (key - Keys.D0).ToString();
 			}
 			if (key >= Keys.NumPad0 && key <= Keys.NumPad9) {
-				return ((int)(key - Keys.NumPad0)).ToString();
+				return (key - Keys.NumPad0).ToString();
 			}
 			return key.ToString();
 		}

@@ -77,7 +77,7 @@ namespace Chasm.Gameplay {
 			case EnemyState.Idle:
 				if (this.IsPlayerInRangeNew || this.HasPlayerDamaged)
 					return EnemyState.Strafing;
-				if ((double)this.ElapsedStateTime > 1.0) {
+				if (this.ElapsedStateTime > 1.0) {
 					// Turns round after a second of idling, so patrol walks back the other way.
 					this.Facing = this.Facing == Direction.Left ? Direction.Right : Direction.Left;
 					return EnemyState.Patrol;

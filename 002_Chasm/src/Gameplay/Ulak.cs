@@ -206,10 +206,10 @@ namespace Chasm.Gameplay
             // These two layer props are looked up by fixed ids in the current room, and each is
             // given a reference to this boss.
             var tomes = GlobalShare.World.CurrentRoom.GetPropById(105281) as UlakLayerProp;
-            (tomes as UlakLayerProp).SetUlak(this);
+            tomes.SetUlak(this);
 
             var tomes2 = GlobalShare.World.CurrentRoom.GetPropById(105280) as UlakLayerProp;
-            (tomes2 as UlakLayerProp).SetUlak(this);
+            tomes2.SetUlak(this);
 
             this.LeftArm.Intialize(this.UlakBossRoom.ArmLeft, this);
             this.RightArm.Intialize(this.UlakBossRoom.ArmRight, this);

@@ -225,7 +225,7 @@ namespace Chasm.Graphics
 			{
 				// For the first 0.5 seconds a pickup only wanders near its spawn point, so it is
 				// visible before it is pulled in.
-				if (GlobalShare.LocalPlayer.IsAlive && (double)this._elapsedTime > 0.5)
+				if (GlobalShare.LocalPlayer.IsAlive && this._elapsedTime > 0.5)
 				{
 					this.IsFollowingPlayer = true;
 					Vector2 toPlayer = GlobalShare.LocalPlayer.Position - this.Position;

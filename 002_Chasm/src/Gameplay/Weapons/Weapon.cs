@@ -387,7 +387,7 @@ public class Weapon : Item
 
             // The multiplier is applied once per call and the result is truncated to an int. For
             // example, 25 * 1.5 gives 37.
-            totalAttack = (int)((float)totalAttack * DamageMultiplier);
+            totalAttack = (int)(totalAttack * DamageMultiplier);
 
             // The same rectangle is tested against enemies, props and projectiles. Each can be hit
             // only once per attack through HitRegister.

@@ -161,7 +161,7 @@ public class UIListView<T> : UIPanel
 			{
 				// A default(T) item (null for reference types) never expands to the detail height.
 				bool isEmpty = EqualityComparer<T>.Default.Equals(this.Items[i], default(T));
-				bool showDetail = (float)this.SelectedIndex == (float)i && this.ShowRowDetails && !isEmpty;
+				bool showDetail = this.SelectedIndex == i && this.ShowRowDetails && !isEmpty;
 				float offsetX = 0f;
 				if (index == i)
 				{
@@ -200,7 +200,7 @@ public class UIListView<T> : UIPanel
 		for (int i = 0; i < this._items.Count; i++)
 		{
 			bool isEmpty = EqualityComparer<T>.Default.Equals(this.Items[i], default(T));
-			bool showDetail = (float)this.SelectedIndex == (float)i && this.ShowRowDetails && !isEmpty;
+			bool showDetail = this.SelectedIndex == i && this.ShowRowDetails && !isEmpty;
 			int rowHeight = showDetail ? this.DetailHeight : this.ItemHeight;
 			if (this.Categories.ContainsKey(i))
 				total += this.CategoryHeight;
