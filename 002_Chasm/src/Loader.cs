@@ -248,22 +248,18 @@ namespace Chasm
             Type layType = Type.GetType(type);
             if (layType == typeof(TextureLayer))
             {
-                TextureLayer tlayer = new TextureLayer();
-                return tlayer;
+                return new TextureLayer();
             }
             else if (layType == typeof(TileLayer))
             {
-                TileLayer tlayer = new TileLayer();
-                return tlayer;
+                return new TileLayer();
             }	else if (layType == typeof(EffectLayer))
 			{
-				EffectLayer elayer = new EffectLayer ();
-				return elayer;
+				return new EffectLayer ();
 			}
 			else if (layType == typeof(ShaderLayer))
 			{
-				ShaderLayer elayer = new ShaderLayer ();
-				return elayer;
+				return new ShaderLayer ();
 			}
             
 

@@ -57,8 +57,7 @@ namespace Chasm.Gameplay
             {
                 // Subclasses may override these Calc* properties to add dynamic bonuses, so
                 // callers should read them rather than the raw Mod_* fields.
-                int sum = Mod_STR;
-                return sum;
+                return Mod_STR;
             }
         }
         public virtual int CalcDef
@@ -72,24 +71,21 @@ namespace Chasm.Gameplay
         {
             get
             {
-                int sum = Mod_INT;
-                return sum;
+                return Mod_INT;
             }
         }
         public virtual int CalcLCK
         {
             get
             {
-                int sum = Mod_LCK;
-                return sum;
+                return Mod_LCK;
             }
         }
         public virtual int CalcCON
         {
             get
             {
-                int sum = Mod_CON;             
-                return sum;
+                return Mod_CON;
             }
         }
 
@@ -97,16 +93,14 @@ namespace Chasm.Gameplay
         {
             get
             {
-                int sum = Mod_HP;
-                return sum;
+                return Mod_HP;
             }
         }
         public virtual int CalcMP
         {
             get
             {
-                int sum = Mod_MP;
-                return sum;
+                return Mod_MP;
             }
         }
 

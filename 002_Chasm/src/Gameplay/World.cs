@@ -1385,8 +1385,7 @@ namespace Chasm.Gameplay
 			}
 
 			var tile = new Point ((int)position.X / TileSize, (int)position.Y / TileSize);
-			var tileShape = GetTileShape (tile);
-			return tileShape;
+			return GetTileShape (tile);
 		}
 
 		public TileShape GetTileShape (Point tile)
@@ -1396,8 +1395,7 @@ namespace Chasm.Gameplay
 				return TileShape.None;
 			}
 
-			var tileShape = CurrentRoom.Template.CollisionTileMap [tile.X, tile.Y].CollisionShape;
-			return tileShape;
+			return CurrentRoom.Template.CollisionTileMap [tile.X, tile.Y].CollisionShape;
 		}
 
 		/// <summary>
@@ -1411,8 +1409,7 @@ namespace Chasm.Gameplay
 			}
 
 			var tile = new Point ((int)position.X / TileSize, (int)position.Y / TileSize);
-			var tileShape = GetTileType (tile);
-			return tileShape;
+			return GetTileType (tile);
 		}
 
 		public TileType GetTileType (Point tile)
@@ -1422,8 +1419,7 @@ namespace Chasm.Gameplay
 				return TileType.Normal;
 			}
 
-			var type = CurrentRoom.Template.CollisionTileMap [tile.X, tile.Y].CollisionType;
-			return type;
+			return CurrentRoom.Template.CollisionTileMap [tile.X, tile.Y].CollisionType;
 		}
 
 		/// <summary>
