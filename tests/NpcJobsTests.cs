@@ -221,7 +221,7 @@ namespace Tests
             return GlobalShare.UserInfo.GetAcheivement(achievement).IsUnlocked;
         }
 
-        #region Talk (job 33)
+        #region Talk
 
         [Fact]
         public void TalkingRunsTheConversationAndFiresItsPreAndPostActions()
@@ -317,7 +317,7 @@ namespace Tests
 
         #endregion
 
-        #region Rescue and stock (job 34)
+        #region Rescue and stock
 
         [Fact]
         public void ARescuedNpcTalksAndItsTierUnlockAddsStock()
@@ -403,7 +403,7 @@ namespace Tests
 
         #endregion
 
-        #region Buy and sell (job 35)
+        #region Buy and sell
 
         [Fact]
         public void BuyingTakesGoldAndStockAndCountsTowardTheSpendingAchievement()
@@ -523,7 +523,7 @@ namespace Tests
 
         #endregion
 
-        #region Spell upgrade and crafting (job 36)
+        #region Spell upgrade and crafting
 
         [Fact]
         public void TheSmithCraftsARecipeFromTheIngredients()
@@ -580,7 +580,7 @@ namespace Tests
 
         #endregion
 
-        #region Slot machine (job 38)
+        #region Slot machine
 
         static int Reel(SlotMachineMenu menu, int reel)
         {
@@ -626,7 +626,7 @@ namespace Tests
 
         #endregion
 
-        #region Wheel of Fate (job 39)
+        #region Wheel of Fate
 
         [Fact]
         public void TheShowmansWheelAppliesItsOutcomeAndHeStaysGoneOnceSpun()
@@ -677,7 +677,7 @@ namespace Tests
 
         #endregion
 
-        #region Bosses and the arena (job 41)
+        #region Bosses and the arena
 
         /// <summary>
         /// A one-screen room on a floor with a door on each side, the given triggers and props
