@@ -311,8 +311,8 @@ namespace Chasm.Gameplay.BossPatterns
         {
             _maggot.CameraShake(1.0f);
 
-            // FindCollision returns a nullable, and p.Value throws if there is no ground below the
-            // player. ground is 16 units above that hit.
+            // FindCollision with max 0 never returns null: with no ground below the player it gives
+            // the first row below the map (its bottom edge). ground is 16 units above that hit.
             var p = GlobalShare.World.FindCollision(GlobalShare.World.CurrentRoom, LocalPlayer.PositionF, Direction.Down);
             ground = p.Value + new Vector2(0, -16);
 
