@@ -204,7 +204,7 @@ namespace Chasm.Gameplay
                 axRotation = 0;
                 SoundHelper.PlayPositional(SoundNames.CHAIN_SWING, Position, Utility.RandomBetween(0.3f, 0.4f), Utility.RandomBetween(0, 0.1f));
             }
-            axPosition = CastPoint + Utility.RadiansToVector2(axRotation) * 8;
+            axPosition = CastPoint + Utility.RadiansToVector2(axRotation) * ChainLengthIdle;
 
 
         }

@@ -79,8 +79,8 @@ namespace Chasm.Gameplay
             spawnPosition = PositionF;
 
             // find ceiling Y
-            int tileX = (int)Position.X / 16;
-            int tileY = (int)Position.Y / 16;
+            int tileX = (int)Position.X / Globals.TileSize;
+            int tileY = (int)Position.Y / Globals.TileSize;
             int ceilY = tileY;
             for (int i = tileY; i > -1; i--)
             {
