@@ -10,7 +10,7 @@ namespace Tests
 {
     /// <summary>
     /// Platform services: saves on the PC platform, achievements through the Steam platform and
-    /// leaderboard scores through 004's SteamAPI, all over the Steamworks stand-in. They set the
+    /// leaderboard scores through SteamManager's SteamAPI, all over the Steamworks stand-in. They set the
     /// process's XDG_DATA_HOME and the stand-in's one client, so they run apart from other tests
     /// that touch the game's statics.
     /// </summary>

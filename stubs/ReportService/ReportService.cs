@@ -1,6 +1,6 @@
 // Stand-in for the game's error-report web service, the server at the config's ServiceURL that
-// NetSystem (002_Chasm/src/Reporting/NetHealth.cs) posts its reports to, which cannot be had here.
-// It listens on http://127.0.0.1:8080/, the ServiceURL of the shipped 002_Chasm/config.ini, and takes
+// NetSystem (Chasm/src/Reporting/NetHealth.cs) posts its reports to, which cannot be had here.
+// It listens on http://127.0.0.1:8080/, the ServiceURL of the shipped Chasm/config.ini, and takes
 // every POST under it (/Bugs/SendException, /Bugs/SendRoomNote, any other path the same way): it
 // writes the request's body to a new numbered file in the folder named on its command line and
 // prints one line. /Bugs/SendException is answered with the number of reports the folder now holds,

@@ -1,5 +1,5 @@
 // Stand-in for Steamworks.NET (the Steam store and sign-in client), which no package registry here
-// serves. It holds only the members that 002_Chasm/src/Platforms/Steam and 004_SteamManager call,
+// serves. It holds only the members that Chasm/src/Platforms/Steam and SteamManager call,
 // written from those callers. It answers as a Steam client on this machine with one local user
 // (the OS user) would: stats, achievements and leaderboard scores that are set are kept for the
 // run and read back, and callbacks and call results fire through SteamAPI.RunCallbacks. The user

@@ -1,6 +1,6 @@
 // Stand-in for System.Windows.Forms.Clipboard: WinForms does not exist for .NET on Linux. Only
 // SetText, the one member the game calls (Reporting/NetHealth.cs), handing the text on to SDL's
-// clipboard, the one Menus/SeedEntry.cs uses. Compiled into the game (002_Chasm/Chasm.csproj).
+// clipboard, the one Menus/SeedEntry.cs uses. Compiled into the game (Chasm/Chasm.csproj).
 using System.Runtime.InteropServices;
 using SDL2;
 

@@ -12,7 +12,7 @@ namespace ContentGen
 	/// bank files for music.
 	///
 	/// Usage: dotnet run --project tools/ContentGen -- [manifest] [output folder]
-	/// (defaults: tools/ContentGen/manifest.txt and 002_Chasm/Content, relative to the current
+	/// (defaults: tools/ContentGen/manifest.txt and Chasm/Content, relative to the current
 	/// folder). Every line of the manifest is one asset: name, type, then key=value parameters.
 	/// See manifest.txt for the format.
 	/// </summary>
@@ -21,7 +21,7 @@ namespace ContentGen
 		public static int Main(string[] args)
 		{
 			var manifestPath = args.Length > 0 ? args[0] : "tools/ContentGen/manifest.txt";
-			var outputRoot = args.Length > 1 ? args[1] : "002_Chasm/Content";
+			var outputRoot = args.Length > 1 ? args[1] : "Chasm/Content";
 			var baseDir = Path.GetDirectoryName(Path.GetFullPath(manifestPath));
 
 			var count = 0;

@@ -28,7 +28,7 @@ namespace ContentGen
 		public const string Vector3ListReader = "Microsoft.Xna.Framework.Content.ListReader`1[[Microsoft.Xna.Framework.Vector3" + Xna + "]]";
 		public const string Vector3Reader = "Microsoft.Xna.Framework.Content.Vector3Reader";
 		/// <summary>
-		/// The common library's reader for CSV tables (001_welsalorcommon CSVUtility.cs).
+		/// The common library's reader for CSV tables (welsalor.common CSVUtility.cs).
 		/// </summary>
 		public const string CsvReader = "welsalor.common.CSVProcessor.CSVReader, welsalor.common";
 

@@ -12,7 +12,7 @@ namespace WorldGen
 	/// <summary>
 	/// Writes the world data a new game reads (Content/maps and Content/databases) from the plain
 	/// text description in world.txt:
-	/// <code>dotnet run --project tools/WorldGen -- tools/WorldGen/world.txt 002_Chasm/Content</code>
+	/// <code>dotnet run --project tools/WorldGen -- tools/WorldGen/world.txt Chasm/Content</code>
 	/// The game's own classes write what they can save (RoomTemplate, RoomDefinition, WorldSettings,
 	/// RoomManager); the formats the game only reads (tile layers, conversations) are written here
 	/// in the order their Load methods read them.
