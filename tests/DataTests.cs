@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Runtime.CompilerServices;
@@ -112,6 +113,25 @@ namespace Tests
                 Assert.Equal(Database.EnemySpawnInfo[data.EnemyType].ProjectileDamage1, data.ProjectileDamage1);
                 Assert.Equal(Database.EnemySpawnInfo[data.EnemyType].ProjectileDamage3, data.ProjectileDamage3);
             }
+        }
+
+        [Fact]
+        public void SavingAShorterTableOverAnOldFileLeavesOnlyTheNewBytes()
+        {
+            var path = Path.Combine(m_folder, "table.ser");
+            var fresh = Path.Combine(m_folder, "fresh.ser");
+            var table = new CSVData
+            {
+                headers = new List<string> { "name", "hp" },
+                values = new List<List<string>> { new List<string> { "rat", "12" }, new List<string> { "bat", "7" } }
+            };
+            Utility.SaveBinary(path, table);
+
+            // The same table saved again after a row is dropped.
+            table.values.RemoveAt(1);
+            Utility.SaveBinary(path, table);
+            Utility.SaveBinary(fresh, table);
+            Assert.Equal(File.ReadAllBytes(fresh), File.ReadAllBytes(path));
         }
     }
 }

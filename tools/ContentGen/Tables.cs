@@ -23,7 +23,7 @@ namespace ContentGen
 				throw new InvalidDataException("ser needs src=");
 			}
 			var data = CSVUtility.Import(src);
-			// SaveBinary does not truncate an existing file, so it writes to a fresh one.
+			// SaveBinary writes to a path, so the table goes through a temporary file.
 			var path = Path.GetTempFileName();
 			try {
 				File.Delete(path);

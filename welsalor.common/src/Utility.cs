@@ -485,9 +485,7 @@ namespace welsalor.common
 
         public static void SaveBinary<T>(string path, T obj) where T : IBinarySaveLoad
         {
-            // OpenOrCreate does not truncate, so a shorter save leaves the old file's trailing
-            // bytes behind.
-            using (var file = File.Open(path, FileMode.OpenOrCreate, FileAccess.Write))
+            using (var file = File.Open(path, FileMode.Create, FileAccess.Write))
             {
                 var writer = new BinaryWriter(file);
                 obj.Save(writer);
