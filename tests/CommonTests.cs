@@ -378,6 +378,21 @@ namespace Tests
             Assert.Equal(CameraEffectMode.None, camera.CameraMode);
         }
 
+        [Fact]
+        public void CameraMoveCallbackCanStartTheNextMove()
+        {
+            var camera = Camera();
+            camera.SetPosition(new Vector2(400, 250));
+            camera.Update(null, 0.1f);
+            var done = false;
+            camera.MoveToPosition(new Vector2(500, 250), 10f,
+                () => camera.TweenToPosition(new Vector2(600, 250), 0.5f, () => done = true));
+            for (int i = 0; i < 30; i++)
+                camera.Update(null, 0.1f);
+            Assert.True(done);
+            Assert.Equal(new Vector2(600, 250), camera.Position);
+        }
+
         #endregion
 
         #region Random
