@@ -321,6 +321,31 @@ namespace Tests
             Assert.Equal(1, door.Rang);
         }
 
+        [Fact]
+        public void ScriptEngineSkipsAConditionGroupWhoseConditionTypeIsGone()
+        {
+            // A second group on the door's trigger buzzes only while a removed prop says so; it must
+            // not buzz on every opening, and the door's own group keeps working.
+            var door = new ScriptDoor();
+            ScriptEngine.AddObject(door, 3);
+            var script = SavedAndLoaded("IsUnlocked", true);
+            var gone = new ScriptConditions();
+            gone.Conditions.Add(new ConditionDefinition
+            {
+                ObjectId = 4, ObjectType = "Tests.RemovedProp", TypeName = "RemovedProp", Property = "IsLit",
+                Operator = "==", Value = true, Parameters = new object[0], ConditionType = ConditionType.Method
+            });
+            gone.Actions.Add(Call("Buzz"));
+            script.Triggers[0].Conditions.Insert(0, gone);
+            ScriptEngine.ScriptObjects.Add(script);
+            ScriptEngine.Load();
+
+            door.Unlocked = true;
+            door.Open();
+            Assert.Equal(1, door.Rang);
+            Assert.Equal(0, door.Buzzed);
+        }
+
         #endregion
 
         #region Camera

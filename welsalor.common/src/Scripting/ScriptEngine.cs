@@ -186,7 +186,7 @@ namespace welsalor.common.Scripting
         }
 
         /// <summary>
-        /// Every condition group of every trigger gets the next number, shared across all objects.
+        /// Every condition group that is wired gets the next number, shared across all objects.
         /// ScriptActions always holds that number; ScriptElseActions holds it only when the group
         /// has else actions.
         /// </summary>
@@ -232,6 +232,7 @@ namespace welsalor.common.Scripting
                                     var condition = scriptEvent.Conditions[j];
 
                                     var delegatesList = new List<IValidator>();
+                                    var typeGone = false;
 
                                     foreach (var conditionDefinition in condition.Conditions)
                                     {
@@ -241,6 +242,8 @@ namespace welsalor.common.Scripting
                                         {
                                             typeLookup = Type.GetType(conditionDefinition.ObjectType + ", Chasm");
                                         }
+
+                                        typeGone |= typeLookup == null;
 
                                         switch (conditionDefinition.ConditionType)
                                         {
@@ -337,6 +340,13 @@ namespace welsalor.common.Scripting
 
                                                 #endregion
                                         }
+                                    }
+
+                                    // A group with a condition whose type is gone is skipped, as a trigger
+                                    // whose type is gone is, rather than run without that condition.
+                                    if (typeGone)
+                                    {
+                                        continue;
                                     }
 
                                     var ss = GetScriptSeries(condition.Actions);

@@ -153,7 +153,7 @@ namespace Discord.Scripting
         /// </summary>
         public static void Load()
         {
-            // IDs count up across every condition block of every trigger, so the same ID indexes
+            // IDs count up across every condition block that is bound, so the same ID indexes
             // both ScriptActions and ScriptElseActions.
             int id = 0;
             foreach (ScriptEditor.ScriptObject scriptObject in ScriptObjects)
@@ -196,6 +196,7 @@ namespace Discord.Scripting
 
                         // Look for conditions.
                         List<IValidator> conditionDelgates = new List<IValidator>();
+                        bool typeGone = false;
                         foreach (ScriptEditor.ConditionDefinition scriptCondtion in scriptConditions.Conditions)
                         {
                             Type conditionObjectType = Type.GetType(scriptCondtion.ObjectType);
@@ -203,6 +204,7 @@ namespace Discord.Scripting
                             {
                                 conditionObjectType = Type.GetType(scriptCondtion.ObjectType + ", Chasm");
                             }
+                            typeGone |= conditionObjectType == null;
 
                             if (scriptCondtion.ConditionType == Attributes.ConditionType.Method)
                             {
@@ -273,6 +275,13 @@ namespace Discord.Scripting
 
                                 throw new Exception("not implemented");
                             }
+                        }
+
+                        // A block with a condition whose type is gone is skipped, as a trigger whose
+                        // type is gone is, rather than run without that condition.
+                        if (typeGone)
+                        {
+                            continue;
                         }
 
                         // Create tasks
