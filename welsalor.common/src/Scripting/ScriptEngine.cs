@@ -858,7 +858,7 @@ namespace welsalor.common.Scripting
 
         public T ComparisonValue;
 
-        Delegate GetMethod;
+        public Delegate GetMethod;
 
         public bool Validate()
         {

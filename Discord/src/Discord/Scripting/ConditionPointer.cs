@@ -9,7 +9,7 @@ namespace Discord.Scripting
     public class ConditionPointer<T> : IValidator
     {
         public T ComparisonValue;
-        private Delegate GetMethod;
+        public Delegate GetMethod;
         public OperatorType OperatorType;
 
         /// <summary>
@@ -20,7 +20,7 @@ namespace Discord.Scripting
         {
             if (GetMethod != null)
             {
-                // GetMethod is never assigned in this class, so Validate always returns false.
+                // This only validates when GetMethod has been set.
                 var actualValue = (T) GetMethod.DynamicInvoke();
                 switch (OperatorType)
                 {
