@@ -770,6 +770,48 @@ namespace Tests
         }
 
         [Fact]
+        public void AFlawlessBossDropBringsItsChestBackOnARevisit()
+        {
+            AddEnemyData(typeof(Boss), 20);
+            Func<BossRoom> config = () => new BossRoom {
+                AddDoors = true, DoorTrigger = true, TriggerId = 5, BossSaveKey = "boss_beaten", BossDropItem = "sword_long",
+                BossDropKey = "wendigo_drop", CrystalDrop = new Vector2(192, 150), RoomBounds = new Rectangle(0, 0, 384, 216),
+            };
+            Func<RoomInstance> enter = () => NewRoom(config(), new Trigger(5) { Bounds = new Rectangle(0, 0, 384, 216), TriggerEnabled = true });
+            var player = GlobalShare.LocalPlayer;
+            player.PositionF = new Vector2(100, 180);
+
+            // Each frame the room, then the boss until it reports itself finished.
+            var room = enter();
+            var boss = new Boss { BloodType = BloodType.None };
+            boss.Initialize(new EnemyInfo { EnemyType = typeof(Boss), SpawnPosition = new Vector2(250, 150) });
+            bool bossRunning = true;
+            Action frames = () => {
+                for (int i = 0; i < 60; i++)
+                {
+                    FrameworkDispatcher.Update();
+                    room.Update(0.05f);
+                    bossRunning = bossRunning && boss.Update(0.05f);
+                }
+            };
+
+            // Beaten without a hit taken; the chest is left unopened.
+            frames();
+            Assert.True(boss.Active);
+            boss.Hit(new DamageInfo(player, 50, DamageType.Cut, boss.Position));
+            frames();
+            Assert.True(((BossRoom)room.RoomBehavior).BossDropTreasureChest.IsAlive);
+
+            // Back in the room after a reload, which builds it and its scripts afresh: the gates
+            // stay open and the earned chest stands again.
+            ScriptEngine.Reset();
+            room = enter();
+            frames();
+            Assert.All(room.GetProps<VerticalDoor>(), gate => Assert.True(gate.IsOpen));
+            Assert.True(((BossRoom)room.RoomBehavior).BossDropTreasureChest.IsAlive);
+        }
+
+        [Fact]
         public void TheArenasLastMatchRunsItsWaveThenItsRewardChestOpensTheGates()
         {
             AddEnemyData(typeof(ArenaMonster), 30);

@@ -456,8 +456,10 @@ namespace Chasm.Gameplay
             // If there is an item drop on boss death, and the player dident take any damage in this battle
             if (enemy.PlayerStartingDamage == GlobalShare.LocalPlayer.Stats.DamageTaken && !string.IsNullOrEmpty(this.BossDropItem))
             {
-                // The drop flag is set on the user info before the achievement check, so the boss
-                // just beaten counts toward it.
+                // The drop flag is set in the world state, so a revisit brings the chest back, and
+                // on the user info before the achievement check, so the boss just beaten counts
+                // toward it.
+                GlobalShare.WorldSaveState.SetVarible(this.BossDropKey, true);
                 GlobalShare.UserInfo.SetStat(this.BossDropKey, true);
                 //Achievement testing
                 if (GlobalShare.UserInfo.GetBoolVarible("wendigo_drop") || 
