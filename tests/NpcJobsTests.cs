@@ -770,23 +770,18 @@ namespace Tests
         }
 
         [Fact]
-        public void AFlawlessBossDropBringsItsChestBackOnARevisit()
+        public void AFlawlessBossDropBringsItsChestBackOnARevisitAndTheLastOfTheFiveUnlocksTheirAchievement()
         {
             AddEnemyData(typeof(Boss), 20);
-            Func<BossRoom> config = () => new BossRoom {
-                AddDoors = true, DoorTrigger = true, TriggerId = 5, BossSaveKey = "boss_beaten", BossDropItem = "sword_long",
-                BossDropKey = "wendigo_drop", CrystalDrop = new Vector2(192, 150), RoomBounds = new Rectangle(0, 0, 384, 216),
-            };
-            Func<RoomInstance> enter = () => NewRoom(config(), new Trigger(5) { Bounds = new Rectangle(0, 0, 384, 216), TriggerEnabled = true });
+            Func<string, RoomInstance> enter = boss => NewRoom(new BossRoom {
+                AddDoors = true, DoorTrigger = true, TriggerId = 5, BossSaveKey = boss + "_beaten", BossDropItem = "sword_long",
+                BossDropKey = boss + "_drop", CrystalDrop = new Vector2(192, 150), RoomBounds = new Rectangle(0, 0, 384, 216),
+            }, new Trigger(5) { Bounds = new Rectangle(0, 0, 384, 216), TriggerEnabled = true });
             var player = GlobalShare.LocalPlayer;
             player.PositionF = new Vector2(100, 180);
-
             // Each frame the room, then the boss until it reports itself finished.
-            var room = enter();
-            var boss = new Boss { BloodType = BloodType.None };
-            boss.Initialize(new EnemyInfo { EnemyType = typeof(Boss), SpawnPosition = new Vector2(250, 150) });
-            bool bossRunning = true;
-            Action frames = () => {
+            Action<RoomInstance, Boss> frames = (room, boss) => {
+                bool bossRunning = boss != null;
                 for (int i = 0; i < 60; i++)
                 {
                     FrameworkDispatcher.Update();
@@ -794,21 +789,37 @@ namespace Tests
                     bossRunning = bossRunning && boss.Update(0.05f);
                 }
             };
+            // Each boss beaten without a hit taken, in a room built afresh (as after a reload); the
+            // chest is left unopened.
+            Func<string, RoomInstance> fight = name => {
+                ScriptEngine.Reset();
+                var room = enter(name);
+                var boss = new Boss { BloodType = BloodType.None };
+                boss.Initialize(new EnemyInfo { EnemyType = typeof(Boss), SpawnPosition = new Vector2(250, 150) });
+                frames(room, boss);
+                Assert.True(boss.Active);
+                boss.Hit(new DamageInfo(player, 50, DamageType.Cut, boss.Position));
+                frames(room, boss);
+                Assert.True(((BossRoom)room.RoomBehavior).BossDropTreasureChest.IsAlive);
+                return room;
+            };
 
-            // Beaten without a hit taken; the chest is left unopened.
-            frames();
-            Assert.True(boss.Active);
-            boss.Hit(new DamageInfo(player, 50, DamageType.Cut, boss.Position));
-            frames();
-            Assert.True(((BossRoom)room.RoomBehavior).BossDropTreasureChest.IsAlive);
+            fight("wendigo");
+            Assert.False(Unlocked("ACH_100_BOSSDROP"));
 
-            // Back in the room after a reload, which builds it and its scripts afresh: the gates
-            // stay open and the earned chest stands again.
+            // Back in the room after a reload: the gates stay open and the earned chest stands again.
             ScriptEngine.Reset();
-            room = enter();
-            frames();
-            Assert.All(room.GetProps<VerticalDoor>(), gate => Assert.True(gate.IsOpen));
-            Assert.True(((BossRoom)room.RoomBehavior).BossDropTreasureChest.IsAlive);
+            var revisit = enter("wendigo");
+            frames(revisit, null);
+            Assert.All(revisit.GetProps<VerticalDoor>(), gate => Assert.True(gate.IsOpen));
+            Assert.True(((BossRoom)revisit.RoomBehavior).BossDropTreasureChest.IsAlive);
+
+            // The other drops, earned in earlier games, then the last one.
+            foreach (var drop in new[] { "catakiller_drop", "golem_drop", "trell_drop" })
+                GlobalShare.UserInfo.SetStat(drop, true);
+            Assert.False(Unlocked("ACH_100_BOSSDROP"));
+            fight("shaman");
+            Assert.True(Unlocked("ACH_100_BOSSDROP"));
         }
 
         [Fact]

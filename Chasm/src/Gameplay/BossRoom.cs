@@ -462,10 +462,10 @@ namespace Chasm.Gameplay
                 GlobalShare.WorldSaveState.SetVarible(this.BossDropKey, true);
                 GlobalShare.UserInfo.SetStat(this.BossDropKey, true);
                 //Achievement testing
-                if (GlobalShare.UserInfo.GetBoolVarible("wendigo_drop") || 
-                    GlobalShare.UserInfo.GetBoolVarible("catakiller_drop") ||
-                    GlobalShare.UserInfo.GetBoolVarible("golem_drop") ||
-                    GlobalShare.UserInfo.GetBoolVarible("trell_drop") ||
+                if (GlobalShare.UserInfo.GetBoolVarible("wendigo_drop") && 
+                    GlobalShare.UserInfo.GetBoolVarible("catakiller_drop") &&
+                    GlobalShare.UserInfo.GetBoolVarible("golem_drop") &&
+                    GlobalShare.UserInfo.GetBoolVarible("trell_drop") &&
                     GlobalShare.UserInfo.GetBoolVarible("shaman_drop"))
                 {
                     GlobalShare.UserInfo.RegisterAchievement("ACH_100_BOSSDROP");
