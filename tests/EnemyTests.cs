@@ -12,6 +12,7 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using welsalor.common;
 using welsalor.common.Graphics;
+using welsalor.common.Lists;
 using Xunit;
 
 namespace Tests
@@ -263,5 +264,34 @@ namespace Tests
             Assert.Equal(EnemyState.Idle, lamia.State);
             Assert.True(lamia.Position.X > 144);
         }
+
+        [Fact]
+        public void TheSwordFamiliarHitsWithItsPolygonWhereItIsNow()
+        {
+            AddEnemyData(typeof(Ghost), 100, 20, 1);
+            AddAnimation("miniboss_spectralsix_idle1", 4);
+            AddAnimation("miniboss_spectralsix_death1", 4);
+            AddAnimation("fx_hit", 1);
+            AddAnimation("fx_lightSource", 1);
+            // A 16x16 body box centred on the ghost, on every idle frame.
+            Database.Animations["miniboss_spectralsix_idle1"].Hitboxes = Enumerable.Range(0, 4).ToDictionary(
+                frame => frame, frame => new List<Hitbox> { new Hitbox(HitboxType.Body1, new Rectangle(-8, -8, 16, 16)) });
+            Utility.RandUnsequential = new FastRandom(7);
+            var spawns = new SpawnManager();
+            spawns.Enemies[typeof(Ghost)] = new PoolList<Enemy>();
+            spawns.Enemies[typeof(Ghost)].AddToPool(new Ghost());
+            GlobalShare.World.SpawnManager = spawns;
+            var ghost = spawns.Spawn(typeof(Ghost), new Vector2(200, 100));
+            int hp = ghost.HP;
+
+            // The blade as a 30x6 polygon, a familiar hovering on top of the ghost.
+            var sword = new SwordFamiliar { Position = new Vector2(190, 97) };
+            sword.Poly = new Polygon { Points = new List<Vector2> { new Vector2(0, 0), new Vector2(30, 0), new Vector2(30, 6), new Vector2(0, 6) } };
+            sword.Poly.Intialize();
+
+            Assert.True(sword.HitTest(sword.Position.ToRectangle(10, 10)));
+            Assert.True(ghost.HP < hp);
+        }
+
     }
 }

@@ -63,12 +63,11 @@ namespace Chasm.Gameplay
         public override bool HitTest(Rectangle r)
         {
             var trunc = Position.Add(0, _hoverOffset).Truncate();
-            EnemyHitInfo hitinfo = GlobalShare.World.SpawnManager.HitTest(Poly);
-            // The polygon transform is set after the HitTest call above, so that test uses the
-            // pose from the previous frame.
+            // The polygon is posed before the hit test, so it tests where the sword is now.
             Poly.Transform.Position = trunc;
             Poly.Transform.Rotation = Rotation;
             Poly.Transform.Scale = 1;
+            EnemyHitInfo hitinfo = GlobalShare.World.SpawnManager.HitTest(Poly);
             Boolean f = false;
 
             for (int index = 0; index < hitinfo.Touching.Count; index++)
