@@ -293,5 +293,36 @@ namespace Tests
             Assert.True(ghost.HP < hp);
         }
 
+        [Fact]
+        public void BucketsAreLaidOnAllFourSidesGoingTheWayTheyTurn()
+        {
+            foreach (bool counterClockwise in new[] { false, true })
+            {
+                var assembly = new BucketAssembly { RunCounterClockwise = counterClockwise, BucketSpacing = 20, Speed = 1.5f };
+                assembly.CollisionBox = new Rectangle(0, 0, 100, 60);
+                assembly.Position = new Vector2(32, 48);
+                assembly.Initialize();
+                var buckets = new List<ICollidable>();
+                assembly.AddCollidables(buckets);
+                var platforms = buckets.Cast<Platform>().ToList();
+                var b = assembly.Bounds;
+
+                // Clockwise: top going right, right side down, bottom left, left side up;
+                // counter-clockwise the mirror. Corner buckets belong to either side.
+                Func<Platform, bool> top = p => p.Position.Y == b.Top && p.Position.X > b.Left && p.Position.X < b.Right;
+                Func<Platform, bool> bottom = p => p.Position.Y == b.Bottom && p.Position.X > b.Left && p.Position.X < b.Right;
+                Func<Platform, bool> left = p => p.Position.X == b.Left && p.Position.Y > b.Top && p.Position.Y < b.Bottom;
+                Func<Platform, bool> right = p => p.Position.X == b.Right && p.Position.Y > b.Top && p.Position.Y < b.Bottom;
+                foreach (var side in new[] {
+                    (top, counterClockwise ? Direction.Left : Direction.Right),
+                    (right, counterClockwise ? Direction.Up : Direction.Down),
+                    (bottom, counterClockwise ? Direction.Right : Direction.Left),
+                    (left, counterClockwise ? Direction.Down : Direction.Up) })
+                {
+                    Assert.NotEmpty(platforms.Where(side.Item1));
+                    Assert.All(platforms.Where(side.Item1), p => Assert.Equal(side.Item2, p.MovementDirection));
+                }
+            }
+        }
     }
 }

@@ -186,7 +186,7 @@ namespace Chasm
                         // The counter is stepped back one at each corner because the next side
                         // starts on the same corner pixel, so spacing stays even around the bend.
                         spacebetweennodes--;
-                        direction = (RunCounterClockwise) ? Direction.Down : Direction.Up;
+                        direction = (RunCounterClockwise) ? Direction.Up : Direction.Down;
                         break;
                     case Direction.Left:
                         // Runs from Width down to 0 inclusive, one pixel more than the rightward
@@ -207,7 +207,7 @@ namespace Chasm
                         }
 
                         spacebetweennodes--;
-                        direction = (RunCounterClockwise) ? Direction.Up : Direction.Down;
+                        direction = (RunCounterClockwise) ? Direction.Down : Direction.Up;
                         break;
                     case Direction.Down:
                         for (x = 0; x < CollisionBox.Height; x++)
