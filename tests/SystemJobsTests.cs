@@ -638,6 +638,30 @@ namespace Tests
             Assert.True(room.GetFirstProp<Switch>().IsActivated);
         }
 
+        [Fact]
+        public void ASwitchUsedBeforeItsWorldStateIsMetCanStillBeUsedAfterwards()
+        {
+            StartGame();
+            var template = new Switch {
+                Id = 7, IsAlive = true, Position = new Vector2(100, 60), CollisionBox = new Rectangle(0, 0, 32, 40),
+                RequiredWorldStates = new List<string> { "mines_power" },
+            };
+            var room = EnterRoom("Mines", new[] { template });
+            var lever = room.GetFirstProp<Switch>();
+            // What a gate or room script hangs on the switch, with no save key of its own.
+            int opened = 0;
+            lever.OnActivate += () => opened++;
+
+            Use(room, lever);
+            Assert.False(lever.IsActivated);
+            Assert.Equal(0, opened);
+
+            GlobalShare.WorldSaveState.SetVarible("mines_power", 1);
+            Use(room, lever);
+            Assert.True(lever.IsActivated);
+            Assert.Equal(1, opened);
+        }
+
         /// <summary>
         /// Walking up to the prop, one press of interact there, then letting go.
         /// </summary>

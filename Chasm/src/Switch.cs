@@ -127,9 +127,6 @@ namespace Chasm
 
         public override void Activated()
         {
-            // IsActivated is set before the checks, so a locked attempt still leaves the switch
-            // marked activated.
-            IsActivated = true;
             if (RequiredItemsToActivate != null)
             {
                 foreach (string item in RequiredItemsToActivate)
@@ -156,6 +153,7 @@ namespace Chasm
                 }
             }
 
+            IsActivated = true;
             PlaySound(SoundActivate);
 
             base.Activated();
