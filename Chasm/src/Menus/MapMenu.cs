@@ -816,14 +816,14 @@ namespace Chasm.Menus
                         }
                     }
 
-                    // If the chosen room's area has not been explored yet, it is swapped with the
-                    // first connecting room, but only when that room's area has been explored.
+                    // If the chosen room's area has not been explored yet, it is swapped with the first
+                    // connecting room, if there is one, but only when that room's area has been explored.
                     // This way the map opens on an area the player knows.
                     if (GlobalShare.WorldSaveState.AreasExplored.IndexOf(CurrentRoom.Area) == -1)
                     {
                         var connecting = ConnectingRoom.FirstOrDefault();
 
-                        if (GlobalShare.WorldSaveState.AreasExplored.IndexOf(connecting.Area) != -1)
+                        if (connecting != null && GlobalShare.WorldSaveState.AreasExplored.IndexOf(connecting.Area) != -1)
                         {
                             RoomInstance tmp = CurrentRoom;
                             CurrentRoom = connecting;
