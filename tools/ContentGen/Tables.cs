@@ -26,7 +26,6 @@ namespace ContentGen
 			// SaveBinary writes to a path, so the table goes through a temporary file.
 			var path = Path.GetTempFileName();
 			try {
-				File.Delete(path);
 				Utility.SaveBinary(path, data);
 				return File.ReadAllBytes(path);
 			} finally {
